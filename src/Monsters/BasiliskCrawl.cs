@@ -1,4 +1,3 @@
-using IncreaseHardMod.Diagnostics;
 using UnityEngine;
 
 namespace IncreaseHardMod.Monsters;

@@ -1,5 +1,4 @@
 using HarmonyLib;
-using IncreaseHardMod.Core;
 using IncreaseHardMod.Hud;
 using IncreaseHardMod.Localization;
 using IncreaseHardMod.Skills;

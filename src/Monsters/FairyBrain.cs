@@ -1,5 +1,4 @@
 using IncreaseHardMod.Audio;
-using IncreaseHardMod.Diagnostics;
 using UnityEngine;
 
 namespace IncreaseHardMod.Monsters;

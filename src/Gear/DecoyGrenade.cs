@@ -1,0 +1,44 @@
+using System.Collections;
+using UnityEngine;
+
+namespace IncreaseHardMod.Gear
+{
+    /// <summary>When its grenade goes off, it calls nearby monsters to itself for a few seconds, then the item is removed.</summary>
+    internal sealed class DecoyGrenade : MonoBehaviour
+    {
+        const float LureSeconds = 6f;
+        const float LureRadius = 15f;
+        const float Interval = 0.5f;
+
+        ItemGrenade _grenade;
+
+        void Start()
+        {
+            _grenade = GetComponent<ItemGrenade>();
+            if (_grenade == null) return;
+            // Replaces the stripped stun grenade's listeners with the lure alone.
+            _grenade.onDetonate = new UnityEngine.Events.UnityEvent();
+            _grenade.onDetonate.AddListener(() =>
+            {
+                // Monsters and items are the host's to steer and remove.
+                if (SemiFunc.IsMasterClientOrSingleplayer()) StartCoroutine(Lure());
+            });
+        }
+
+        IEnumerator Lure()
+        {
+            for (float t = 0f; t < LureSeconds; t += Interval)
+            {
+                if (EnemyDirector.instance != null) EnemyDirector.instance.SetInvestigate(transform.position, LureRadius);
+                yield return new WaitForSeconds(Interval);
+            }
+            ItemAttributes attributes = GetComponent<ItemAttributes>();
+            // Taken out of the stats first, so the spent decoy does not come back in the saved inventory.
+            if (attributes != null && !string.IsNullOrEmpty(attributes.instanceName) && StatsManager.instance != null)
+                StatsManager.instance.ItemRemove(attributes.instanceName);
+            PhysGrabObject grab = GetComponent<PhysGrabObject>();
+            if (grab != null) grab.DestroyPhysGrabObject();
+            else Destroy(gameObject);
+        }
+    }
+}

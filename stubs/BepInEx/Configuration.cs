@@ -1,0 +1,319 @@
+// Stand-in for BepInEx.Configuration (ConfigFile, ConfigEntry, descriptions, value ranges) reading and writing BepInEx's .cfg format.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+
+namespace BepInEx.Configuration
+{
+    public class ConfigDefinition : IEquatable<ConfigDefinition>
+    {
+        public string Section { get; }
+        public string Key { get; }
+        public ConfigDefinition(string section, string key) { Section = section; Key = key; }
+        public bool Equals(ConfigDefinition other) => other != null && Section == other.Section && Key == other.Key;
+        public override bool Equals(object obj) => Equals(obj as ConfigDefinition);
+        public override int GetHashCode() => HashCode.Combine(Section, Key);
+        public override string ToString() => Section + "." + Key;
+    }
+
+    public class ConfigDescription
+    {
+        public static ConfigDescription Empty { get; } = new ConfigDescription("");
+        public string Description { get; }
+        public AcceptableValueBase AcceptableValues { get; }
+        public object[] Tags { get; }
+
+        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null, params object[] tags)
+        {
+            Description = description ?? "";
+            AcceptableValues = acceptableValues;
+            Tags = tags ?? new object[0];
+        }
+    }
+
+    public abstract class AcceptableValueBase
+    {
+        public Type ValueType { get; }
+        protected AcceptableValueBase(Type valueType) { ValueType = valueType; }
+        public abstract object Clamp(object value);
+        public abstract bool IsValid(object value);
+        public abstract string ToDescriptionString();
+    }
+
+    public class AcceptableValueRange<T> : AcceptableValueBase where T : IComparable
+    {
+        public T MinValue { get; }
+        public T MaxValue { get; }
+
+        public AcceptableValueRange(T minValue, T maxValue) : base(typeof(T))
+        {
+            if (maxValue == null) throw new ArgumentNullException(nameof(maxValue));
+            if (minValue == null) throw new ArgumentNullException(nameof(minValue));
+            if (minValue.CompareTo(maxValue) >= 0) throw new ArgumentException(nameof(minValue) + " has to be lower than " + nameof(maxValue));
+            MinValue = minValue;
+            MaxValue = maxValue;
+        }
+
+        public override object Clamp(object value)
+        {
+            if (MinValue.CompareTo(value) > 0) return MinValue;
+            if (MaxValue.CompareTo(value) < 0) return MaxValue;
+            return value;
+        }
+
+        public override bool IsValid(object value) => MinValue.CompareTo(value) <= 0 && MaxValue.CompareTo(value) >= 0;
+        public override string ToDescriptionString() =>
+            "# Acceptable value range: From " + TomlTypeConverter.ConvertToString(MinValue, typeof(T)) + " to " + TomlTypeConverter.ConvertToString(MaxValue, typeof(T));
+    }
+
+    public abstract class ConfigEntryBase
+    {
+        public ConfigFile ConfigFile { get; }
+        public ConfigDefinition Definition { get; }
+        public ConfigDescription Description { get; }
+        public Type SettingType { get; }
+        public object DefaultValue { get; }
+        public abstract object BoxedValue { get; set; }
+
+        protected ConfigEntryBase(ConfigFile configFile, ConfigDefinition definition, Type settingType, object defaultValue, ConfigDescription configDescription)
+        {
+            ConfigFile = configFile;
+            Definition = definition;
+            SettingType = settingType;
+            Description = configDescription ?? ConfigDescription.Empty;
+            DefaultValue = defaultValue;
+        }
+
+        public string GetSerializedValue() => TomlTypeConverter.ConvertToString(BoxedValue, SettingType);
+
+        // An unreadable value is ignored with a warning, as in BepInEx.
+        public void SetSerializedValue(string value)
+        {
+            try { BoxedValue = TomlTypeConverter.ConvertToValue(value, SettingType); }
+            catch (Exception e)
+            {
+                Console.Out.WriteLine($"[Warning:BepInEx] Config value of setting \"{Definition}\" could not be parsed and will be ignored. Reason: {e.Message}; Value: {value}");
+            }
+        }
+
+        protected T ClampValue<T>(T value) => Description.AcceptableValues != null ? (T)Description.AcceptableValues.Clamp(value) : value;
+
+        public void WriteDescription(TextWriter writer)
+        {
+            if (!string.IsNullOrEmpty(Description.Description))
+                writer.WriteLine("## " + Description.Description.Replace("\n", "\n## "));
+            writer.WriteLine("# Setting type: " + SettingType.Name);
+            writer.WriteLine("# Default value: " + TomlTypeConverter.ConvertToString(DefaultValue, SettingType));
+            if (Description.AcceptableValues != null)
+                writer.WriteLine(Description.AcceptableValues.ToDescriptionString());
+            else if (SettingType.IsEnum)
+            {
+                writer.WriteLine("# Acceptable values: " + string.Join(", ", Enum.GetNames(SettingType)));
+                if (SettingType.IsDefined(typeof(FlagsAttribute), true))
+                    writer.WriteLine("# Multiple values can be set at the same time by separating them with , (e.g. Debug, Warning)");
+            }
+        }
+
+        protected void OnSettingChanged(object sender) => ConfigFile.OnSettingChanged(sender, this);
+    }
+
+    public sealed class ConfigEntry<T> : ConfigEntryBase
+    {
+        T m_Value;
+        public event EventHandler SettingChanged;
+
+        public ConfigEntry(ConfigFile configFile, ConfigDefinition definition, T defaultValue, ConfigDescription configDescription)
+            : base(configFile, definition, typeof(T), defaultValue, configDescription)
+        {
+            m_Value = ClampValue(defaultValue);
+        }
+
+        // Clamped to the acceptable range; a change fires SettingChanged and saves when the file says so.
+        public T Value
+        {
+            get => m_Value;
+            set
+            {
+                value = ClampValue(value);
+                if (Equals(m_Value, value)) return;
+                m_Value = value;
+                SettingChanged?.Invoke(this, EventArgs.Empty);
+                OnSettingChanged(this);
+            }
+        }
+
+        public override object BoxedValue { get => Value; set => Value = (T)value; }
+    }
+
+    public class SettingChangedEventArgs : EventArgs
+    {
+        public ConfigEntryBase ChangedSetting { get; }
+        public SettingChangedEventArgs(ConfigEntryBase changedSetting) { ChangedSetting = changedSetting; }
+    }
+
+    public class ConfigFile
+    {
+        readonly Dictionary<ConfigDefinition, ConfigEntryBase> m_Entries = new Dictionary<ConfigDefinition, ConfigEntryBase>();
+        // Values read from the file whose setting nobody bound yet.
+        readonly Dictionary<ConfigDefinition, string> m_Orphans = new Dictionary<ConfigDefinition, string>();
+        readonly BepInPlugin m_Owner;
+
+        public string ConfigFilePath { get; }
+        public bool SaveOnConfigSet { get; set; } = true;
+        public event EventHandler<SettingChangedEventArgs> SettingChanged;
+
+        public ConfigFile(string configPath, bool saveOnInit) : this(configPath, saveOnInit, null) { }
+
+        public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
+        {
+            ConfigFilePath = Path.GetFullPath(configPath);
+            m_Owner = ownerMetadata;
+            if (File.Exists(ConfigFilePath)) Reload();
+            else if (saveOnInit) Save();
+        }
+
+        public int Count => m_Entries.Count;
+        public ICollection<ConfigDefinition> Keys => m_Entries.Keys;
+        public bool ContainsKey(ConfigDefinition key) => m_Entries.ContainsKey(key);
+        public ConfigEntryBase this[ConfigDefinition key] => m_Entries[key];
+        public ConfigEntryBase this[string section, string key] => m_Entries[new ConfigDefinition(section, key)];
+
+        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) =>
+            Bind(new ConfigDefinition(section, key), defaultValue, new ConfigDescription(description));
+
+        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null) =>
+            Bind(new ConfigDefinition(section, key), defaultValue, configDescription);
+
+        // Binding a key twice returns the same entry; a value already in the file wins over the default.
+        public ConfigEntry<T> Bind<T>(ConfigDefinition configDefinition, T defaultValue, ConfigDescription configDescription = null)
+        {
+            if (m_Entries.TryGetValue(configDefinition, out var existing))
+            {
+                if (existing is ConfigEntry<T> same) return same;
+                throw new ArgumentException("The setting " + configDefinition + " is already bound with a different type");
+            }
+            var entry = new ConfigEntry<T>(this, configDefinition, defaultValue, configDescription);
+            m_Entries[configDefinition] = entry;
+            if (m_Orphans.TryGetValue(configDefinition, out var stored))
+            {
+                m_Orphans.Remove(configDefinition);
+                bool save = SaveOnConfigSet;
+                SaveOnConfigSet = false;
+                entry.SetSerializedValue(stored);
+                SaveOnConfigSet = save;
+            }
+            if (SaveOnConfigSet) Save();
+            return entry;
+        }
+
+        public bool TryGetEntry<T>(ConfigDefinition configDefinition, out ConfigEntry<T> entry)
+        {
+            entry = m_Entries.TryGetValue(configDefinition, out var e) ? e as ConfigEntry<T> : null;
+            return entry != null;
+        }
+
+        public bool TryGetEntry<T>(string section, string key, out ConfigEntry<T> entry) =>
+            TryGetEntry(new ConfigDefinition(section, key), out entry);
+
+        // Reads "[Section]" headers and "Key = Value" lines; '#' lines are comments.
+        public void Reload()
+        {
+            string section = "";
+            foreach (var raw in File.ReadAllLines(ConfigFilePath))
+            {
+                string line = raw.Trim();
+                if (line.Length == 0 || line.StartsWith("#", StringComparison.Ordinal)) continue;
+                if (line.StartsWith("[", StringComparison.Ordinal) && line.EndsWith("]", StringComparison.Ordinal))
+                {
+                    section = line.Substring(1, line.Length - 2);
+                    continue;
+                }
+                int eq = line.IndexOf('=');
+                if (eq < 0) continue;
+                var def = new ConfigDefinition(section, line.Substring(0, eq).Trim());
+                string value = line.Substring(eq + 1).Trim();
+                if (m_Entries.TryGetValue(def, out var entry)) entry.SetSerializedValue(value);
+                else m_Orphans[def] = value;
+            }
+        }
+
+        // Writes every bound setting (and any unbound ones read from the file), by section.
+        public void Save()
+        {
+            string dir = Path.GetDirectoryName(ConfigFilePath);
+            if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
+            var all = m_Entries.Select(kv => (Def: kv.Key, Entry: kv.Value, Value: kv.Value.GetSerializedValue()))
+                .Concat(m_Orphans.Select(kv => (Def: kv.Key, Entry: (ConfigEntryBase)null, Value: kv.Value)));
+            var sb = new StringBuilder();
+            using (var writer = new StringWriter(sb, CultureInfo.InvariantCulture))
+            {
+                if (m_Owner != null)
+                {
+                    writer.WriteLine($"## Settings file was created by plugin {m_Owner.Name} v{m_Owner.Version}");
+                    writer.WriteLine($"## Plugin GUID: {m_Owner.GUID}");
+                    writer.WriteLine();
+                }
+                foreach (var section in all.GroupBy(x => x.Def.Section).OrderBy(g => g.Key, StringComparer.Ordinal))
+                {
+                    writer.WriteLine($"[{section.Key}]");
+                    foreach (var item in section)
+                    {
+                        writer.WriteLine();
+                        item.Entry?.WriteDescription(writer);
+                        writer.WriteLine($"{item.Def.Key} = {item.Value}");
+                    }
+                    writer.WriteLine();
+                }
+            }
+            File.WriteAllText(ConfigFilePath, sb.ToString(), new UTF8Encoding(false));
+        }
+
+        public void OnSettingChanged(object sender, ConfigEntryBase changedEntryBase)
+        {
+            SettingChanged?.Invoke(sender, new SettingChangedEventArgs(changedEntryBase));
+            if (SaveOnConfigSet) Save();
+        }
+    }
+
+    // The value text used in .cfg files (bool lower-case, numbers invariant, enums by name, strings escaped).
+    public static class TomlTypeConverter
+    {
+        public static string ConvertToString(object value, Type valueType)
+        {
+            if (value == null) return "";
+            if (valueType == typeof(bool)) return (bool)value ? "true" : "false";
+            if (valueType == typeof(string)) return Escape((string)value);
+            if (valueType.IsEnum) return value.ToString();
+            if (value is IFormattable f) return f.ToString(null, CultureInfo.InvariantCulture);
+            return value.ToString();
+        }
+
+        public static object ConvertToValue(string value, Type valueType)
+        {
+            if (valueType == typeof(bool)) return bool.Parse(value);
+            if (valueType == typeof(string)) return Unescape(value);
+            if (valueType.IsEnum) return Enum.Parse(valueType, value, true);
+            return Convert.ChangeType(value, valueType, CultureInfo.InvariantCulture);
+        }
+
+        static string Escape(string s) => s.Replace("\\", @"\\").Replace("\n", @"\n").Replace("\r", @"\r").Replace("\t", @"\t")
+            .Replace("\f", @"\f").Replace("\b", @"\b").Replace("\"", "\\\"").Replace("'", @"\'");
+
+        static string Unescape(string s)
+        {
+            if (!s.Contains('\\')) return s;
+            var sb = new StringBuilder(s.Length);
+            for (int i = 0; i < s.Length; i++)
+            {
+                char c = s[i];
+                if (c != '\\' || i + 1 >= s.Length) { sb.Append(c); continue; }
+                char n = s[++i];
+                sb.Append(n switch { 'n' => '\n', 'r' => '\r', 't' => '\t', 'f' => '\f', 'b' => '\b', _ => n });
+            }
+            return sb.ToString();
+        }
+    }
+}

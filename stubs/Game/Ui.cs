@@ -1,0 +1,57 @@
+// Stand-in for the game's assembly (HUD and camera), written from the mod's calls.
+using UnityEngine;
+
+public partial class HUDCanvas : MonoBehaviour
+{
+    public static HUDCanvas instance;
+
+    void Awake() => instance = this;
+}
+
+public partial class SemiUI : MonoBehaviour
+{
+    public Vector3 originalScale = Vector3.one;
+    public float SpringShakeX;
+    public float SpringShakeY;
+
+    protected virtual void Awake() => originalScale = transform.localScale;
+}
+
+public partial class HealthUI : SemiUI
+{
+    public static HealthUI instance;
+
+    protected override void Awake()
+    {
+        base.Awake();
+        instance = this;
+    }
+}
+
+public partial class EnergyUI : SemiUI
+{
+    public static EnergyUI instance;
+
+    protected override void Awake()
+    {
+        base.Awake();
+        instance = this;
+    }
+}
+
+public partial class CameraPosition : MonoBehaviour
+{
+    public static CameraPosition instance;
+
+    public bool overridePositionActive;
+    public float overridePositionTimer;
+
+    void Awake() => instance = this;
+
+    // The game's camera follow; the stand-in camera sits still, only the override runs out.
+    public void Update()
+    {
+        if (overridePositionTimer > 0f) overridePositionTimer = Mathf.Max(0f, overridePositionTimer - Time.deltaTime);
+        overridePositionActive = overridePositionTimer > 0f;
+    }
+}

@@ -1,0 +1,98 @@
+// Stand-in for UnityEngine's audio (AudioClip holding samples, AudioSource as plain data), written from the mod's calls.
+using System;
+
+namespace UnityEngine
+{
+    public sealed partial class AudioClip : Object
+    {
+        float[] m_Data = new float[0];
+        public int samples { get; private set; }
+        public int channels { get; private set; }
+        public int frequency { get; private set; }
+        public float length => frequency > 0 ? (float)samples / frequency : 0f;
+
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+        {
+            if (lengthSamples <= 0 || channels <= 0 || frequency <= 0)
+                throw new ArgumentException("AudioClip.Create: length, channels and frequency must be positive");
+            return new AudioClip
+            {
+                name = name,
+                samples = lengthSamples,
+                channels = channels,
+                frequency = frequency,
+                m_Data = new float[lengthSamples * channels],
+            };
+        }
+
+        // offsetSamples counts frames (one sample per channel), as in Unity.
+        public bool SetData(float[] data, int offsetSamples)
+        {
+            if (data == null || offsetSamples < 0 || offsetSamples >= samples) return false;
+            int at = offsetSamples * channels;
+            Array.Copy(data, 0, m_Data, at, Math.Min(data.Length, m_Data.Length - at));
+            return true;
+        }
+
+        public bool GetData(float[] data, int offsetSamples)
+        {
+            if (data == null || offsetSamples < 0 || offsetSamples >= samples) return false;
+            int at = offsetSamples * channels;
+            Array.Copy(m_Data, at, data, 0, Math.Min(data.Length, m_Data.Length - at));
+            return true;
+        }
+    }
+
+    public enum AudioRolloffMode { Logarithmic = 0, Linear = 1, Custom = 2 }
+
+    public partial class AudioSource : Behaviour
+    {
+        public AudioClip clip;
+        public float volume = 1f;
+        public float pitch = 1f;
+        public float spatialBlend;
+        public bool loop;
+        public bool playOnAwake = true;
+        public bool mute;
+        public float minDistance = 1f;
+        public float maxDistance = 500f;
+        public float dopplerLevel = 1f;
+        public AudioRolloffMode rolloffMode = AudioRolloffMode.Logarithmic;
+
+        // What was started on this source, for tests.
+        public AudioClip lastPlayed;
+        public int playCount;
+
+        bool m_Playing;
+        float m_StartTime, m_Seconds;
+
+        // Stays true until the clip would have ended (forever when looping).
+        public bool isPlaying => m_Playing && (loop || Time.time - m_StartTime < m_Seconds);
+
+        public void Play()
+        {
+            Begin(clip, 1f);
+        }
+
+        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
+        public void PlayOneShot(AudioClip clip, float volumeScale)
+        {
+            if (clip == null) return;
+            Begin(clip, volumeScale);
+        }
+
+        void Begin(AudioClip c, float volumeScale)
+        {
+            if (c == null) return;
+            float remaining = isPlaying ? m_Seconds - (Time.time - m_StartTime) : 0f;
+            lastPlayed = c;
+            playCount++;
+            m_Playing = true;
+            m_StartTime = Time.time;
+            m_Seconds = Math.Max(remaining, c.length / Math.Max(0.01f, Math.Abs(pitch)));
+        }
+
+        public void Stop() { m_Playing = false; m_Seconds = 0f; }
+        public void Pause() => m_Playing = false;
+    }
+}

@@ -1,0 +1,82 @@
+// Stand-in for UnityEngine's immediate-mode GUI (GUI, GUISkin, GUIStyle); labels are recorded for tests instead of drawn.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
+
+    public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, UpperRight = 2, MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5, LowerLeft = 6, LowerCenter = 7, LowerRight = 8 }
+
+    public class GUIStyleState
+    {
+        public Color textColor = Color.black;
+        public Texture2D background;
+    }
+
+    public class GUIStyle
+    {
+        public int fontSize;
+        public FontStyle fontStyle;
+        public TextAnchor alignment;
+        public bool wordWrap;
+        public bool richText = true;
+        public GUIStyleState normal { get; private set; } = new GUIStyleState();
+
+        public GUIStyle() { }
+        public GUIStyle(GUIStyle other)
+        {
+            fontSize = other.fontSize;
+            fontStyle = other.fontStyle;
+            alignment = other.alignment;
+            wordWrap = other.wordWrap;
+            richText = other.richText;
+            normal = new GUIStyleState { textColor = other.normal.textColor, background = other.normal.background };
+        }
+    }
+
+    public class GUISkin
+    {
+        // Unity's default label: white text, word-wrapped, upper left.
+        public GUIStyle label = new GUIStyle { wordWrap = true, alignment = TextAnchor.UpperLeft, normal = { textColor = new Color(0.9f, 0.9f, 0.9f, 1f) } };
+    }
+
+    public static class GUI
+    {
+        public struct DrawnLabel
+        {
+            public Rect rect;
+            public string text;
+            public Color textColor;
+            public GUIStyle style;
+            public override string ToString() => text;
+        }
+
+        public struct DrawnTexture
+        {
+            public Rect rect;
+            public Texture image;
+            public Color color;
+        }
+
+        // What OnGUI drew this frame; EngineLoop clears both before OnGUI.
+        public static readonly List<DrawnLabel> Drawn = new List<DrawnLabel>();
+        public static readonly List<DrawnTexture> DrawnTextures = new List<DrawnTexture>();
+
+        public static GUISkin skin { get; set; } = new GUISkin();
+        public static Color color { get; set; } = Color.white;
+
+        public static void BeginFrame()
+        {
+            Drawn.Clear();
+            DrawnTextures.Clear();
+            color = Color.white;
+        }
+
+        public static void Label(Rect position, string text) => Label(position, text, skin.label);
+        public static void Label(Rect position, string text, GUIStyle style) =>
+            Drawn.Add(new DrawnLabel { rect = position, text = text, textColor = style.normal.textColor, style = style });
+
+        public static void DrawTexture(Rect position, Texture image) =>
+            DrawnTextures.Add(new DrawnTexture { rect = position, image = image, color = color });
+    }
+}

@@ -1,0 +1,40 @@
+using System.IO;
+using BepInEx;
+using StandIn;
+using UnityEngine;
+
+// The engine, Photon and the plug-in are process-wide, as in the game: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace IncreaseHardMod.Tests;
+
+/// <summary>The host's start, once per test run: the game's content, then the plug-in as BepInEx loads it.</summary>
+internal static class Boot
+{
+    private static bool _started;
+
+    internal static string ConfigFile => Path.Combine(Paths.ConfigPath, Plugin.Guid + ".cfg");
+
+    internal static void Game()
+    {
+        if (!_started)
+        {
+            _started = true;
+            Paths.ConfigPath = Path.Combine(Path.GetTempPath(), "ihm-tests-" + System.Environment.ProcessId);
+            Host.LoadGame();
+            Host.LoadPlugin(typeof(Plugin).Assembly);
+            EngineLoop.Step();
+        }
+        Photon.Pun.PhotonNetwork.Reset();
+        Input.Reset();
+    }
+
+    /// <summary>A fresh run level (or the shop) with the local player in it.</summary>
+    internal static PlayerAvatar Level(bool shop = false)
+    {
+        Game();
+        Host.StartLevel(shop);
+        EngineLoop.Step();
+        return PlayerAvatar.instance;
+    }
+}
