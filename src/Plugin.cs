@@ -49,5 +49,6 @@ public sealed class Plugin : BaseUnityPlugin
         HudVitals.Tick();
         // REPOLib accepts late registration, so the items are built once the game's list is filled.
         if (StatsManager.instance?.itemDictionary?.Count > 0) GearItems.BuildOnce();
+        FairySpawn.RegisterOnce();
     }
 }

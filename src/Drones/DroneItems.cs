@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using HarmonyLib;
 using IncreaseHardMod.Gear;
-using IncreaseHardMod.Visuals;
-using REPOLib.Modules;
 using UnityEngine;
 
 namespace IncreaseHardMod.Drones
@@ -29,7 +27,12 @@ namespace IncreaseHardMod.Drones
         }
 
         /// <summary>The first vanilla item, in ordinal name order, whose prefab has an ItemDrone.</summary>
-        internal static Item? FindBaseDrone() => FindBase(it => it.prefab.Prefab.GetComponent<ItemDrone>() != null);
+        internal static Item? FindBaseDrone()
+        {
+            Item? drone = FindBase(it => it.prefab.Prefab.GetComponent<ItemDrone>() != null);
+            if (drone == null) Plugin.Log.LogWarning("[Gear] No vanilla drone found to clone; Defence Drone disabled.");
+            return drone;
+        }
 
         /// <summary>The first item with a prefab, in ordinal name order, that passes <paramref name="match"/>.</summary>
         internal static Item? FindBase(Func<Item, bool> match)
@@ -50,8 +53,9 @@ namespace IncreaseHardMod.Drones
             float priceMin, float priceMax, int maxInShop, Color color, string description,
             (bool valuables, bool nonValuables, bool players, bool enemies) targets)
         {
-            var clone = Clone(baseItem, assetName, displayName, priceMin, priceMax, maxInShop, color, description);
-            ItemDrone drone = clone.prefab.GetComponent<ItemDrone>();
+            var clone = GearItems.Clone(baseItem, assetName, displayName, priceMin, priceMax, color, description, _ => false, false);
+            clone.item.maxAmountInShop = maxInShop;
+            ItemDrone drone = clone.source.GetComponent<ItemDrone>();
             if (drone != null)
             {
                 drone.targetValuables = targets.valuables;
@@ -59,49 +63,8 @@ namespace IncreaseHardMod.Drones
                 drone.targetPlayers = targets.players;
                 drone.targetEnemies = targets.enemies;
             }
-            if (kind == DroneKind.Defence) clone.prefab.AddComponent<DefenceDrone>();
-            Register(clone.attributes, assetName);
-        }
-
-        /// <summary>
-        /// GearItems.Clone's steps for callers outside it: a copied Item and Value (so the donor keeps
-        /// its own), halved price bounds (callers pass doubled figures), a colour preset, and a
-        /// prefab copy under the holder pointed at the new Item.
-        /// </summary>
-        internal static (Item item, GameObject prefab, ItemAttributes attributes) Clone(Item baseItem, string assetName,
-            string displayName, float priceMin, float priceMax, int maxInShop, Color color, string description)
-        {
-            Item item = UnityEngine.Object.Instantiate(baseItem);
-            item.name = assetName;
-            item.itemName = displayName;
-            item.itemNameLocalized = null;
-            item.description = description;
-            item.maxAmount = 3;
-            item.maxAmountInShop = maxInShop;
-            item.maxPurchase = false;
-            item.minPlayerCount = 1;
-            item.value = UnityEngine.Object.Instantiate(baseItem.value);
-            item.value.valueMin = priceMin * 0.5f;
-            item.value.valueMax = priceMax * 0.5f;
-            var colors = ScriptableObject.CreateInstance<ColorPresets>();
-            colors.colorMain = color;
-            colors.colorLight = Color.Lerp(color, Color.white, 0.5f);
-            colors.colorDark = Color.Lerp(color, Color.black, 0.5f);
-            item.colorPreset = colors;
-
-            GameObject go = UnityEngine.Object.Instantiate(baseItem.prefab.Prefab, EnsureHolder().transform);
-            go.name = assetName;
-            ItemAttributes attributes = go.GetComponent<ItemAttributes>();
-            attributes.item = item;
-            return (item, go, attributes);
-        }
-
-        /// <summary>GearItems.Register's steps: inventory visuals, then REPOLib.</summary>
-        internal static void Register(ItemAttributes attributes, string name)
-        {
-            InventoryItemVisuals.Prepare(attributes.gameObject);
-            if (Items.RegisterItem(attributes) != null) Plugin.Log.LogInfo($"[Gear] Registered {name}.");
-            else Plugin.Log.LogWarning($"[Gear] REPOLib refused to register {name}.");
+            if (kind == DroneKind.Defence) clone.source.AddComponent<DefenceDrone>();
+            GearItems.Register(clone.attr, assetName);
         }
     }
 

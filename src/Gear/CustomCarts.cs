@@ -18,11 +18,11 @@ namespace IncreaseHardMod.Gear
                 return;
             }
             // Doubled for Clone's halving, then 1.5 times the donor's price.
-            var clone = DroneItems.Clone(donor, ArmoredAssetName, "Armored C.A.R.T.", donor.value.valueMin * 3f,
-                donor.value.valueMax * 3f, 1, new Color(0.45f, 0.5f, 0.55f),
-                "A reinforced C.A.R.T.: loot resting inside it loses no value.");
-            clone.prefab.AddComponent<ArmoredCart>();
-            DroneItems.Register(clone.attributes, ArmoredAssetName);
+            var clone = GearItems.Clone(donor, ArmoredAssetName, "Armored C.A.R.T.", donor.value.valueMin * 3f,
+                donor.value.valueMax * 3f, new Color(0.45f, 0.5f, 0.55f),
+                "A reinforced C.A.R.T.: loot resting inside it loses no value.", _ => false, false);
+            clone.source.AddComponent<ArmoredCart>();
+            GearItems.Register(clone.attr, ArmoredAssetName);
         }
 
         /// <summary>Whether the object rests inside an armoured cart; false for null.</summary>

@@ -17,11 +17,11 @@ namespace IncreaseHardMod.Gear
                 return;
             }
             // Doubled for Clone's halving, then 1.25 times the donor's price.
-            var clone = DroneItems.Clone(donor, AssetName, "Flamethrower C.A.R.T.", donor.value.valueMin * 2.5f,
-                donor.value.valueMax * 2.5f, 1, new Color(1f, 0.45f, 0.15f),
-                "A C.A.R.T. with a flamethrower: push it by the handle and burn what is in front of it.");
-            clone.prefab.AddComponent<FlameCartHandle>();
-            DroneItems.Register(clone.attributes, AssetName);
+            var clone = GearItems.Clone(donor, AssetName, "Flamethrower C.A.R.T.", donor.value.valueMin * 2.5f,
+                donor.value.valueMax * 2.5f, new Color(1f, 0.45f, 0.15f),
+                "A C.A.R.T. with a flamethrower: push it by the handle and burn what is in front of it.", _ => false, false);
+            clone.source.AddComponent<FlameCartHandle>();
+            GearItems.Register(clone.attr, AssetName);
         }
     }
 

@@ -175,7 +175,7 @@ namespace IncreaseHardMod.Gear
             return fallback;
         }
 
-        private static (Item item, GameObject source, ItemAttributes attr) Clone(Item baseItem, string assetName, string display,
+        internal static (Item item, GameObject source, ItemAttributes attr) Clone(Item baseItem, string assetName, string display,
             float priceMin, float priceMax, Color color, string description, Func<MonoBehaviour, bool> strip, bool tint)
         {
             // The Item asset is instantiated so the built-in item keeps its name, price, limits
@@ -244,7 +244,7 @@ namespace IncreaseHardMod.Gear
             }
         }
 
-        private static void Register(ItemAttributes attributes, string name)
+        internal static void Register(ItemAttributes attributes, string name)
         {
             InventoryItemVisuals.Prepare(attributes.gameObject);
             if (Items.RegisterItem(attributes) != null) Plugin.Log.LogInfo($"[Gear] Registered {name}.");

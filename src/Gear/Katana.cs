@@ -24,8 +24,8 @@ namespace IncreaseHardMod.Gear
     }
 
     /// <summary>
-    /// A swing is the melee HurtCollider switching on. After one, the next is held back until the
-    /// recovery time has passed, and each swing costs extra durability.
+    /// A swing is the melee HurtCollider switching on. After one, the hit boxes are switched off until
+    /// the recovery time has passed, so a swing too soon cuts nothing; each swing costs extra durability.
     /// </summary>
     internal sealed class KatanaBlade : MonoBehaviour
     {
@@ -37,6 +37,7 @@ namespace IncreaseHardMod.Gear
         ItemBattery _battery;
         float _ready;
         bool _wasSwinging;
+        bool _counted;
 
         void Awake()
         {
@@ -50,18 +51,17 @@ namespace IncreaseHardMod.Gear
             bool swinging = false;
             foreach (HurtCollider h in _blades)
                 if (h != null && h.gameObject.activeSelf) swinging = true;
-            if (swinging && !_wasSwinging)
+            if (swinging && !_wasSwinging && Time.time >= _ready)
             {
-                if (Time.time < _ready)
-                {
-                    // Too soon: the strike is cancelled and does not count as a swing.
-                    foreach (HurtCollider h in _blades)
-                        if (h != null) h.gameObject.SetActive(false);
-                    return;
-                }
+                _counted = true;
                 _ready = Time.time + Recovery;
                 if (_battery != null) _battery.batteryLife = Mathf.Max(0f, _battery.batteryLife - WearPerSwing);
             }
+            if (!swinging) _counted = false;
+            // Switching the components, not their objects, leaves the game's swing timing alone and
+            // stops a hit however the game orders its updates.
+            foreach (HurtCollider h in _blades)
+                if (h != null) h.enabled = _counted || !swinging && Time.time >= _ready;
             _wasSwinging = swinging;
         }
     }

@@ -18,6 +18,9 @@ namespace IncreaseHardMod.Gear
         /// <summary>The vanilla shockwave or bullet-line material; null falls back to a plain one.</summary>
         internal static void UseNativeBeam(Material? beamMaterial) => _beam = beamMaterial;
 
+        // The bolt is the whole shot: the donor's bullet would hit the first monster a second time.
+        private void Awake() => GetComponent<ItemGun>().bulletPrefab = null;
+
         private static Material Beam => _beam ??= new Material(Shader.Find("Sprites/Default")) { name = "IHM Staff Bolt" };
 
         internal void Fire(ItemGun gun, PlayerAvatar shooter)

@@ -121,7 +121,7 @@ internal static class TestShortcuts
     [HarmonyPatch(typeof(PunManager), "ShopPopulateItemVolumes", typeof(List<PunManager.ItemSpawn>))]
     private static class ForceFlame
     {
-        [HarmonyPrefix]
+        [HarmonyPrefix, HarmonyPriority(Priority.First)]
         private static void Prefix(PunManager __instance, List<PunManager.ItemSpawn> __0)
         {
             if (!ForceFlameCart.Value || !SemiFunc.IsMasterClientOrSingleplayer()

@@ -28,7 +28,6 @@ namespace BepInEx
     {
         // Settable so tests can point the configs at a scratch folder.
         public static string ConfigPath { get; set; } = Path.Combine(Directory.GetCurrentDirectory(), "BepInEx", "config");
-        public static string PluginPath { get; set; } = Path.Combine(Directory.GetCurrentDirectory(), "BepInEx", "plugins");
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour

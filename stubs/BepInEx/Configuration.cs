@@ -39,7 +39,6 @@ namespace BepInEx.Configuration
         public Type ValueType { get; }
         protected AcceptableValueBase(Type valueType) { ValueType = valueType; }
         public abstract object Clamp(object value);
-        public abstract bool IsValid(object value);
         public abstract string ToDescriptionString();
     }
 
@@ -63,8 +62,6 @@ namespace BepInEx.Configuration
             if (MaxValue.CompareTo(value) < 0) return MaxValue;
             return value;
         }
-
-        public override bool IsValid(object value) => MinValue.CompareTo(value) <= 0 && MaxValue.CompareTo(value) >= 0;
         public override string ToDescriptionString() =>
             "# Acceptable value range: From " + TomlTypeConverter.ConvertToString(MinValue, typeof(T)) + " to " + TomlTypeConverter.ConvertToString(MaxValue, typeof(T));
     }
@@ -165,8 +162,6 @@ namespace BepInEx.Configuration
         public bool SaveOnConfigSet { get; set; } = true;
         public event EventHandler<SettingChangedEventArgs> SettingChanged;
 
-        public ConfigFile(string configPath, bool saveOnInit) : this(configPath, saveOnInit, null) { }
-
         public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
         {
             ConfigFilePath = Path.GetFullPath(configPath);
@@ -174,12 +169,6 @@ namespace BepInEx.Configuration
             if (File.Exists(ConfigFilePath)) Reload();
             else if (saveOnInit) Save();
         }
-
-        public int Count => m_Entries.Count;
-        public ICollection<ConfigDefinition> Keys => m_Entries.Keys;
-        public bool ContainsKey(ConfigDefinition key) => m_Entries.ContainsKey(key);
-        public ConfigEntryBase this[ConfigDefinition key] => m_Entries[key];
-        public ConfigEntryBase this[string section, string key] => m_Entries[new ConfigDefinition(section, key)];
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) =>
             Bind(new ConfigDefinition(section, key), defaultValue, new ConfigDescription(description));
@@ -208,15 +197,6 @@ namespace BepInEx.Configuration
             if (SaveOnConfigSet) Save();
             return entry;
         }
-
-        public bool TryGetEntry<T>(ConfigDefinition configDefinition, out ConfigEntry<T> entry)
-        {
-            entry = m_Entries.TryGetValue(configDefinition, out var e) ? e as ConfigEntry<T> : null;
-            return entry != null;
-        }
-
-        public bool TryGetEntry<T>(string section, string key, out ConfigEntry<T> entry) =>
-            TryGetEntry(new ConfigDefinition(section, key), out entry);
 
         // Reads "[Section]" headers and "Key = Value" lines; '#' lines are comments.
         public void Reload()

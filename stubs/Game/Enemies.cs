@@ -243,6 +243,8 @@ public partial class EnemyDirector : MonoBehaviour
 {
     public static EnemyDirector instance;
     public List<EnemyParent> enemiesSpawned = new List<EnemyParent>();
+    // The game's own enemies by difficulty; the host fills the first with a small one.
+    public List<EnemySetup> enemiesDifficulty1 = new List<EnemySetup>();
     public Vector3 investigatePoint;
     public float investigateRadius;
 

@@ -333,9 +333,21 @@ public partial class HurtCollider : MonoBehaviour
     public List<Enemy> enemiesHit = new List<Enemy>();
     public List<PlayerAvatar> playersHit = new List<PlayerAvatar>();
 
+    private bool _started;
+
+    // A swing shown again (or a hit box switched back on) hits again.
+    void OnEnable()
+    {
+        if (!_started) return;
+        enemiesHit.Clear();
+        playersHit.Clear();
+        Start();
+    }
+
     // One hit on everything in reach when it appears (bullets, swings).
     void Start()
     {
+        _started = true;
         foreach (Collider c in Physics.OverlapSphere(transform.position, hitRadius))
         {
             EnemyRigidbody body = c.GetComponentInParent<EnemyRigidbody>();

@@ -120,7 +120,8 @@ public partial class PunManager : MonoBehaviour
 
     public bool SpawnShopItem(ItemVolume itemVolume, List<Item> itemList, ref int spawnCount, bool isSecret, List<ItemSpawn> _spawns)
     {
-        Item item = itemList.Find(i => i != null && i.itemVolume == itemVolume.itemVolume);
+        // The last fitting item: the pools are shuffled, and an item added to the end goes out first.
+        Item item = itemList.FindLast(i => i != null && i.itemVolume == itemVolume.itemVolume);
         if (item == null) return false;
         itemList.Remove(item);
         var spawn = new ItemSpawn

@@ -32,11 +32,8 @@ public partial class EnergyUI : SemiUI
 {
     public static EnergyUI instance;
 
-    protected override void Awake()
-    {
-        base.Awake();
-        instance = this;
-    }
+    // Set in Start, which a clone stripped of its SemiUI at once (HudVitals' rows) never reaches.
+    void Start() => instance = this;
 }
 
 public partial class CameraPosition : MonoBehaviour

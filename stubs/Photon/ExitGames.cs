@@ -14,6 +14,5 @@ namespace ExitGames.Client.Photon
     {
         public bool Reliability;
         public static SendOptions SendReliable => new SendOptions { Reliability = true };
-        public static SendOptions SendUnreliable => new SendOptions { Reliability = false };
     }
 }

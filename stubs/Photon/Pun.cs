@@ -16,13 +16,11 @@ namespace Photon.Pun
     public struct PhotonMessageInfo
     {
         public Player Sender;
-        public PhotonView photonView;
         public double SentServerTime;
         public PhotonMessageInfo(Player player, double sentServerTime, PhotonView view)
         {
             Sender = player;
             SentServerTime = sentServerTime;
-            photonView = view;
         }
         public override string ToString() => $"[PhotonMessageInfo: Sender='{Sender}' Senttime={SentServerTime}]";
     }
@@ -69,8 +67,7 @@ namespace Photon.Pun
 
         public static void RemoveCallbackTarget(object target) => CallbackTargets.Remove(target);
 
-        // As Photon: refused outside a room or with a reserved code (200+). ReceiverGroup.All
-        // also comes back to this client's callbacks.
+        // Refused outside a room or with a reserved code (200+); ReceiverGroup.All also comes back here.
         public static bool RaiseEvent(byte eventCode, object eventContent, RaiseEventOptions raiseEventOptions, SendOptions sendOptions)
         {
             if (!InRoom || eventCode >= 200) return false;
@@ -92,7 +89,7 @@ namespace Photon.Pun
                 }
         }
 
-        // Test hook: back to offline single-player with nothing recorded.
+        // Test hook: back to offline single-player with nothing recorded; the plug-in's callback targets stay registered.
         public static void Reset()
         {
             InRoom = false;
@@ -106,7 +103,6 @@ namespace Photon.Pun
             Ping = 0;
             TimeOverride = null;
             RaisedEvents.Clear();
-            CallbackTargets.Clear();
             PhotonView.SentRpcs.Clear();
         }
     }
@@ -133,7 +129,6 @@ namespace Photon.Pun
         }
 
         public bool IsMine = true;
-        public Player Owner => PhotonNetwork.LocalPlayer;
 
         // A copy made by Instantiate carries its original's id: it gets a fresh one.
         void Awake()
@@ -156,8 +151,6 @@ namespace Photon.Pun
             if (!Views.TryGetValue(viewID, out var view)) return null;
             return view == null ? null : view;
         }
-
-        public static PhotonView Get(Component component) => component != null ? component.GetComponent<PhotonView>() : null;
 
         public void RPC(string methodName, RpcTarget target, params object[] parameters)
         {

@@ -16,17 +16,13 @@ namespace Photon.Realtime
 
     public class RaiseEventOptions
     {
-        public static readonly RaiseEventOptions Default = new RaiseEventOptions();
         public ReceiverGroup Receivers;
-        public int[] TargetActors;
-        public byte InterestGroup;
     }
 
     public class Player
     {
         public int ActorNumber { get; set; }
         public string NickName { get; set; } = "";
-        public string UserId { get; set; }
 
         public Player() { }
         public Player(int actorNumber, string nickName = "") { ActorNumber = actorNumber; NickName = nickName; }
@@ -38,7 +34,6 @@ namespace Photon.Realtime
             get => m_IsMasterClient ?? (PhotonNetwork.MasterClient != null && PhotonNetwork.MasterClient.ActorNumber == ActorNumber);
             set => m_IsMasterClient = value;
         }
-        public bool IsLocal => PhotonNetwork.LocalPlayer != null && PhotonNetwork.LocalPlayer.ActorNumber == ActorNumber;
 
         // Photon compares players by actor number.
         public override bool Equals(object p) => p is Player other && other.ActorNumber == ActorNumber;
@@ -51,8 +46,6 @@ namespace Photon.Realtime
         public string Name { get; set; } = "";
         public int PlayerCount { get; set; } = 1;
         public int MaxPlayers { get; set; } = 6;
-        public bool IsOpen { get; set; } = true;
-        public bool IsVisible { get; set; } = true;
         public override string ToString() => $"Room: '{Name}' {PlayerCount}/{MaxPlayers}";
     }
 

@@ -44,9 +44,9 @@ namespace StandIn
             pack.AddComponent<ItemHealthPack>().healAmount = 25;
             pack.GetComponent<ItemAttributes>().item.maxAmountInShop = 3;
 
-            Item("Item Cart Medium", "C.A.R.T.", SemiFunc.itemType.cart, SemiFunc.itemVolume.large_plus, 4000, 5000)
+            Cart(Item("Item Cart Medium", "C.A.R.T.", SemiFunc.itemType.cart, SemiFunc.itemVolume.large_plus, 4000, 5000))
                 .GetComponent<PhysGrabObject>().isCart = true;
-            Item("Item Cart Cannon", "C.A.R.T. Cannon", SemiFunc.itemType.cart_weapon, SemiFunc.itemVolume.large_plus, 12000, 15000)
+            Cart(Item("Item Cart Cannon", "C.A.R.T. Cannon", SemiFunc.itemType.cart_weapon, SemiFunc.itemVolume.large_plus, 12000, 15000))
                 .AddComponent<ItemBattery>();
             Item("Item Power Crystal", "Power Crystal", SemiFunc.itemType.power_crystal, SemiFunc.itemVolume.power_crystal, 1000, 1200)
                 .GetComponent<ItemAttributes>().item.maxAmountInShop = 3;
@@ -154,6 +154,21 @@ namespace StandIn
             h.enemyDamage = 40;
             h.playerDamage = 20;
             swing.SetActive(false);
+        }
+
+        // A cart's tub (a floor and four walls to carry loot in) and its push handle at the back.
+        private static GameObject Cart(GameObject go)
+        {
+            GameObject colliders = go.transform.Find("Colliders").gameObject;
+            Box(colliders, "Cart Floor", new Vector3(0f, 0.05f, 0f), new Vector3(1f, 0.1f, 1.4f));
+            Box(colliders, "Cart Wall Left", new Vector3(-0.45f, 0.4f, 0f), new Vector3(0.1f, 0.6f, 1.4f));
+            Box(colliders, "Cart Wall Right", new Vector3(0.45f, 0.4f, 0f), new Vector3(0.1f, 0.6f, 1.4f));
+            Box(colliders, "Cart Wall Front", new Vector3(0f, 0.4f, 0.65f), new Vector3(1f, 0.6f, 0.1f));
+            Box(colliders, "Cart Wall Back", new Vector3(0f, 0.4f, -0.65f), new Vector3(1f, 0.6f, 0.1f));
+            Transform handle = new GameObject("Handle").transform;
+            handle.SetParent(go.transform, false);
+            handle.localPosition = new Vector3(0f, 0.9f, -0.8f);
+            return go;
         }
 
         public static Material Lit(Color color)

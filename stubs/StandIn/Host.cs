@@ -47,6 +47,13 @@ namespace StandIn
             run.levelCurrent = run.levelLobby;
 
             Content.BuildItems();
+            // A small game enemy as a loaded asset: out of the level, under the content holder.
+            EnemyParent small = SpawnEnemy(Vector3.zero, 40, "Enemy - Small");
+            EnemyDirector.instance.enemiesSpawned.Remove(small);
+            small.transform.SetParent(Content.Holder.transform, false);
+            var setup = ScriptableObject.CreateInstance<EnemySetup>();
+            setup.spawnObjects.Add(new PrefabRef(small.gameObject));
+            EnemyDirector.instance.enemiesDifficulty1.Add(setup);
             if (hud) BuildHud();
         }
 
@@ -95,8 +102,10 @@ namespace StandIn
             Content.Cube(root, "Wall West", new Vector3(-8.15f, 1.5f, 0f), new Vector3(0.3f, 3f, 16.6f), wall, true);
 
             Material wood = Content.Lit(new Color(0.55f, 0.35f, 0.2f));
-            GameObject shelf = Furniture(root, "Upgrade Shelf", new Vector3(0f, 0f, 7.65f), 0f, new Vector3(2f, 1.6f, 0.6f), wood);
-            for (int i = 0; i < 4; i++) Pad(shelf, new Vector3(-0.75f + 0.5f * i, 1.65f, 0f), SemiFunc.itemVolume.upgrade);
+            // An open rack: a back panel and a top board, so a ray at chest height passes its front.
+            GameObject shelf = Furniture(root, "Upgrade Shelf", new Vector3(0f, 0f, 7.9f), 0f, new Vector3(2f, 1.6f, 0.1f), wood);
+            Content.Cube(shelf, "Upgrade Shelf Board", new Vector3(0f, 1.6f, -0.25f), new Vector3(2f, 0.1f, 0.6f), wood, true);
+            for (int i = 0; i < 4; i++) Pad(shelf, new Vector3(-0.75f + 0.5f * i, 1.65f, -0.25f), SemiFunc.itemVolume.upgrade);
             GameObject packs = Furniture(root, "Health Pack Shelf", new Vector3(7.7f, 0f, 0f), 90f, new Vector3(1.2f, 1.2f, 0.5f), wood);
             Pad(packs, new Vector3(-0.3f, 1.25f, 0f), SemiFunc.itemVolume.healthPack);
             Pad(packs, new Vector3(0.3f, 1.25f, 0f), SemiFunc.itemVolume.healthPack);

@@ -33,17 +33,7 @@ namespace UnityEngine
             Array.Copy(data, 0, m_Data, at, Math.Min(data.Length, m_Data.Length - at));
             return true;
         }
-
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            if (data == null || offsetSamples < 0 || offsetSamples >= samples) return false;
-            int at = offsetSamples * channels;
-            Array.Copy(m_Data, at, data, 0, Math.Min(data.Length, m_Data.Length - at));
-            return true;
-        }
     }
-
-    public enum AudioRolloffMode { Logarithmic = 0, Linear = 1, Custom = 2 }
 
     public partial class AudioSource : Behaviour
     {
@@ -52,12 +42,6 @@ namespace UnityEngine
         public float pitch = 1f;
         public float spatialBlend;
         public bool loop;
-        public bool playOnAwake = true;
-        public bool mute;
-        public float minDistance = 1f;
-        public float maxDistance = 500f;
-        public float dopplerLevel = 1f;
-        public AudioRolloffMode rolloffMode = AudioRolloffMode.Logarithmic;
 
         // What was started on this source, for tests.
         public AudioClip lastPlayed;
@@ -74,13 +58,6 @@ namespace UnityEngine
             Begin(clip, 1f);
         }
 
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
-        public void PlayOneShot(AudioClip clip, float volumeScale)
-        {
-            if (clip == null) return;
-            Begin(clip, volumeScale);
-        }
-
         void Begin(AudioClip c, float volumeScale)
         {
             if (c == null) return;
@@ -91,8 +68,5 @@ namespace UnityEngine
             m_StartTime = Time.time;
             m_Seconds = Math.Max(remaining, c.length / Math.Max(0.01f, Math.Abs(pitch)));
         }
-
-        public void Stop() { m_Playing = false; m_Seconds = 0f; }
-        public void Pause() => m_Playing = false;
     }
 }

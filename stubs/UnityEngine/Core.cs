@@ -57,16 +57,8 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object => Cloner.Clone(original, null, false, default, default);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Cloner.Clone(original, parent, false, default, default);
-        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object
-        {
-            if (!instantiateInWorldSpace) return Cloner.Clone(original, parent, false, default, default);
-            var src = original as GameObject ?? (original as Component)?.gameObject;
-            return src == null ? Cloner.Clone(original, parent, false, default, default)
-                : Cloner.Clone(original, parent, true, src.transform.position, src.transform.rotation);
-        }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Cloner.Clone(original, null, true, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => Cloner.Clone(original, parent, true, position, rotation);
-        public static Object Instantiate(Object original) => Instantiate<Object>(original);
 
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object
         {
@@ -80,14 +72,11 @@ namespace UnityEngine
             }
             return found.ToArray();
         }
-        public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsByType<T>(FindObjectsSortMode.None);
         public static T FindObjectOfType<T>() where T : Object
         {
             var all = FindObjectsByType<T>(FindObjectsSortMode.None);
             return all.Length > 0 ? all[0] : null;
         }
-        public static T FindFirstObjectByType<T>() where T : Object => FindObjectOfType<T>();
-        public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>();
 
         // Shallow copy for ScriptableObjects and other non-scene objects.
         public Object ShallowCloneInternal()
@@ -108,8 +97,6 @@ namespace UnityEngine
         public Transform transform => _gameObject?.transform;
         public GameObject gameObject => _gameObject;
         public override string name { get => _gameObject?.name; set { if (_gameObject != null) _gameObject.name = value; } }
-        public string tag { get => _gameObject.tag; set => _gameObject.tag = value; }
-        public bool CompareTag(string tag) => _gameObject.CompareTag(tag);
 
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => _gameObject.GetComponent(type);
@@ -117,7 +104,6 @@ namespace UnityEngine
         public bool TryGetComponent<T>(out T component) => _gameObject.TryGetComponent(out component);
         public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
         public T GetComponentInParent<T>(bool includeInactive) => _gameObject.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => _gameObject.GetComponentsInParent<T>(includeInactive);
         public T GetComponentInChildren<T>() => _gameObject.GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => _gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => _gameObject.GetComponentsInChildren<T>(false);
@@ -162,27 +148,10 @@ namespace UnityEngine
             if (co._done) _coroutines.Remove(co);
             return co;
         }
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine == null) return;
-            routine._done = true;
-            _coroutines.Remove(routine);
-        }
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var co in _coroutines.ToArray())
-                if (co._stack.Count > 0 && co._stack.ToArray()[^1] == routine) StopCoroutine(co);
-        }
         public void StopAllCoroutines()
         {
             foreach (var co in _coroutines) co._done = true;
             _coroutines.Clear();
-        }
-        public void Invoke(string methodName, float time) => StartCoroutine(InvokeLater(methodName, time));
-        private IEnumerator InvokeLater(string methodName, float time)
-        {
-            yield return new WaitForSeconds(time);
-            Messages.Send(this, methodName);
         }
     }
 
@@ -211,7 +180,6 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public Transform transform => (Transform)_components[0];
         public SceneManagement.Scene scene => _scene;
-        public GameObject gameObject => this;
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
@@ -239,7 +207,6 @@ namespace UnityEngine
                 return p == null || p.gameObject.activeInHierarchy;
             }
         }
-        public bool CompareTag(string tag) => this.tag == tag;
 
         public void SetActive(bool value)
         {
@@ -337,13 +304,6 @@ namespace UnityEngine
             }
             return list.ToArray();
         }
-
-        public static GameObject Find(string name)
-        {
-            foreach (var go in EngineLoop.AllObjects)
-                if (!go._destroyed && go.activeInHierarchy && go.name == name) return go;
-            return null;
-        }
     }
 
     public class Transform : Component, IEnumerable
@@ -371,7 +331,6 @@ namespace UnityEngine
         }
         public Vector3 lossyScale => _parent == null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale);
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value.x, value.y, value.z); }
-        public Vector3 localEulerAngles { get => _localRotation.eulerAngles; set => _localRotation = Quaternion.Euler(value.x, value.y, value.z); }
 
         public Vector3 right => rotation * new Vector3(1f, 0f, 0f);
         public Vector3 up => rotation * new Vector3(0f, 1f, 0f);
@@ -379,11 +338,6 @@ namespace UnityEngine
 
         public Transform parent { get => _parent; set => SetParent(value, true); }
         public Transform root { get { var t = this; while (t._parent != null) t = t._parent; return t; } }
-        public int childCount => _children.Count;
-        public Transform GetChild(int index) => _children[index];
-        public int GetSiblingIndex() => _parent == null ? 0 : _parent._children.IndexOf(this);
-        public void SetAsFirstSibling() { if (_parent != null) { _parent._children.Remove(this); _parent._children.Insert(0, this); } }
-        public void SetAsLastSibling() { if (_parent != null) { _parent._children.Remove(this); _parent._children.Add(this); } }
         public IEnumerator GetEnumerator() => _children.ToArray().GetEnumerator();
 
         public Transform Find(string n)
@@ -398,11 +352,6 @@ namespace UnityEngine
                 t = next;
             }
             return t;
-        }
-        public bool IsChildOf(Transform parent)
-        {
-            for (var t = this; t != null; t = t._parent) if (t == parent) return true;
-            return false;
         }
 
         public void SetParent(Transform parent) => SetParent(parent, true);
@@ -424,30 +373,18 @@ namespace UnityEngine
             if (_gameObject != null) EngineLoop.RefreshTree(_gameObject);
         }
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
-        public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation) { _localPosition = localPosition; _localRotation = localRotation; }
-        public void Translate(Vector3 translation) => position = position + rotation * translation;
-        public void Rotate(float x, float y, float z) => _localRotation = _localRotation * Quaternion.Euler(x, y, z);
-        public void Rotate(Vector3 eulers) => Rotate(eulers.x, eulers.y, eulers.z);
-        public void LookAt(Vector3 worldPosition) => rotation = Quaternion.LookRotation(worldPosition - position);
-        public void LookAt(Transform target) => LookAt(target.position);
-        public void DetachChildren() { foreach (var ch in _children.ToArray()) ch.SetParent(null, true); }
 
         public Vector3 TransformPoint(Vector3 p)
         {
             var q = _localPosition + _localRotation * Vector3.Scale(_localScale, p);
             return _parent == null ? q : _parent.TransformPoint(q);
         }
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             var q = _parent == null ? p : _parent.InverseTransformPoint(p);
             var v = Quaternion.Inverse(_localRotation) * (q - _localPosition);
             return new Vector3(Div(v.x, _localScale.x), Div(v.y, _localScale.y), Div(v.z, _localScale.z));
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(new Vector3(0f, 0f, 0f));
-        public Vector3 InverseTransformVector(Vector3 v) => InverseTransformPoint(v) - InverseTransformPoint(new Vector3(0f, 0f, 0f));
 
         private static float Div(float a, float b) => b == 0f ? 0f : a / b;
     }
@@ -495,14 +432,6 @@ namespace UnityEngine
                 return new Rect(-pivot.x * w, -pivot.y * h, w, h);
             }
         }
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            float pw = 0f, ph = 0f;
-            if (parent is RectTransform p) { var pr = p.rect; pw = pr.width; ph = pr.height; }
-            if (axis == Axis.Horizontal) sizeDelta = new Vector2(size - pw * (anchorMax.x - anchorMin.x), sizeDelta.y);
-            else sizeDelta = new Vector2(sizeDelta.x, size - ph * (anchorMax.y - anchorMin.y));
-        }
-        public enum Axis { Horizontal, Vertical }
     }
 
     public class YieldInstruction { }
@@ -512,18 +441,15 @@ namespace UnityEngine
         public float _seconds;
         public WaitForSeconds(float seconds) { _seconds = seconds; }
     }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public sealed class Coroutine : YieldInstruction
     {
-        public MonoBehaviour _owner;
         public Stack<IEnumerator> _stack = new Stack<IEnumerator>();
         public bool _done;
         public double _resumeAt = double.NegativeInfinity;
         public Coroutine _waitFor;
 
-        public Coroutine(MonoBehaviour owner, IEnumerator routine) { _owner = owner; _stack.Push(routine); }
+        public Coroutine(MonoBehaviour owner, IEnumerator routine) { _stack.Push(routine); }
 
         // Runs the routine until its next yield (or the end); a yielded nested routine runs in place.
         public void Advance()
@@ -566,13 +492,7 @@ namespace UnityEngine
         public static float time { get => (float)_time; set => _time = value; }
         public static float deltaTime { get; set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float unscaledDeltaTime { get => deltaTime; }
-        public static float unscaledTime => time;
-        public static float timeSinceLevelLoad => time;
-        public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; set; }
-        public static readonly System.Diagnostics.Stopwatch _clock = System.Diagnostics.Stopwatch.StartNew();
-        public static float realtimeSinceStartup => (float)_clock.Elapsed.TotalSeconds;
     }
 
     // Finds engine messages by name, most-derived declaration first, cached per type.
@@ -595,8 +515,6 @@ namespace UnityEngine
             Cache[key] = m;
             return m;
         }
-
-        public static bool Has(Object target, string name) => Find(target.GetType(), name) != null;
 
         public static void Send(Object target, string name, object arg = null, Type argType = null)
         {

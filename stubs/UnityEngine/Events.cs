@@ -7,8 +7,7 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
 
-    // [Serializable] so Instantiate gives each copy its own event. Listeners added at run
-    // time belong to this instance only and are not carried to copies, as in Unity.
+    // [Serializable] so Instantiate gives each copy its own event; run-time listeners stay with this instance.
     [Serializable]
     public class UnityEvent
     {
@@ -19,9 +18,6 @@ namespace UnityEngine.Events
         public UnityEvent() { }
 
         public void AddListener(UnityAction call) => Calls.Add(call);
-        public void RemoveListener(UnityAction call) => Calls.Remove(call);
-        public void RemoveAllListeners() => Calls.Clear();
-        public int listenerCount => Calls.Count;
 
         // A throwing listener is logged and the rest still run, as in Unity.
         public void Invoke()

@@ -139,9 +139,6 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) => Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => Down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => Up.Contains(key);
-        public static bool anyKey => Held.Count > 0;
-        public static bool anyKeyDown => Down.Count > 0;
 
         // Host/test hook: the key goes down this frame and stays held.
         public static void Press(KeyCode key)

@@ -3,11 +3,11 @@ using System;
 
 namespace UnityEngine
 {
-    public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
-    public enum ParticleSystemSimulationSpace { Local = 0, World = 1, Custom = 2 }
-    public enum ParticleSystemShapeType { Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5, Mesh = 6, Circle = 10, Donut = 17, Rectangle = 18 }
-    public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
-    public enum ParticleSystemGradientMode { Color = 0, Gradient = 1, TwoColors = 2, TwoGradients = 3, RandomColor = 4 }
+    public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0 }
+    public enum ParticleSystemSimulationSpace { World = 1 }
+    public enum ParticleSystemShapeType { Sphere = 0, Hemisphere = 2, Cone = 4 }
+    public enum ParticleSystemCurveMode { Constant = 0, TwoConstants = 3 }
+    public enum ParticleSystemGradientMode { Color = 0, Gradient = 1, TwoColors = 2 }
 
     public partial class ParticleSystem : Component
     {
@@ -18,10 +18,8 @@ namespace UnityEngine
         MinMaxCurve m_StartLifetime = 5f, m_StartSpeed = 5f, m_StartSize = 1f, m_GravityModifier = 0f;
         MinMaxGradient m_StartColor = Color.white;
         int m_MaxParticles = 1000;
-        bool m_EmissionEnabled = true;
         MinMaxCurve m_RateOverTime = 10f;
         Burst[] m_Bursts = new Burst[0];
-        bool m_ShapeEnabled = true;
         ParticleSystemShapeType m_ShapeType = ParticleSystemShapeType.Cone;
         float m_Radius = 1f;
         bool m_ColorEnabled;
@@ -44,18 +42,9 @@ namespace UnityEngine
         public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule(this);
         public LimitVelocityOverLifetimeModule limitVelocityOverLifetime => new LimitVelocityOverLifetimeModule(this);
 
-        public bool isPlaying => m_Playing;
-        public bool isEmitting => m_Emitting;
-        public bool isStopped => !m_Playing;
-
         public void Play() => Play(true);
         public void Play(bool withChildren) { m_Playing = true; m_Emitting = true; }
-        public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
-        public void Stop(bool withChildren) => Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) { m_Playing = false; m_Emitting = false; }
-        public void Clear() { }
-        public void Clear(bool withChildren) { }
-        public void Emit(int count) { }
 
         public struct MainModule
         {
@@ -77,23 +66,14 @@ namespace UnityEngine
         {
             readonly ParticleSystem m_PS;
             public EmissionModule(ParticleSystem ps) { m_PS = ps; }
-            public bool enabled { get => m_PS.m_EmissionEnabled; set => m_PS.m_EmissionEnabled = value; }
             public MinMaxCurve rateOverTime { get => m_PS.m_RateOverTime; set => m_PS.m_RateOverTime = value; }
-            public int burstCount => m_PS.m_Bursts.Length;
             public void SetBursts(Burst[] bursts) => m_PS.m_Bursts = bursts == null ? new Burst[0] : (Burst[])bursts.Clone();
-            public int GetBursts(Burst[] bursts)
-            {
-                int n = Math.Min(bursts.Length, m_PS.m_Bursts.Length);
-                Array.Copy(m_PS.m_Bursts, bursts, n);
-                return n;
-            }
         }
 
         public struct ShapeModule
         {
             readonly ParticleSystem m_PS;
             public ShapeModule(ParticleSystem ps) { m_PS = ps; }
-            public bool enabled { get => m_PS.m_ShapeEnabled; set => m_PS.m_ShapeEnabled = value; }
             public ParticleSystemShapeType shapeType { get => m_PS.m_ShapeType; set => m_PS.m_ShapeType = value; }
             public float radius { get => m_PS.m_Radius; set => m_PS.m_Radius = value; }
         }
@@ -120,7 +100,6 @@ namespace UnityEngine
             public float constantMin, constantMax;
             public MinMaxCurve(float constant) { mode = ParticleSystemCurveMode.Constant; constantMin = constantMax = constant; }
             public MinMaxCurve(float min, float max) { mode = ParticleSystemCurveMode.TwoConstants; constantMin = min; constantMax = max; }
-            public float constant { get => constantMax; set { constantMin = constantMax = value; mode = ParticleSystemCurveMode.Constant; } }
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 
@@ -132,7 +111,6 @@ namespace UnityEngine
             public MinMaxGradient(Color color) { mode = ParticleSystemGradientMode.Color; colorMin = colorMax = color; gradient = null; }
             public MinMaxGradient(Color min, Color max) { mode = ParticleSystemGradientMode.TwoColors; colorMin = min; colorMax = max; gradient = null; }
             public MinMaxGradient(Gradient gradient) { mode = ParticleSystemGradientMode.Gradient; colorMin = colorMax = Color.white; this.gradient = gradient; }
-            public Color color { get => colorMax; set { colorMin = colorMax = value; mode = ParticleSystemGradientMode.Color; } }
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
             public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
         }
@@ -144,9 +122,6 @@ namespace UnityEngine
             public int cycleCount;
             public float repeatInterval;
             public Burst(float _time, short _count) { time = _time; count = _count; cycleCount = 1; repeatInterval = 0.01f; }
-            public Burst(float _time, short _minCount, short _maxCount) { time = _time; count = new MinMaxCurve(_minCount, _maxCount); cycleCount = 1; repeatInterval = 0.01f; }
-            public short minCount => (short)count.constantMin;
-            public short maxCount => (short)count.constantMax;
         }
     }
 
@@ -175,27 +150,6 @@ namespace UnityEngine
         {
             this.colorKeys = (GradientColorKey[])colorKeys.Clone();
             this.alphaKeys = (GradientAlphaKey[])alphaKeys.Clone();
-        }
-
-        // Linear blend between keys (keys assumed sorted by time).
-        public Color Evaluate(float time)
-        {
-            var c = Blend(colorKeys.Length, i => colorKeys[i].time, i => colorKeys[i].color, time, Color.white);
-            float a = Blend(alphaKeys.Length, i => alphaKeys[i].time, i => new Color(alphaKeys[i].alpha, 0f, 0f), time, Color.white).r;
-            return new Color(c.r, c.g, c.b, a);
-        }
-
-        static Color Blend(int n, Func<int, float> at, Func<int, Color> value, float t, Color fallback)
-        {
-            if (n == 0) return fallback;
-            if (t <= at(0)) return value(0);
-            for (int i = 1; i < n; i++)
-                if (t <= at(i))
-                {
-                    float span = at(i) - at(i - 1);
-                    return Color.LerpUnclamped(value(i - 1), value(i), span > 0f ? (t - at(i - 1)) / span : 1f);
-                }
-            return value(n - 1);
         }
     }
 }

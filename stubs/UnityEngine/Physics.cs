@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
-    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+    public enum ForceMode { Force = 0, Impulse = 1, Acceleration = 5 }
 
     public struct LayerMask
     {
@@ -37,7 +37,6 @@ namespace UnityEngine
             if (string.IsNullOrEmpty(layerName)) return -1;
             return Array.IndexOf(Names, layerName);
         }
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? Names[layer] : "";
     }
 
     public struct RaycastHit
@@ -67,16 +66,6 @@ namespace UnityEngine
         public virtual Bounds bounds => new Bounds(transform.position, new Vector3(0f, 0f, 0f));
         // World sphere for sphere shapes; boxes and capsules use their world AABB.
         public virtual bool WorldSphere(out Vector3 center, out float radius) { center = default; radius = 0f; return false; }
-
-        public Vector3 ClosestPoint(Vector3 position)
-        {
-            if (WorldSphere(out var c, out var r))
-            {
-                var d = position - c;
-                return d.magnitude <= r ? position : c + d.normalized * r;
-            }
-            return Physics.Clamp(position, bounds.min, bounds.max);
-        }
 
         // World AABB of a local box (center, size) under this transform.
         public Bounds BoxBounds(Vector3 center, Vector3 size)
@@ -119,22 +108,6 @@ namespace UnityEngine
         }
     }
 
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center { get; set; } = new Vector3(0f, 0f, 0f);
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
-        public int direction { get; set; } = 1;
-        public override Bounds bounds
-        {
-            get
-            {
-                float d = 2f * radius, h = Math.Max(height, d);
-                return BoxBounds(center, new Vector3(direction == 0 ? h : d, direction == 1 ? h : d, direction == 2 ? h : d));
-            }
-        }
-    }
-
     public class Rigidbody : Component
     {
         public Vector3 _velocity;
@@ -143,9 +116,7 @@ namespace UnityEngine
         public Vector3 angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
         public float drag { get; set; }
-        public float linearDamping { get => drag; set => drag = value; }
         public float angularDrag { get; set; } = 0.05f;
-        public float angularDamping { get => angularDrag; set => angularDrag = value; }
         public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
         public bool freezeRotation { get; set; }
@@ -159,13 +130,6 @@ namespace UnityEngine
             if (isKinematic) return;
             _velocity = _velocity + Physics.DeltaV(force, mode, mass);
         }
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
-        {
-            if (isKinematic || freezeRotation) return;
-            angularVelocity = angularVelocity + Physics.DeltaV(torque, mode, mass);
-        }
-        public void MovePosition(Vector3 position) => this.position = position;
-        public void MoveRotation(Quaternion rot) => rotation = rot;
     }
 
     public static class Physics
@@ -191,8 +155,6 @@ namespace UnityEngine
                 _ => f,
             };
         }
-
-        // ---- queries ----
 
         public static List<Collider> Candidates(int layerMask, QueryTriggerInteraction q)
         {
@@ -345,8 +307,6 @@ namespace UnityEngine
         private static bool Overlap(Vector3 amin, Vector3 amax, Vector3 bmin, Vector3 bmax, float margin) =>
             amin.x <= bmax.x + margin && amax.x >= bmin.x - margin && amin.y <= bmax.y + margin && amax.y >= bmin.y - margin
             && amin.z <= bmax.z + margin && amax.z >= bmin.z - margin;
-
-        // ---- simulation (called by EngineLoop.Step) ----
 
         public static void Simulate(float dt)
         {

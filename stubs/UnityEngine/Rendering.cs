@@ -4,8 +4,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
-    public enum LightProbeUsage { Off = 0, BlendProbes = 1, UseProxyVolume = 2, CustomProvided = 4 }
+    public enum ShadowCastingMode { Off = 0, On = 1 }
+    public enum LightProbeUsage { BlendProbes = 1 }
 }
 
 namespace UnityEngine
@@ -20,10 +20,8 @@ namespace UnityEngine
         public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
         public bool receiveShadows = true;
         public Rendering.LightProbeUsage lightProbeUsage = Rendering.LightProbeUsage.BlendProbes;
-        public int sortingOrder;
 
-        // World-space box: the override when one was set, else the local geometry
-        // box carried through the transform.
+        // World box: the override if set, else the local geometry box through the transform.
         public Bounds bounds
         {
             get
@@ -35,7 +33,6 @@ namespace UnityEngine
             }
             set => m_BoundsOverride = value;
         }
-        public void ResetBounds() => m_BoundsOverride = null;
 
         protected virtual Bounds? LocalGeometryBounds() => null;
         protected virtual Transform BoundsTransform() => transform;
@@ -75,12 +72,6 @@ namespace UnityEngine
             set { m_Materials = value == null ? new Material[0] : (Material[])value.Clone(); m_Instanced = true; }
         }
 
-        public Material material
-        {
-            get { Instance(); return sharedMaterial; }
-            set { sharedMaterial = value; m_Instanced = true; }
-        }
-
         void Instance()
         {
             if (m_Instanced) return;
@@ -118,17 +109,15 @@ namespace UnityEngine
         protected override Transform BoundsTransform() => rootBone != null ? rootBone : transform;
     }
 
-    public enum LineTextureMode { Stretch = 0, Tile = 1, DistributePerSegment = 2, RepeatPerSegment = 3, Static = 4 }
+    public enum LineTextureMode { Stretch = 0 }
 
     public partial class LineRenderer : Renderer
     {
         readonly List<Vector3> m_Positions = new List<Vector3>();
         public bool useWorldSpace = true;
-        public bool loop;
         public int numCapVertices;
-        public int numCornerVertices;
         public LineTextureMode textureMode = LineTextureMode.Stretch;
-        public float startWidth = 1f, endWidth = 1f, widthMultiplier = 1f;
+        public float startWidth = 1f, endWidth = 1f;
         public Color startColor = Color.white, endColor = Color.white;
 
         public int positionCount
@@ -141,12 +130,6 @@ namespace UnityEngine
             }
         }
         public void SetPosition(int index, Vector3 position) => m_Positions[index] = position;
-        public Vector3 GetPosition(int index) => m_Positions[index];
-        public void SetPositions(Vector3[] positions)
-        {
-            positionCount = positions.Length;
-            for (int i = 0; i < positions.Length; i++) m_Positions[i] = positions[i];
-        }
 
         protected override Bounds? LocalGeometryBounds()
         {
@@ -157,36 +140,29 @@ namespace UnityEngine
         }
     }
 
-    public enum ParticleSystemRenderMode { Billboard = 0, Stretch = 1, HorizontalBillboard = 2, VerticalBillboard = 3, Mesh = 4, None = 5 }
+    public enum ParticleSystemRenderMode { Billboard = 0, Stretch = 1 }
 
     public partial class ParticleSystemRenderer : Renderer
     {
         public ParticleSystemRenderMode renderMode = ParticleSystemRenderMode.Billboard;
         public float velocityScale;
         public float lengthScale = 2f;
-        public Mesh mesh;
     }
 
     public partial class MeshFilter : Component
     {
         public Mesh sharedMesh;
-        public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
     }
 
     public sealed partial class Mesh : Object
     {
         Vector3[] m_Vertices = new Vector3[0];
-        Vector3[] m_Normals = new Vector3[0];
         Vector2[] m_UV = new Vector2[0];
-        Color[] m_Colors = new Color[0];
         readonly List<int[]> m_SubMeshes = new List<int[]> { new int[0] };
 
         public Bounds bounds;
-        public bool isDynamic;
 
         public Mesh() { }
-
-        public int vertexCount => m_Vertices.Length;
         public int subMeshCount
         {
             get => m_SubMeshes.Count;
@@ -202,9 +178,7 @@ namespace UnityEngine
             get => (Vector3[])m_Vertices.Clone();
             set { m_Vertices = value == null ? new Vector3[0] : (Vector3[])value.Clone(); RecalculateBounds(); }
         }
-        public Vector3[] normals { get => (Vector3[])m_Normals.Clone(); set => m_Normals = value == null ? new Vector3[0] : (Vector3[])value.Clone(); }
         public Vector2[] uv { get => (Vector2[])m_UV.Clone(); set => m_UV = value == null ? new Vector2[0] : (Vector2[])value.Clone(); }
-        public Color[] colors { get => (Color[])m_Colors.Clone(); set => m_Colors = value == null ? new Color[0] : (Color[])value.Clone(); }
 
         // All sub-meshes joined, as Unity's triangles property; setting it leaves one sub-mesh.
         public int[] triangles
@@ -224,24 +198,12 @@ namespace UnityEngine
         }
 
         public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
-        public void SetVertices(Vector3[] inVertices) => vertices = inVertices;
-        public void SetNormals(List<Vector3> inNormals) => normals = inNormals.ToArray();
-        public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv = uvs.ToArray(); }
-        public void SetColors(List<Color> inColors) => colors = inColors.ToArray();
         public void SetTriangles(List<int> triangles, int submesh) => SetTriangles(triangles.ToArray(), submesh);
         public void SetTriangles(int[] triangles, int submesh)
         {
             if (submesh >= m_SubMeshes.Count) subMeshCount = submesh + 1;
             m_SubMeshes[submesh] = (int[])triangles.Clone();
             RecalculateBounds();
-        }
-        public int[] GetTriangles(int submesh) => (int[])m_SubMeshes[submesh].Clone();
-
-        public void Clear()
-        {
-            m_Vertices = new Vector3[0]; m_Normals = new Vector3[0]; m_UV = new Vector2[0]; m_Colors = new Color[0];
-            m_SubMeshes.Clear(); m_SubMeshes.Add(new int[0]);
-            bounds = default;
         }
 
         public void RecalculateBounds()
@@ -252,24 +214,9 @@ namespace UnityEngine
             bounds = b;
         }
 
-        // Area-weighted face normals summed per vertex.
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[m_Vertices.Length];
-            foreach (var s in m_SubMeshes)
-                for (int i = 0; i + 2 < s.Length; i += 3)
-                {
-                    int a = s[i], b = s[i + 1], c = s[i + 2];
-                    if (a >= n.Length || b >= n.Length || c >= n.Length) continue;
-                    var face = Vector3.Cross(m_Vertices[b] - m_Vertices[a], m_Vertices[c] - m_Vertices[a]);
-                    n[a] += face; n[b] += face; n[c] += face;
-                }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            m_Normals = n;
-        }
-
-        public void MarkDynamic() => isDynamic = true;
-        public void UploadMeshData(bool markNoLongerReadable) { }
+        // Nothing here reads normals or the dynamic hint.
+        public void RecalculateNormals() { }
+        public void MarkDynamic() { }
     }
 
     public partial class Shader : Object
@@ -297,8 +244,6 @@ namespace UnityEngine
                 || name.Contains("Transparent") || name.StartsWith("UI/", StringComparison.Ordinal)) s.renderQueue = 3000;
             return s;
         }
-
-        public static int PropertyToID(string name) => name == null ? 0 : name.GetHashCode();
     }
 
     public partial class Material : Object
@@ -347,48 +292,31 @@ namespace UnityEngine
         public bool HasProperty(string name) => shader != null && shader.properties.Contains(name);
 
         public void SetFloat(string name, float value) => m_Floats[name] = value;
-        public float GetFloat(string name) => m_Floats.TryGetValue(name, out var v) ? v : 0f;
-        public void SetInt(string name, int value) => m_Floats[name] = value;
-        public int GetInt(string name) => (int)GetFloat(name);
         public void SetColor(string name, Color value) => m_Colors[name] = value;
         // Unset colours the shader declares read as its usual white default.
         public Color GetColor(string name) => m_Colors.TryGetValue(name, out var v) ? v : HasProperty(name) ? Color.white : Color.clear;
-        public void SetVector(string name, Vector4 value) => m_Vectors[name] = value;
-        public Vector4 GetVector(string name) => m_Vectors.TryGetValue(name, out var v) ? v : Vector4.zero;
         public void SetTexture(string name, Texture value) => m_Textures[name] = value;
         public Texture GetTexture(string name) => m_Textures.TryGetValue(name, out var v) ? v : null;
-
-        public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
     }
 
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14, RGBAHalf = 17, RGBAFloat = 20 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
+    public enum TextureFormat { RGBA32 = 4 }
 
     public partial class Texture : Object
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public TextureWrapMode wrapMode;
-        public FilterMode filterMode = FilterMode.Bilinear;
-        public int anisoLevel = 1;
     }
 
     public partial class Texture2D : Texture
     {
         Color[] m_Pixels;
         int m_Width, m_Height;
-        public TextureFormat format;
-        public bool isReadable = true;
         public int applyCount;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
         {
-            format = textureFormat;
             Reinitialize(width, height);
         }
 
@@ -419,44 +347,15 @@ namespace UnityEngine
             m_Pixels = new Color[m_Width * m_Height];
             return true;
         }
-        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap) { this.format = format; return Reinitialize(width, height); }
-
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x < 0 || y < 0 || x >= m_Width || y >= m_Height) return;
-            m_Pixels[y * m_Width + x] = color;
-        }
-        // Clamped, as with the default wrap mode of a read.
-        public Color GetPixel(int x, int y)
-        {
-            if (m_Pixels.Length == 0) return Color.clear;
-            x = Mathf.Clamp(x, 0, m_Width - 1);
-            y = Mathf.Clamp(y, 0, m_Height - 1);
-            return m_Pixels[y * m_Width + x];
-        }
-        public Color GetPixelBilinear(float u, float v) => GetPixel((int)(u * m_Width), (int)(v * m_Height));
         public void SetPixels(Color[] colors)
         {
             if (colors.Length != m_Pixels.Length) throw new ArgumentException("Array size must be at least width*height");
             Array.Copy(colors, m_Pixels, colors.Length);
         }
-        public Color[] GetPixels() => (Color[])m_Pixels.Clone();
-        public void SetPixels32(Color32[] colors)
-        {
-            if (colors.Length != m_Pixels.Length) throw new ArgumentException("Array size must be at least width*height");
-            for (int i = 0; i < colors.Length; i++) m_Pixels[i] = colors[i];
-        }
-        public Color32[] GetPixels32()
-        {
-            var r = new Color32[m_Pixels.Length];
-            for (int i = 0; i < r.Length; i++) r[i] = m_Pixels[i];
-            return r;
-        }
         public void Apply() => Apply(true, false);
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false)
         {
             applyCount++;
-            if (makeNoLongerReadable) isReadable = false;
         }
     }
 
@@ -481,8 +380,6 @@ namespace UnityEngine
         }
     }
 
-    public enum SpriteMeshType { FullRect = 0, Tight = 1 }
-
     public sealed partial class Sprite : Object
     {
         public Texture2D texture { get; private set; }
@@ -496,12 +393,10 @@ namespace UnityEngine
             // Pivot is given normalised and stored in pixels, as Unity does.
             return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit };
         }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType)
-            => Create(texture, rect, pivot, pixelsPerUnit);
     }
 
-    public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3, Rectangle = 3, Disc = 4 }
-    public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
+    public enum LightType { Point = 2 }
+    public enum LightShadows { None = 0 }
 
     public partial class Light : Behaviour
     {
@@ -509,7 +404,6 @@ namespace UnityEngine
         public Color color = Color.white;
         public float range = 10f;
         public float intensity = 1f;
-        public float spotAngle = 30f;
         public LightShadows shadows = LightShadows.None;
     }
 
@@ -517,8 +411,5 @@ namespace UnityEngine
     {
         // Set by the host (the stand-in for Unity's "MainCamera"-tagged camera).
         public static Camera main { get; set; }
-        public float fieldOfView = 60f;
-        public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
     }
 }

@@ -5,8 +5,6 @@ namespace UnityEngine.SceneManagement
     {
         public int handle { get; set; }
         public string name { get; set; }
-        public bool isLoaded => handle != 0;
-        public bool IsValid() => handle != 0;
 
         // Where DontDestroyOnLoad moves persistent roots, as in Unity.
         public static Scene DontDestroyOnLoadScene => new Scene { handle = -1, name = "DontDestroyOnLoad" };

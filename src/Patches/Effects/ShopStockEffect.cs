@@ -31,6 +31,8 @@ internal static class ShopStockEffect
             return true;
         }
 
+        // The native pass must not also get what a failed pass already queued.
+        int queued = _spawns?.Count ?? 0;
         try
         {
             // Record the game's amounts once, then reapply the configured
@@ -250,6 +252,7 @@ internal static class ShopStockEffect
         catch (System.Exception e)
         {
             Plugin.Log.LogWarning($"[Shop] Stocking fell back to native: {e.Message}");
+            _spawns?.RemoveRange(queued, _spawns.Count - queued);
             return true;
         }
     }

@@ -1,0 +1,156 @@
+using System.Linq;
+using ExitGames.Client.Photon;
+using IncreaseHardMod.Gear;
+using IncreaseHardMod.Networking;
+using Photon.Pun;
+using Photon.Realtime;
+using StandIn;
+using UnityEngine;
+
+namespace IncreaseHardMod.Tests;
+
+public class GunTests
+{
+    // The registered item in the level, aimed along +z.
+    private static ItemGun Gun(string asset, float x = 0f)
+    {
+        GameObject go = Object.Instantiate(StatsManager.instance.itemDictionary[asset].prefab.Prefab, new Vector3(x, 0.75f, 0f), Quaternion.identity);
+        go.GetComponent<Rigidbody>().isKinematic = true;
+        EngineLoop.Step();
+        return go.GetComponent<ItemGun>();
+    }
+
+    private static EnemyHealth Monster(float x, float z, int health = 100) => Host.SpawnEnemy(new Vector3(x, 0f, z), health).Enemy.Health;
+
+    [Fact]
+    public void PoisonOverFifteenSecondsAndASecondBoltKeepsHalf()
+    {
+        Boot.Level();
+        EnemyHealth m = Monster(0f, 4f, 1000);
+        ItemGun gun = Gun("Item Gun Poison Crossbow");
+        gun.Shoot();
+        EngineLoop.Step();
+        Assert.Equal(990, m.healthCurrent); // the bolt's own 10
+        EngineLoop.Run(7.5f);
+        Assert.InRange(m.healthCurrent, 835, 845); // half of max(100, 30% of 1000)
+        gun.Shoot(); // 10, then 300 + half of ~150
+        EngineLoop.Run(16f);
+        Assert.InRange(m.healthCurrent, 450, 460);
+    }
+
+    [Fact]
+    public void IceHurtsTwentyOnceAndFreezesPlayers()
+    {
+        PlayerAvatar me = Boot.Level();
+        EnemyHealth m = Monster(0f, 4f);
+        ItemGun gun = Gun("Item Gun Ice Pulse");
+        gun.Shoot();
+        EngineLoop.Run(1f);
+        gun.Shoot();
+        EngineLoop.Step();
+        Assert.Equal(80, m.healthCurrent);
+        Assert.True(m.enemy.FreezeTimer > 2.5f);
+        ModConfig.IceGunDamagePercent.Value = 200;
+        try { Gun("Item Gun Handgun").Shoot(); EngineLoop.Step(); }
+        finally { ModConfig.IceGunDamagePercent.Value = 100; }
+        Assert.Equal(30, m.healthCurrent); // 25 doubled while frozen
+        me.transform.position = new Vector3(3f, 0f, 4f);
+        Gun("Item Gun Ice Pulse", 3f).Shoot();
+        Assert.True(PlayerFreezeEffect.IsFrozen(me));
+    }
+
+    [Fact]
+    public void NetPinsForNetSeconds()
+    {
+        Boot.Level();
+        Enemy m = Monster(0f, 4f).enemy;
+        Gun("Item Gun Net Launcher").Shoot();
+        m.NavMeshAgent.SetDestination(new Vector3(0f, 0f, 20f));
+        EngineLoop.Run(ModConfig.NetSeconds.Value - 0.2f);
+        Assert.Equal(4f, m.transform.position.z, 2);
+        EngineLoop.Run(0.5f);
+        Assert.True(m.transform.position.z > 4.1f);
+    }
+
+    [Fact]
+    public void StickyRootsAMonsterThreeSeconds()
+    {
+        Boot.Level();
+        Enemy m = Monster(0f, 4f).enemy;
+        Gun("Item Gun Sticky").Shoot();
+        m.NavMeshAgent.SetDestination(new Vector3(0f, 0f, 20f));
+        EngineLoop.Run(2.8f);
+        Assert.True(m.GetComponent<StickyRoot>().enabled);
+        Assert.Equal(4f, m.transform.position.z, 2);
+        EngineLoop.Run(0.4f);
+        Assert.False(m.GetComponent<StickyRoot>().enabled);
+    }
+
+    [Fact]
+    public void StaffChainsMaxTargetsInRange()
+    {
+        Boot.Level();
+        // Range 12, 3 targets: a chain 4 m apart, and one out of range.
+        EnemyHealth[] ms = { Monster(0f, 4f), Monster(0f, 8f), Monster(0f, 12f), Monster(0f, 16f), Monster(-15f, 4f) };
+        Gun("Item Gun Wizard Staff").Shoot();
+        EngineLoop.Step();
+        Assert.Equal(new[] { 60, 60, 60, 100, 100 }, ms.Select(m => m.healthCurrent));
+        var at = Object.FindObjectsByType<LightningImpact>(FindObjectsSortMode.None).Select(i => i.transform.position);
+        Assert.Equal(ms.Take(3).Select(m => m.enemy.CenterTransform.position), at.OrderBy(p => p.z));
+    }
+
+    [Fact]
+    public void SpritzFiresOnceWithoutFlashThenGoes()
+    {
+        Boot.Level();
+        ItemGun gun = Gun("Item Gun Handgun");
+        gun.gameObject.AddComponent<SpritzDose>();
+        string name = gun.GetComponent<ItemAttributes>().instanceName;
+        Assert.True(StatsManager.instance.item.ContainsKey(name));
+        Assert.True(gun.Shoot());
+        Assert.False(gun.Shoot());
+        Assert.Equal(0, gun.muzzleFlashes);
+        EngineLoop.Run(1f);
+        Assert.False(StatsManager.instance.item.ContainsKey(name));
+        Assert.True(gun == null);
+    }
+
+    [Fact]
+    public void ClientRootsTheMastersTargetOnly()
+    {
+        Boot.Level();
+        Enemy m = Monster(0f, 4f).enemy;
+        int id = m.GetComponentInParent<EnemyParent>().GetComponent<PhotonView>().ViewID;
+        PhotonNetwork.InRoom = true;
+        PhotonNetwork.IsMasterClient = false;
+        PhotonNetwork.MasterClient = new Player(2);
+        void Send(int sender, object data) => ModNetwork.Instance!.OnEvent(new EventData { Code = StickyRoot.EventCode, Sender = sender, CustomData = data });
+        object[] Root(string key) => new object[] { id, 3f, PhotonNetwork.Time, key };
+        Send(3, Root(ModNetwork.FreezeLevelKey()));
+        Send(2, Root("old level"));
+        Send(2, new object[] { id, 3f });
+        Assert.Null(m.GetComponent<StickyRoot>());
+        Send(2, Root(ModNetwork.FreezeLevelKey()));
+        Assert.True(m.GetComponent<StickyRoot>().enabled);
+    }
+
+    [Theory]
+    [InlineData(5, 2f, 100d, "k", 3)] // shape
+    [InlineData(0, 2f, 100d, "k")] // id
+    [InlineData(5, 2, 100d, "k")] // not a float
+    [InlineData(5, 0f, 100d, "k")]
+    [InlineData(5, 11f, 100d, "k")] // over the cap
+    [InlineData(5, float.NaN, 100d, "k")]
+    [InlineData(5, 2f, 97.9d, "k")] // too old
+    [InlineData(5, 2f, 101.5d, "k")] // future
+    [InlineData(5, 2f, double.NaN, "k")]
+    [InlineData(5, 2f, 100d, "other")] // level
+    public void ReadSnapshotRejects(object id, object s, object sent, string key, int length = 4)
+    {
+        object[] data = new[] { id, s, sent, key }.Take(length).ToArray();
+        Assert.False(PlayerFreezeEffect.ReadSnapshot(data, 100d, "k", out int viewId, out float left));
+        Assert.Equal((0, 0f), (viewId, left));
+        Assert.True(PlayerFreezeEffect.ReadSnapshot(new object[] { 5, 2f, 99.5d, "k" }, 100d, "k", out viewId, out left));
+        Assert.Equal((5, 1.5f), (viewId, left));
+    }
+}
