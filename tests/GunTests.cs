@@ -87,6 +87,21 @@ public class GunTests
     }
 
     [Fact]
+    public void StickyPullsHeldLootThatTakesLessDamage()
+    {
+        PlayerAvatar me = Boot.Level();
+        ItemGun gun = Gun("Item Gun Sticky");
+        ValuableObject loot = Host.SpawnValuable(new Vector3(0f, 0.75f, 6f), 1000f);
+        gun.GetComponent<PhysGrabObject>().playerGrabbing.Add(me.physGrabber);
+        gun.Shoot();
+        EngineLoop.Step();
+        Assert.True(loot.GetComponent<Rigidbody>().linearVelocity.z < -1f);
+        loot.dollarValueCurrent -= 500f;
+        EngineLoop.Step();
+        Assert.Equal(900f, loot.dollarValueCurrent, 1);
+    }
+
+    [Fact]
     public void StaffChainsMaxTargetsInRange()
     {
         Boot.Level();
@@ -124,7 +139,7 @@ public class GunTests
         PhotonNetwork.InRoom = true;
         PhotonNetwork.IsMasterClient = false;
         PhotonNetwork.MasterClient = new Player(2);
-        void Send(int sender, object data) => ModNetwork.Instance!.OnEvent(new EventData { Code = StickyRoot.EventCode, Sender = sender, CustomData = data });
+        void Send(int sender, object data) => PhotonNetwork.Deliver(new EventData { Code = StickyRoot.EventCode, Sender = sender, CustomData = data });
         object[] Root(string key) => new object[] { id, 3f, PhotonNetwork.Time, key };
         Send(3, Root(ModNetwork.FreezeLevelKey()));
         Send(2, Root("old level"));

@@ -191,7 +191,7 @@ namespace IncreaseHardMod.Gear
     {
         private PhysGrabObject _item;
         private PlayerAvatar _to;
-        private float _until;
+        private float _until, _value = float.NaN;
 
         internal static void Apply(PhysGrabObject item, PlayerAvatar shooter)
         {
@@ -201,7 +201,16 @@ namespace IncreaseHardMod.Gear
             pull._item = item;
             pull._to = shooter;
             pull._until = Time.time + GearGun.PullSeconds;
+            pull._value = float.NaN;
             pull.enabled = true;
+        }
+
+        // Pulled loot takes 80% less damage: most of a loss during the pull is given back.
+        private void LateUpdate()
+        {
+            ValuableObject loot = GetComponent<ValuableObject>();
+            if (loot.dollarValueCurrent < _value) loot.dollarValueCurrent = _value - (_value - loot.dollarValueCurrent) * 0.2f;
+            _value = loot.dollarValueCurrent;
         }
 
         private void FixedUpdate()
