@@ -1,5 +1,8 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using BepInEx;
+using IncreaseHardMod.Monsters;
 using StandIn;
 using UnityEngine;
 
@@ -37,4 +40,16 @@ internal static class Boot
         EngineLoop.Step();
         return PlayerAvatar.instance;
     }
+
+    /// <summary>A registered item's prefab in the level; `still` pins it in place.</summary>
+    internal static GameObject Spawn(string asset, Vector3 at, bool still = false)
+    {
+        GameObject go = Object.Instantiate(StatsManager.instance.itemDictionary[asset].prefab.Prefab, at, Quaternion.identity);
+        if (still) go.GetComponent<Rigidbody>().isKinematic = true;
+        return go;
+    }
+
+    // The local player's afflictions, which the tests set directly.
+    internal static Dictionary<Affliction, float> Afflictions =>
+        (Dictionary<Affliction, float>)typeof(MonsterAfflictions).GetField("Until", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!;
 }

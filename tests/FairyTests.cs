@@ -22,7 +22,7 @@ public class FairyTests
         decoys[2].playerGrabbing.Add(player.physGrabber);
         decoys[3].roomVolumeCheck.inTruck = true;
         decoys[4].impactDetector.inCart = true;
-        UnityEngine.Object.Instantiate(StatsManager.instance.itemDictionary["Item Cart Armored"].prefab.Prefab, new Vector3(5f, 0f, 1f), Quaternion.identity);
+        Boot.Spawn("Item Cart Armored", new Vector3(5f, 0f, 1f));
         decoys[5].transform.position = new Vector3(5f, 0.5f, 1f);
         float Until(Func<bool> done, float max)
         {
@@ -57,21 +57,17 @@ public class FairyTests
     }
 
     [Theory]
-    [InlineData(2.5f, false, false, false, false, true)]
-    [InlineData(2.6f, false, false, false, false, false)]
-    [InlineData(1f, true, false, false, false, false)]
-    [InlineData(1f, false, true, false, false, false)]
-    [InlineData(1f, false, false, true, false, false)]
-    [InlineData(1f, false, false, false, true, false)]
-    public void FairyMayLiftOnlyFreeLightLoot(float mass, bool grabbed, bool inCart, bool inExtraction, bool inTruck, bool lifts)
-        => Assert.Equal(lifts, MonsterRules.FairyMayLift(mass, grabbed, inCart, inExtraction, inTruck));
+    [InlineData(2.5f, false, true)] // held, carted and trucked loot: see above
+    [InlineData(2.6f, false, false)]
+    [InlineData(1f, true, false)]
+    public void FairyMayLiftOnlyLightLootOutsideExtraction(float mass, bool inExtraction, bool lifts)
+        => Assert.Equal(lifts, MonsterRules.FairyMayLift(mass, false, false, inExtraction, false));
 
     [Theory]
-    [InlineData(12f, 25f, false, false, false)]
-    [InlineData(0f, 0f, true, false, true)]
-    [InlineData(0f, 0f, false, true, true)]
-    [InlineData(12.1f, 0f, false, false, true)]
-    [InlineData(0f, 25.1f, false, false, true)]
-    public void FairyDropsWhenCaughtOrAfterALongCarry(float carried, float moved, bool grabbed, bool watched, bool drops)
-        => Assert.Equal(drops, MonsterRules.FairyDrops(carried, moved, grabbed, watched));
+    [InlineData(12f, 25f, false, false)] // grabbed: see above
+    [InlineData(0f, 0f, true, true)]
+    [InlineData(12.1f, 0f, false, true)]
+    [InlineData(0f, 25.1f, false, true)]
+    public void FairyDropsWhenWatchedOrAfterALongCarry(float carried, float moved, bool watched, bool drops)
+        => Assert.Equal(drops, MonsterRules.FairyDrops(carried, moved, false, watched));
 }

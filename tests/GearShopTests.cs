@@ -11,9 +11,6 @@ namespace IncreaseHardMod.Tests;
 
 public class GearShopTests
 {
-    private static GameObject Spawn(string asset, Vector3 at) =>
-        Object.Instantiate(StatsManager.instance.itemDictionary[asset].prefab.Prefab, at, Quaternion.identity);
-
     [Fact]
     public void EveryItemIsListedAtHalfPriceWithItsLimits()
     {
@@ -50,8 +47,7 @@ public class GearShopTests
     public void PushingTheFlameCartByItsHandleLiftsTheView()
     {
         PlayerAvatar player = Boot.Level();
-        GameObject cart = Spawn(FlameCartItem.AssetName, player.transform.position + Vector3.forward * 2f);
-        cart.GetComponent<Rigidbody>().isKinematic = true;
+        GameObject cart = Boot.Spawn(FlameCartItem.AssetName, player.transform.position + Vector3.forward * 2f, still: true);
         Transform camera = CameraPosition.instance.transform;
         float rest = camera.localPosition.y;
         float Lift(float seconds) { EngineLoop.Run(seconds); return camera.localPosition.y - rest; }
@@ -75,7 +71,7 @@ public class GearShopTests
     public void ArmouredCartKeepsItsLoadsValue()
     {
         Boot.Level();
-        Spawn(CustomCarts.ArmoredAssetName, new Vector3(5f, 0f, 5f));
+        Boot.Spawn(CustomCarts.ArmoredAssetName, new Vector3(5f, 0f, 5f));
         ValuableObject inside = Host.SpawnValuable(new Vector3(5f, 0.35f, 5f), 1000f), outside = Host.SpawnValuable(new Vector3(8f, 0.2f, 5f), 1000f);
         EngineLoop.Run(0.3f);
         inside.dollarValueCurrent = outside.dollarValueCurrent = 600f;

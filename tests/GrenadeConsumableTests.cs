@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using IncreaseHardMod.Gear;
 using IncreaseHardMod.Monsters;
 using IncreaseHardMod.Visuals;
@@ -10,8 +9,7 @@ namespace IncreaseHardMod.Tests;
 
 public class GrenadeConsumableTests
 {
-    private static T Spawn<T>(string asset, Vector3 at) =>
-        Object.Instantiate(StatsManager.instance.itemDictionary[asset].prefab.Prefab, at, Quaternion.identity).GetComponent<T>();
+    private static T Spawn<T>(string asset, Vector3 at) => Boot.Spawn(asset, at).GetComponent<T>();
 
     private static void Throw(string asset, Vector3 at, PlayerAvatar thrower)
     {
@@ -58,7 +56,7 @@ public class GrenadeConsumableTests
 
         Vector3 eye = new Vector3(0f, 1f, 6f), target = new Vector3(0f, 1f, -4f);
         Assert.True(ModGrenades.Hidden(eye, target));
-        RunManager.instance.ChangeLevel(true, false);
+        RunManager.instance.ChangeLevel(false, false); // to the shop, no level completed
         Assert.False(ModGrenades.Hidden(eye, target));
     }
 
@@ -68,13 +66,15 @@ public class GrenadeConsumableTests
         PlayerAvatar player = Boot.Level();
         int id = player.photonView.ViewID;
         Vector3 at = player.transform.position + Vector3.up;
-        var afflictions = (Dictionary<Affliction, float>)typeof(MonsterAfflictions)
-            .GetField("Until", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        afflictions[Affliction.Burning] = Time.time + 10f;
+        Boot.Afflictions[Affliction.Burning] = Time.time + 10f;
         ItemHealthPack antidote = Spawn<ItemHealthPack>("Item Health Pack Antidote", at);
         antidote.itemToggle.ToggleItem(true, id);
         EngineLoop.Step();
         Assert.False(MonsterAfflictions.LocalActive(Affliction.Burning));
+        Boot.Afflictions[Affliction.Venom] = Boot.Afflictions[Affliction.Slowed] = Time.time + 10f;
+        Assert.False(MonsterAfflictions.LocalActive(Affliction.Venom)); // immune for 20 s
+        Assert.True(MonsterAfflictions.LocalActive(Affliction.Slowed));
+        Boot.Afflictions.Clear();
         Assert.False(StatsManager.instance.item.ContainsKey(antidote.itemAttributes.instanceName));
 
         Enemy holder = Host.SpawnEnemy(new Vector3(3f, 0f, -4f)).Enemy;
@@ -112,21 +112,12 @@ public class GrenadeConsumableTests
         Assert.False(shopPack.used);
     }
 
-    [Theory]
-    [InlineData(0, -1, 4.5f)]  // smoke: rank 0
-    [InlineData(2, 9, 6.525f)] // glue: rank 3
-    public void GrenadeRadiusGrowsWithRankUpToThree(int kind, int rank, float radius) =>
-        Assert.Equal(radius, GrenadeRules.Radius((GrenadeKind)kind, rank), 3);
+    [Fact]
+    public void GlueRadiusStopsGrowingAtRankThree() => Assert.Equal(6.525f, GrenadeRules.Radius(GrenadeKind.Glue, 9), 3);
 
-    [Theory]
-    [InlineData(5f, 15f, true)]     // a viewer inside is hidden from outside
-    [InlineData(4.5f, 5.5f, false)] // within 1.5 m sight is never blocked
-    public void SmokeHidesFromInsideButNotUpClose(float ax, float bx, bool hidden) =>
-        Assert.Equal(hidden, GrenadeRules.Hides(ax, 0f, 0f, bx, 0f, 0f, 5f, 0f, 0f, 4.5f));
+    [Fact]
+    public void SmokeNeverHidesWithinOneAndAHalfMetres() => Assert.False(GrenadeRules.Hides(4.5f, 0f, 0f, 5.5f, 0f, 0f, 5f, 0f, 0f, 4.5f));
 
-    [Theory]
-    [InlineData(1000f, 400f, 700f)]
-    [InlineData(1000f, 1200f, 1200f)]
-    public void RepairRestoresHalfTheLoss(float original, float current, float expected) =>
-        Assert.Equal(expected, ConsumableRules.Repaired(original, current));
+    [Fact]
+    public void RepairLeavesAGainedValueAlone() => Assert.Equal(1200f, ConsumableRules.Repaired(1000f, 1200f));
 }

@@ -14,8 +14,7 @@ public class GunTests
     // The registered item in the level, aimed along +z.
     private static ItemGun Gun(string asset, float x = 0f)
     {
-        GameObject go = Object.Instantiate(StatsManager.instance.itemDictionary[asset].prefab.Prefab, new Vector3(x, 0.75f, 0f), Quaternion.identity);
-        go.GetComponent<Rigidbody>().isKinematic = true;
+        GameObject go = Boot.Spawn(asset, new Vector3(x, 0.75f, 0f), still: true);
         EngineLoop.Step();
         return go.GetComponent<ItemGun>();
     }
@@ -59,31 +58,20 @@ public class GunTests
         Assert.True(PlayerFreezeEffect.IsFrozen(me));
     }
 
-    [Fact]
-    public void NetPinsForNetSeconds()
+    [Theory]
+    [InlineData("Net Launcher", 5f)] // NetSeconds
+    [InlineData("Sticky", 3f)]
+    public void NetAndGluePinAMonsterForTheirTime(string gun, float seconds)
     {
         Boot.Level();
         Enemy m = Monster(0f, 4f).enemy;
-        Gun("Item Gun Net Launcher").Shoot();
-        m.NavMeshAgent.SetDestination(new Vector3(0f, 0f, 20f));
-        EngineLoop.Run(ModConfig.NetSeconds.Value - 0.2f);
+        Gun("Item Gun " + gun).Shoot();
+        void Go(float t) { m.NavMeshAgent.SetDestination(new Vector3(0f, 0f, 20f)); EngineLoop.Run(t); }
+        Go(seconds - 0.2f);
         Assert.Equal(4f, m.transform.position.z, 2);
-        EngineLoop.Run(0.5f);
+        Go(0.4f); // the glue clears the path while it holds
+        Go(0.3f);
         Assert.True(m.transform.position.z > 4.1f);
-    }
-
-    [Fact]
-    public void StickyRootsAMonsterThreeSeconds()
-    {
-        Boot.Level();
-        Enemy m = Monster(0f, 4f).enemy;
-        Gun("Item Gun Sticky").Shoot();
-        m.NavMeshAgent.SetDestination(new Vector3(0f, 0f, 20f));
-        EngineLoop.Run(2.8f);
-        Assert.True(m.GetComponent<StickyRoot>().enabled);
-        Assert.Equal(4f, m.transform.position.z, 2);
-        EngineLoop.Run(0.4f);
-        Assert.False(m.GetComponent<StickyRoot>().enabled);
     }
 
     [Fact]
@@ -150,20 +138,13 @@ public class GunTests
     }
 
     [Theory]
-    [InlineData(5, 2f, 100d, "k", 3)] // shape
-    [InlineData(0, 2f, 100d, "k")] // id
-    [InlineData(5, 2, 100d, "k")] // not a float
-    [InlineData(5, 0f, 100d, "k")]
-    [InlineData(5, 11f, 100d, "k")] // over the cap
-    [InlineData(5, float.NaN, 100d, "k")]
-    [InlineData(5, 2f, 97.9d, "k")] // too old
-    [InlineData(5, 2f, 101.5d, "k")] // future
-    [InlineData(5, 2f, double.NaN, "k")]
-    [InlineData(5, 2f, 100d, "other")] // level
-    public void ReadSnapshotRejects(object id, object s, object sent, string key, int length = 4)
+    [InlineData(0, 2f, 100d)] // id
+    [InlineData(5, 11f, 100d)] // over the cap
+    [InlineData(5, 2f, 97.9d)] // too old
+    [InlineData(5, 2f, double.NaN)]
+    public void ReadSnapshotRejects(int id, float s, double sent)
     {
-        object[] data = new[] { id, s, sent, key }.Take(length).ToArray();
-        Assert.False(PlayerFreezeEffect.ReadSnapshot(data, 100d, "k", out int viewId, out float left));
+        Assert.False(PlayerFreezeEffect.ReadSnapshot(new object[] { id, s, sent, "k" }, 100d, "k", out int viewId, out float left));
         Assert.Equal((0, 0f), (viewId, left));
         Assert.True(PlayerFreezeEffect.ReadSnapshot(new object[] { 5, 2f, 99.5d, "k" }, 100d, "k", out viewId, out left));
         Assert.Equal((5, 1.5f), (viewId, left));

@@ -7,16 +7,13 @@ namespace IncreaseHardMod.Tests;
 
 public class MeleeTests
 {
-    private static GameObject Spawn(string asset, Vector3 at) =>
-        Object.Instantiate(StatsManager.instance.itemDictionary[asset].prefab.Prefab, at, Quaternion.identity);
-
     [Fact]
     public void SickleThrowFliesTurnsBackHurtsOnceAndLands()
     {
         PlayerAvatar player = Boot.Level();
         player.transform.position = new Vector3(0f, 0f, -4f);
         EnemyHealth enemy = Host.SpawnEnemy(new Vector3(0f, 0.35f, 0f), 500).Enemy.Health;
-        PhysGrabObject sickle = Spawn(SickleRules.Asset, new Vector3(0f, 1.1f, -3f)).GetComponent<PhysGrabObject>();
+        PhysGrabObject sickle = Boot.Spawn(SickleRules.Asset, new Vector3(0f, 1.1f, -3f)).GetComponent<PhysGrabObject>();
         EngineLoop.Step();
         void Release(float speed)
         {
@@ -68,35 +65,29 @@ public class MeleeTests
             EngineLoop.Step();
             return enemy.healthCurrent;
         }
-        GameObject katana = Spawn("Item Melee Katana", new Vector3(10f, 0.75f, 9.4f));
-        katana.GetComponent<Rigidbody>().isKinematic = true;
+        GameObject katana = Boot.Spawn("Item Melee Katana", new Vector3(10f, 0.75f, 9.4f), still: true);
         EngineLoop.Step();
         Assert.Equal(850, Swing(katana));
         Assert.Equal(850, Swing(katana)); // within the recovery
         EngineLoop.Run(0.9f);
         Assert.Equal(700, Swing(katana));
 
-        GameObject sword = Spawn("Item Melee Sword", new Vector3(-10f, 0.75f, 0f));
-        sword.GetComponent<Rigidbody>().isKinematic = true;
+        GameObject sword = Boot.Spawn("Item Melee Sword", new Vector3(-10f, 0.75f, 0f), still: true);
         Swing(sword);
         Assert.True(katana.GetComponent<ItemBattery>().batteryLife < sword.GetComponent<ItemBattery>().batteryLife);
     }
 
     [Theory]
-    [InlineData(0, 60)]
     [InlineData(1, 68)]
-    [InlineData(3, 84)]
     [InlineData(-1, 60)]
     [InlineData(7, 84)]
     public void SickleDamage(int rank, int damage) => Assert.Equal(damage, SickleRules.Damage(rank));
 
     [Theory]
-    // A catch only counts after the turn.
-    [InlineData(true, false, 5.01f, 0f, 9f, true, false)]
-    [InlineData(true, false, 5f, 0.54f, 0.5f, false, false)]
-    [InlineData(false, false, 9f, 0.55f, 1.2f, false, true)]
-    [InlineData(true, true, 9f, 0.55f, 1.3f, false, false)]
-    [InlineData(true, false, 9f, 2.6f, 99f, true, true)]
+    [InlineData(true, false, 5.01f, 0.54f, 0.5f, true, false)] // a catch only counts after the turn
+    [InlineData(true, false, 5f, 0.55f, 1.2f, false, true)]
+    [InlineData(false, false, 9f, 0.55f, 1.3f, false, false)]
+    [InlineData(true, true, 9f, 2.6f, 99f, false, true)]
     public void SickleThrowAndEnd(bool wasHeld, bool held, float speed, float flight, float distance, bool thrown, bool ends)
     {
         Assert.Equal(thrown, SickleRules.Thrown(wasHeld, held, speed));

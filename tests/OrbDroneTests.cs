@@ -3,22 +3,12 @@ using UnityEngine;
 
 namespace IncreaseHardMod.Tests;
 
-public class OrbDroneTests : System.IDisposable
+public class OrbDroneTests
 {
-    // What a test spawned, removed after it so no field or drone acts in later tests.
-    private readonly System.Collections.Generic.List<GameObject> _spawned = new();
-
-    public void Dispose()
-    {
-        _spawned.ForEach(Object.DestroyImmediate);
-        GameDirector.instance.PlayerList.RemoveAll(p => p == null);
-    }
-
     // The registered item in the level, switched on.
-    private GameObject Spawn(string asset, Vector3 at)
+    private static GameObject Spawn(string asset, Vector3 at, bool still = false)
     {
-        GameObject go = Object.Instantiate(StatsManager.instance.itemDictionary[asset].prefab.Prefab, at, Quaternion.identity);
-        _spawned.Add(go);
+        GameObject go = Boot.Spawn(asset, at, still);
         go.GetComponent<ItemToggle>().ToggleItem(true);
         EngineLoop.Step();
         return go;
@@ -38,7 +28,6 @@ public class OrbDroneTests : System.IDisposable
 
         ValuableObject loot = Host.SpawnValuable(new Vector3(1.5f, 0.2f, 0f), 20000f);
         ValuableObject outside = Host.SpawnValuable(new Vector3(6f, 0.2f, 0f), 20000f);
-        _spawned.AddRange(new[] { loot.gameObject, outside.gameObject });
         EngineLoop.Step();
         foreach (ValuableObject v in new[] { loot, outside }) v.GetComponent<PhysGrabObjectImpactDetector>().Break(0.3f);
         EngineLoop.Step();
@@ -58,9 +47,7 @@ public class OrbDroneTests : System.IDisposable
     {
         PlayerAvatar me = Boot.Level();
         PlayerAvatar far = Host.SpawnPlayer(new Vector3(8f, 0f, 0f), false);
-        _spawned.Add(far.gameObject);
-        GameObject orb = Spawn("Item Orb Protection", new Vector3(0f, 1f, -2f));
-        orb.GetComponent<Rigidbody>().isKinematic = true;
+        GameObject orb = Spawn("Item Orb Protection", new Vector3(0f, 1f, -2f), still: true);
         me.playerHealth.Hurt(40, false, 0);
         far.playerHealth.Hurt(40, false, 0);
         Assert.Equal(80, me.playerHealth.health); // 50% of 40
@@ -75,8 +62,7 @@ public class OrbDroneTests : System.IDisposable
     public void DefenceDroneAbsorbsItsChargeThenDamagePassesAndIdlesNinetySeconds()
     {
         PlayerAvatar me = Boot.Level();
-        GameObject go = Spawn("Item Drone Defence", new Vector3(0f, 1f, 0f));
-        go.GetComponent<Rigidbody>().isKinematic = true;
+        GameObject go = Spawn("Item Drone Defence", new Vector3(0f, 1f, 0f), still: true);
         go.GetComponent<ItemDrone>().playerAvatarTarget = me;
         PlayerHealth health = me.playerHealth;
         health.Hurt(400, false);

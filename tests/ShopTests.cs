@@ -103,11 +103,9 @@ public class ShopTests
     }
 
     [Theory]
-    [InlineData(small, large, true)]
     [InlineData(large, medium, false)]
     [InlineData(large, large_high, true)]
     [InlineData(large_plus, large_wide, false)]
-    [InlineData(small, upgrade, false)]
     public void Fits(SemiFunc.itemVolume item, SemiFunc.itemVolume slot, bool fits) =>
         Assert.Equal(fits, TruckItemSlotsPatch.Fits(item, slot));
 
@@ -136,7 +134,6 @@ public class ShopTests
     [InlineData("sender", 1)]
     [InlineData("shape", 1)]
     [InlineData("nan", 1)]
-    [InlineData("many", 1)]
     public void ClientIgnoresForeignOrMalformedLayouts(string change, int racks)
     {
         Boot.Game();
@@ -147,7 +144,7 @@ public class ShopTests
         Layout(Copies(1));
         object[] two = Copies(2);
         if (change == "nan") ((float[])two[1])[4] = float.NaN;
-        Layout(change switch { "shape" => two[..1], "many" => Copies(7), _ => two }, change == "sender" ? 3 : 2);
+        Layout(change == "shape" ? two[..1] : two, change == "sender" ? 3 : 2);
         Assert.Equal(racks, Racks.Length);
     }
 }

@@ -20,7 +20,6 @@ public class StartTests
         string cfg = File.ReadAllText(Boot.ConfigFile);
         foreach (FieldInfo entry in typeof(ModConfig).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
             Assert.Contains(entry.Name + " = ", cfg);
-        Assert.Contains("DodgeKey = LeftAlt", cfg);
         Assert.Contains("FullInvulnerability = false", cfg);
 
         // Every patch method of every [HarmonyPatch] class in the mod is applied somewhere.

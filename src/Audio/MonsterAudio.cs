@@ -9,7 +9,6 @@ internal static class MonsterAudio
 {
     internal enum Cue { Sparkle, Giggle, Chime, FairyFlight }
 
-    // A failed load is cached as null too, so a missing file is not retried every frame.
     private static readonly Dictionary<Cue, AudioClip?> Clips = new();
 
     /// <summary>Never throws: FairyBrain calls it every frame without a catch.</summary>
@@ -19,12 +18,11 @@ internal static class MonsterAudio
         {
             if (!Clips.TryGetValue(cue, out AudioClip? clip))
             {
-                try { clip = WavClip.Load(ModFiles.Path("Audio", "Monsters", cue.ToString().ToLowerInvariant() + ".wav")); }
-                catch (Exception e) { Plugin.Log?.LogWarning($"[Audio] No {cue} monster sound: {e.Message}"); }
-                Clips[cue] = clip;
+                // Null is cached first, so a missing file is not retried every frame.
+                Clips[cue] = null;
+                clip = Clips[cue] = WavClip.Load(ModFiles.Path("Audio", "Monsters", cue.ToString().ToLowerInvariant() + ".wav"));
             }
-            if (clip == null) return;
-            new Sound { Sounds = new[] { clip }, Volume = volume, Pitch = pitch, SpatialBlend = 1f }.Play(position);
+            if (clip != null) new Sound { Sounds = new[] { clip }, Volume = volume, Pitch = pitch, SpatialBlend = 1f }.Play(position);
         }
         catch (Exception e) { Plugin.Log?.LogWarning($"[Audio] {cue} monster sound failed: {e.Message}"); }
     }

@@ -13,10 +13,7 @@ namespace IncreaseHardMod.Drones
     {
         private static GameObject? _holder;
 
-        /// <summary>
-        /// One inactive, persistent parent for every cloned prefab, so the clones stay dormant until
-        /// they are spawned.
-        /// </summary>
+        /// <summary>An inactive persistent parent keeps every cloned prefab dormant until it is spawned.</summary>
         internal static GameObject EnsureHolder()
         {
             if (_holder != null) return _holder;
@@ -56,62 +53,27 @@ namespace IncreaseHardMod.Drones
             var clone = GearItems.Clone(baseItem, assetName, displayName, priceMin, priceMax, color, description, _ => false, false);
             clone.item.maxAmountInShop = maxInShop;
             ItemDrone drone = clone.source.GetComponent<ItemDrone>();
-            if (drone != null)
-            {
-                drone.targetValuables = targets.valuables;
-                drone.targetNonValuables = targets.nonValuables;
-                drone.targetPlayers = targets.players;
-                drone.targetEnemies = targets.enemies;
-            }
+            drone.targetValuables = targets.valuables;
+            drone.targetNonValuables = targets.nonValuables;
+            drone.targetPlayers = targets.players;
+            drone.targetEnemies = targets.enemies;
             if (kind == DroneKind.Defence) clone.source.AddComponent<DefenceDrone>();
             GearItems.Register(clone.attr, assetName);
         }
     }
 
-    /// <summary>
-    /// While switched on and attached to a player, soaks up that player's direct damage out of its
-    /// battery: a full charge holds DefenceCapacity points and idles for DefenceSeconds.
-    /// </summary>
-    internal sealed class DefenceDrone : MonoBehaviour
+    /// <summary>Soaks up the attached player's direct damage: a full charge holds DefenceCapacity points.</summary>
+    internal sealed class DefenceDrone : ChargedItem<DefenceDrone>
     {
-        static readonly List<DefenceDrone> Live = new List<DefenceDrone>();
-
-        ItemDrone _drone;
-        ItemBattery _battery;
-        ItemToggle _toggle;
-
         static float Capacity => UtilityGearRules.DefenceCapacity(ModConfig.DefenceAbsorb.Value);
         // There is no config entry for the idle time, so the rule's 90 s floor applies.
         static float IdleSeconds => UtilityGearRules.DefenceSeconds(0f);
 
-        void Awake()
-        {
-            _drone = GetComponent<ItemDrone>();
-            _battery = GetComponent<ItemBattery>();
-            _toggle = GetComponent<ItemToggle>();
-        }
-
-        void OnEnable() => Live.Add(this);
-        void OnDisable() => Live.Remove(this);
-
-        bool Active => isActiveAndEnabled && _battery != null && _battery.batteryLife > 0f
-            && (_toggle == null || _toggle.toggleState);
-
-        PlayerAvatar Target => _drone != null ? _drone.playerAvatarTarget : null;
+        PlayerAvatar Target => GetComponent<ItemDrone>().playerAvatarTarget;
 
         void Update()
         {
-            if (Active && Target != null)
-                _battery.batteryLife = Mathf.Max(0f, _battery.batteryLife - 100f / IdleSeconds * Time.deltaTime);
-        }
-
-        /// <summary>Absorbs what the charge allows and returns the damage left over.</summary>
-        int Absorb(int damage)
-        {
-            float charge = _battery.batteryLife / 100f * Capacity;
-            int absorbed = Mathf.Min(damage, Mathf.CeilToInt(charge));
-            _battery.batteryLife = Mathf.Max(0f, _battery.batteryLife - absorbed / Capacity * 100f);
-            return damage - absorbed;
+            if (Active && Target != null) Spend(100f / IdleSeconds * Time.deltaTime);
         }
 
         [HarmonyPatch(typeof(PlayerHealth), nameof(PlayerHealth.Hurt))]
@@ -124,14 +86,15 @@ namespace IncreaseHardMod.Drones
                 if (damage <= 0 || Live.Count == 0) return;
                 PlayerAvatar player = __instance.playerAvatar;
                 if (player == null) return;
-                int original = damage;
-                foreach (DefenceDrone d in Live.ToArray())
+                foreach (DefenceDrone d in Live)
                 {
-                    if (damage <= 0) break;
-                    if (d != null && d.Active && d.Target == player) damage = d.Absorb(damage);
+                    if (!d.Active || d.Target != player) continue;
+                    int absorbed = Mathf.Min(damage, Mathf.CeilToInt(d._battery.batteryLife / 100f * Capacity));
+                    d.Spend(absorbed / Capacity * 100f);
+                    damage -= absorbed;
                 }
                 // A monster hit always lands for at least 1.
-                if (enemyIndex >= 0 && original > 0 && damage < 1) damage = 1;
+                if (enemyIndex >= 0 && damage < 1) damage = 1;
             }
         }
     }

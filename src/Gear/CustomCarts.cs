@@ -9,28 +9,29 @@ namespace IncreaseHardMod.Gear
     {
         internal const string ArmoredAssetName = "Item Cart Armored";
 
-        internal static void Build()
+        // Doubled for Clone's halving: 1.5 times the donor's price.
+        internal static void Build() => Cart<ArmoredCart>(SemiFunc.itemType.cart, ArmoredAssetName, "Armored C.A.R.T.", 3f,
+            new Color(0.45f, 0.5f, 0.55f), "A reinforced C.A.R.T.: loot resting inside it loses no value.");
+
+        /// <summary>Clones the first cart of the type, with a T on it.</summary>
+        internal static void Cart<T>(SemiFunc.itemType type, string asset, string name, float priceFactor, Color color, string description) where T : Component
         {
-            Item donor = DroneItems.FindBase(it => it.itemType == SemiFunc.itemType.cart);
+            Item donor = DroneItems.FindBase(it => it.itemType == type);
             if (donor == null)
             {
-                Plugin.Log.LogWarning("[Gear] No cart found to clone; Armored C.A.R.T. disabled.");
+                Plugin.Log.LogWarning($"[Gear] No {type} found to clone; {name} disabled.");
                 return;
             }
-            // Doubled for Clone's halving, then 1.5 times the donor's price.
-            var clone = GearItems.Clone(donor, ArmoredAssetName, "Armored C.A.R.T.", donor.value.valueMin * 3f,
-                donor.value.valueMax * 3f, new Color(0.45f, 0.5f, 0.55f),
-                "A reinforced C.A.R.T.: loot resting inside it loses no value.", _ => false, false);
-            clone.source.AddComponent<ArmoredCart>();
-            GearItems.Register(clone.attr, ArmoredAssetName);
+            var clone = GearItems.Clone(donor, asset, name, donor.value.valueMin * priceFactor, donor.value.valueMax * priceFactor, color, description, _ => false, false);
+            clone.source.AddComponent<T>();
+            GearItems.Register(clone.attr, asset);
         }
 
-        /// <summary>Whether the object rests inside an armoured cart; false for null.</summary>
         internal static bool InArmoredCart(PhysGrabObjectImpactDetector? detector)
         {
             if (detector == null) return false;
             foreach (ArmoredCart cart in ArmoredCart.Live)
-                if (cart != null && cart.Holds(detector.transform.position)) return true;
+                if (cart.Box() is Bounds box && ArmoredCart.Inside(box, detector.transform.position)) return true;
             return false;
         }
     }
@@ -46,7 +47,7 @@ namespace IncreaseHardMod.Gear
         void OnDisable() => Live.Remove(this);
 
         /// <summary>The cart's solid colliders together; null when it has none.</summary>
-        Bounds? Box()
+        internal Bounds? Box()
         {
             Bounds? box = null;
             foreach (Collider c in GetComponentsInChildren<Collider>())
@@ -58,13 +59,7 @@ namespace IncreaseHardMod.Gear
             return box;
         }
 
-        internal bool Holds(Vector3 point)
-        {
-            Bounds? box = Box();
-            return box != null && Inside(box.Value, point);
-        }
-
-        static bool Inside(Bounds box, Vector3 point)
+        internal static bool Inside(Bounds box, Vector3 point)
         {
             Vector3 min = box.min, max = box.max;
             return point.x >= min.x && point.x <= max.x && point.y >= min.y && point.y <= max.y

@@ -10,15 +10,12 @@ namespace IncreaseHardMod.Gear
         const float LureRadius = 15f;
         const float Interval = 0.5f;
 
-        ItemGrenade _grenade;
-
         void Start()
         {
-            _grenade = GetComponent<ItemGrenade>();
-            if (_grenade == null) return;
+            ItemGrenade grenade = GetComponent<ItemGrenade>();
             // Replaces the stripped stun grenade's listeners with the lure alone.
-            _grenade.onDetonate = new UnityEngine.Events.UnityEvent();
-            _grenade.onDetonate.AddListener(() =>
+            grenade.onDetonate = new UnityEngine.Events.UnityEvent();
+            grenade.onDetonate.AddListener(() =>
             {
                 // Monsters and items are the host's to steer and remove.
                 if (SemiFunc.IsMasterClientOrSingleplayer()) StartCoroutine(Lure());

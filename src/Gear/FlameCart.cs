@@ -1,5 +1,4 @@
 using UnityEngine;
-using IncreaseHardMod.Drones;
 
 namespace IncreaseHardMod.Gear
 {
@@ -8,21 +7,9 @@ namespace IncreaseHardMod.Gear
     {
         internal const string AssetName = "Item Cart Flamethrower";
 
-        internal static void Build()
-        {
-            Item donor = DroneItems.FindBase(it => it.itemType == SemiFunc.itemType.cart_weapon);
-            if (donor == null)
-            {
-                Plugin.Log.LogWarning("[Gear] No cart weapon found to clone; Flamethrower C.A.R.T. disabled.");
-                return;
-            }
-            // Doubled for Clone's halving, then 1.25 times the donor's price.
-            var clone = GearItems.Clone(donor, AssetName, "Flamethrower C.A.R.T.", donor.value.valueMin * 2.5f,
-                donor.value.valueMax * 2.5f, new Color(1f, 0.45f, 0.15f),
-                "A C.A.R.T. with a flamethrower: push it by the handle and burn what is in front of it.", _ => false, false);
-            clone.source.AddComponent<FlameCartHandle>();
-            GearItems.Register(clone.attr, AssetName);
-        }
+        // Doubled for Clone's halving: 1.25 times the donor's price.
+        internal static void Build() => CustomCarts.Cart<FlameCartHandle>(SemiFunc.itemType.cart_weapon, AssetName, "Flamethrower C.A.R.T.", 2.5f,
+            new Color(1f, 0.45f, 0.15f), "A C.A.R.T. with a flamethrower: push it by the handle and burn what is in front of it.");
     }
 
     /// <summary>Tells whether a grabber holds this cart by its push handle.</summary>

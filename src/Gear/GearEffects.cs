@@ -4,10 +4,7 @@ using UnityEngine;
 
 namespace IncreaseHardMod.Gear
 {
-    /// <summary>
-    /// The mod's frozen state for monsters (Ice Pistol, Cryo grenade): the vanilla freeze plus no
-    /// lifting and changed gun, melee and grenade damage while it lasts.
-    /// </summary>
+    // The vanilla freeze plus the mod's: no lifting and changed gun, melee and grenade damage.
     internal static class GearEffects
     {
         internal const int FirstFreezeDamage = 20;
@@ -37,31 +34,14 @@ namespace IncreaseHardMod.Gear
             return frozen != null && frozen.Active;
         }
 
-        internal static float FrozenFactor(HitSource source) => source switch
-        {
-            HitSource.Gun => ModConfig.IceGunDamagePercent.Value / 100f,
-            HitSource.Melee => 1f + ModConfig.IceMeleeBonusPercent.Value / 100f,
-            HitSource.Grenade => FrozenGrenadeFactor,
-            _ => 1f,
-        };
-
-        /// <summary>
-        /// Grenade parts sit under the ItemGrenade and a swing under the ItemMelee; a bullet is a
-        /// free-standing collider a gun spawned where its shot landed.
-        /// </summary>
-        private static HitSource Classify(HurtCollider collider)
-        {
-            if (collider.GetComponentInParent<ItemGrenade>() != null) return HitSource.Grenade;
-            if (collider.GetComponentInParent<ItemMelee>() != null) return HitSource.Melee;
-            return HitSource.Gun;
-        }
-
-        /// <summary>A HurtCollider lands its hits when it appears (bullet impact, swing).</summary>
+        // A HurtCollider lands its hits when it appears. Grenade parts sit under the ItemGrenade,
+        // a swing under the ItemMelee; a bullet is a free-standing collider.
         [HarmonyPatch(typeof(HurtCollider), "Start")]
         private static class HitKind
         {
             [HarmonyPrefix]
-            private static void Prefix(HurtCollider __instance) => _source = Classify(__instance);
+            private static void Prefix(HurtCollider __instance) => _source = __instance.GetComponentInParent<ItemGrenade>() != null ? HitSource.Grenade
+                : __instance.GetComponentInParent<ItemMelee>() != null ? HitSource.Melee : HitSource.Gun;
 
             [HarmonyFinalizer]
             private static void Finalizer() => _source = HitSource.None;
@@ -73,9 +53,10 @@ namespace IncreaseHardMod.Gear
             [HarmonyPrefix]
             private static void Prefix(EnemyHealth __instance, ref int _damage)
             {
-                if (_damage <= 0 || _source == HitSource.None || !SemiFunc.IsMasterClientOrSingleplayer()) return;
-                if (!IsFrozen(__instance.enemy)) return;
-                _damage = Mathf.Max(0, Mathf.RoundToInt(_damage * FrozenFactor(_source)));
+                if (_damage <= 0 || _source == HitSource.None || !SemiFunc.IsMasterClientOrSingleplayer()
+                    || !IsFrozen(__instance.enemy)) return;
+                _damage = Mathf.Max(0, Mathf.RoundToInt(_damage * (_source == HitSource.Gun ? ModConfig.IceGunDamagePercent.Value / 100f
+                    : _source == HitSource.Melee ? 1f + ModConfig.IceMeleeBonusPercent.Value / 100f : FrozenGrenadeFactor)));
             }
         }
     }

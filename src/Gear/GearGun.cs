@@ -4,37 +4,24 @@ using UnityEngine;
 
 namespace IncreaseHardMod.Gear
 {
-    /// <summary>
-    /// Applies a mod gun's effect to what its shot hits. Every client runs ShootRPC; the host
-    /// traces the shot along the muzzle for the gun's range and applies the effect, which the
-    /// vanilla freeze, StickyRoot and the mod's events then sync.
-    /// </summary>
+    // Every client runs ShootRPC; the host traces the shot and applies the effect, which then syncs.
     internal sealed class GearGun : MonoBehaviour
     {
         public GearKind kind;
 
         internal const float PoisonSeconds = 15f, IceSeconds = 3f, PullSeconds = 1f;
-        /// <summary>Loot the base grab strength can lift; the shooter's strength upgrades are not read yet.</summary>
+        // Loot the base grab strength lifts.
         internal const float PullMassCap = 4f;
 
         private ItemGun _gun;
 
         private void Awake() => _gun = GetComponent<ItemGun>();
 
-        /// <summary>The player holding the gun, or null when nobody is.</summary>
-        internal PlayerAvatar Holder()
-        {
-            PhysGrabObject grab = GetComponent<PhysGrabObject>();
-            if (grab == null || grab.playerGrabbing == null) return null;
-            foreach (PhysGrabber grabber in grab.playerGrabbing)
-                if (grabber != null && grabber.playerAvatar != null) return grabber.playerAvatar;
-            return null;
-        }
-
         private void Fired()
         {
             if (_gun == null) return;
-            PlayerAvatar shooter = Holder();
+            PhysGrabObject grab = GetComponent<PhysGrabObject>();
+            PlayerAvatar shooter = grab != null && grab.playerGrabbing.Count > 0 ? grab.playerGrabbing[0].playerAvatar : null;
             if (kind == GearKind.Lightning) { GetComponent<WizardStaff>()?.Fire(_gun, shooter); return; }
             if (!SemiFunc.IsMasterClientOrSingleplayer()) return;
             Collider hit = Trace(_gun, shooter, _gun.gunRange, out _);
@@ -67,10 +54,7 @@ namespace IncreaseHardMod.Gear
             return SkillCatalog.StatusSeconds(baseSeconds, SkillEffects.Level(shooter, perk), node != null ? node.MaxLevel : 0, compress);
         }
 
-        /// <summary>
-        /// The first collider along the muzzle within range, stepping past the gun itself and the
-        /// shooter's own body.
-        /// </summary>
+        // Steps past the gun itself and the shooter's own body.
         internal static Collider Trace(ItemGun gun, PlayerAvatar shooter, float range, out Vector3 point)
         {
             point = default;
@@ -108,17 +92,12 @@ namespace IncreaseHardMod.Gear
         }
     }
 
-    /// <summary>
-    /// Poison on a monster: the total is dealt evenly over the duration in half-second ticks. A
-    /// new bolt restarts the timer and carries half the undealt rest into the new total.
-    /// </summary>
+    // Dealt evenly in half-second ticks; a new bolt restarts it with half the undealt rest (PoisonTotal).
     internal sealed class PoisonDose : MonoBehaviour
     {
         private const float TickSeconds = 0.5f;
         private Enemy _enemy;
         private float _left, _rate, _until, _carry, _nextTick;
-
-        internal float Left => enabled ? _left + _carry : 0f;
 
         internal static void Apply(Enemy enemy, float seconds)
         {
@@ -126,7 +105,7 @@ namespace IncreaseHardMod.Gear
             PoisonDose dose = enemy.GetComponent<PoisonDose>() ?? enemy.gameObject.AddComponent<PoisonDose>();
             dose._enemy = enemy;
             float total = UtilityGearRules.PoisonTotal(ModConfig.PoisonTotalDamage.Value, ModConfig.PoisonMaxHpPercent.Value,
-                enemy.Health.health, dose.Left);
+                enemy.Health.health, dose.enabled ? dose._left + dose._carry : 0f);
             dose._left = total;
             dose._carry = 0f;
             dose._rate = total / Mathf.Max(0.1f, seconds);
@@ -138,7 +117,7 @@ namespace IncreaseHardMod.Gear
         private void Update()
         {
             if (!SemiFunc.IsMasterClientOrSingleplayer()) return;
-            if (_enemy == null || !_enemy.HasHealth || _enemy.Health == null || _enemy.Health.dead) { enabled = false; return; }
+            if (_enemy == null || _enemy.Health.dead) { enabled = false; return; }
             // The last frame hands over whatever the per-frame rate left undealt.
             float dose = Time.time >= _until ? _left : Mathf.Min(_left, _rate * Time.deltaTime);
             _left -= dose;
@@ -152,10 +131,7 @@ namespace IncreaseHardMod.Gear
         }
     }
 
-    /// <summary>
-    /// Net: the host keeps the monster on its spot. Only its position is held, so it can still
-    /// turn and attack whatever is in reach.
-    /// </summary>
+    // Only the net's position is held, so the monster can still turn and attack what is in reach.
     internal sealed class NetPin : MonoBehaviour
     {
         private Enemy _enemy;

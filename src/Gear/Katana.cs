@@ -23,10 +23,7 @@ namespace IncreaseHardMod.Gear
         }
     }
 
-    /// <summary>
-    /// A swing is the melee HurtCollider switching on. After one, the hit boxes are switched off until
-    /// the recovery time has passed, so a swing too soon cuts nothing; each swing costs extra durability.
-    /// </summary>
+    // A swing is the melee HurtCollider switching on; one too soon after the last cuts nothing.
     internal sealed class KatanaBlade : MonoBehaviour
     {
         const float Recovery = 0.9f;

@@ -6,10 +6,7 @@ using UnityEngine.SceneManagement;
 
 namespace IncreaseHardMod.Gear
 {
-    /// <summary>
-    /// Validates root/freeze snapshots on the receiving side, and freezes players hit by the Ice
-    /// Pistol (host decides, the frozen player's own client holds its controller still).
-    /// </summary>
+    // The host decides a player freeze; the frozen player's own client holds its controller still.
     internal static class PlayerFreezeEffect
     {
         /// <summary>How long an Ice Pistol hit freezes a player.</summary>

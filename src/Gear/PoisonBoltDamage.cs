@@ -6,7 +6,6 @@ namespace IncreaseHardMod.Gear
         /// <summary>The bolt's hit deals <paramref name="damage"/> to monsters and never harms players.</summary>
         internal static void Configure(HurtCollider collider, int damage)
         {
-            if (collider == null) return;
             collider.enemyDamage = damage;
             collider.enemyKill = false;
             collider.playerDamage = 0;

@@ -7,27 +7,13 @@ namespace IncreaseHardMod.Gear
     /// <summary>Selects what a cloned orb's field does.</summary>
     internal enum ShieldMode { DefenceOrb, ProtectionOrb }
 
-    /// <summary>
-    /// The real effect of a cloned orb's field, paid out of its battery. The Defence orb gives back
-    /// value its loot loses; the Protection orb cuts players' direct damage.
-    /// </summary>
-    internal sealed class ShieldItem : MonoBehaviour
+    /// <summary>A switched-on item whose effect is paid out of its battery (orbs, Defence drone).</summary>
+    internal abstract class ChargedItem<T> : MonoBehaviour where T : ChargedItem<T>
     {
-        // The vanilla orb's field is taken as 2.5 m; OrbRadius widens it.
-        const float BaseRadius = 2.5f;
-        // A full charge idles this long, longer than the vanilla orb.
-        const float IdleSeconds = 120f;
+        internal static readonly List<T> Live = new List<T>();
 
-        static readonly List<ShieldItem> Live = new List<ShieldItem>();
-
-        public ShieldMode mode;
-
-        ItemBattery _battery;
+        internal ItemBattery _battery;
         ItemToggle _toggle;
-        // The value each valuable in the field has settled at, after refunds.
-        readonly Dictionary<ValuableObject, float> _settled = new Dictionary<ValuableObject, float>();
-
-        static float Radius => BaseRadius * UtilityGearRules.OrbRadius;
 
         void Awake()
         {
@@ -35,11 +21,29 @@ namespace IncreaseHardMod.Gear
             _toggle = GetComponent<ItemToggle>();
         }
 
-        void OnEnable() => Live.Add(this);
-        void OnDisable() => Live.Remove(this);
+        void OnEnable() => Live.Add((T)this);
+        void OnDisable() => Live.Remove((T)this);
 
-        bool Active => isActiveAndEnabled && _battery != null && _battery.batteryLife > 0f
+        internal bool Active => isActiveAndEnabled && _battery != null && _battery.batteryLife > 0f
             && (_toggle == null || _toggle.toggleState);
+
+        internal void Spend(float percent) => _battery.batteryLife = Mathf.Max(0f, _battery.batteryLife - percent);
+    }
+
+    // The Defence orb gives back value its loot loses; the Protection orb cuts players' direct damage.
+    internal sealed class ShieldItem : ChargedItem<ShieldItem>
+    {
+        // The vanilla orb's field is taken as 2.5 m; OrbRadius widens it.
+        const float BaseRadius = 2.5f;
+        // A full charge idles this long, longer than the vanilla orb.
+        const float IdleSeconds = 120f;
+
+        public ShieldMode mode;
+
+        // The value each valuable in the field has settled at, after refunds.
+        readonly Dictionary<ValuableObject, float> _settled = new Dictionary<ValuableObject, float>();
+
+        static float Radius => BaseRadius * UtilityGearRules.OrbRadius;
 
         bool Covers(Vector3 point) => (point - transform.position).sqrMagnitude <= Radius * Radius;
 
@@ -50,8 +54,6 @@ namespace IncreaseHardMod.Gear
             // Value changes are the host's; other peers get the synced result.
             if (mode == ShieldMode.DefenceOrb && SemiFunc.IsMasterClientOrSingleplayer()) GuardLoot();
         }
-
-        void Spend(float percent) => _battery.batteryLife = Mathf.Max(0f, _battery.batteryLife - percent);
 
         void GuardLoot()
         {
@@ -87,7 +89,7 @@ namespace IncreaseHardMod.Gear
                 Vector3 at = __instance.transform.position;
                 foreach (ShieldItem s in Live)
                 {
-                    if (s == null || s.mode != ShieldMode.ProtectionOrb || !s.Active || !s.Covers(at)) continue;
+                    if (s.mode != ShieldMode.ProtectionOrb || !s.Active || !s.Covers(at)) continue;
                     int cut = Mathf.RoundToInt(damage * UtilityGearRules.Protection(ModConfig.ProtectionReductionPercent.Value));
                     damage -= cut;
                     // Each point kept off a player costs ProtectionDrain percent of the charge.

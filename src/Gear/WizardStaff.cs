@@ -4,12 +4,7 @@ using UnityEngine;
 
 namespace IncreaseHardMod.Gear
 {
-    /// <summary>
-    /// The Wizard Staff's chain lightning. Each shot (one battery bar, spent by the vanilla gun)
-    /// strikes the first monster within StaffRange and then jumps to the nearest unhit monster
-    /// within range of the last one, until max(1, StaffMaxTargets) have been hit. Every client
-    /// draws the bolt; only the host deals the damage.
-    /// </summary>
+    // Chain lightning: every client draws the bolt, only the host deals the damage.
     internal sealed class WizardStaff : MonoBehaviour
     {
         private const float BoltSeconds = 0.25f, AimCone = 35f, DamagePerRank = 0.15f;

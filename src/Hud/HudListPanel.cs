@@ -38,7 +38,7 @@ internal sealed class HudListPanel
     {
         _id = id;
         _corner = corner;
-        _maxRows = Mathf.Max(1, maxRows);
+        _maxRows = maxRows;
         _width = width;
         Live.Add(this);
     }
@@ -55,41 +55,26 @@ internal sealed class HudListPanel
     internal void SetRows(IReadOnlyList<HudListRow> rows)
     {
         _rows.Clear();
-        if (rows != null)
-        {
-            for (int i = 0; i < rows.Count; i++)
-            {
-                _rows.Add(rows[i]);
-            }
-        }
+        _rows.AddRange(rows);
     }
 
     /// <summary>Builds the panel on first use (once the HUD canvas exists), shows it and brings it up to date.</summary>
     internal void Show()
     {
-        if (!Live.Contains(this))
-        {
-            Live.Add(this);
-        }
-
         // A destroyed canvas takes the panel with it, so a missing root is rebuilt on the new one.
         if (_root == null && !Build())
         {
             return;
         }
 
-        if (!_root!.activeSelf)
-        {
-            _root.SetActive(true);
-        }
-
+        _root!.SetActive(true);
         Render();
     }
 
     /// <summary>Hides the panel and keeps its objects for the next Show.</summary>
     internal void Hide()
     {
-        if (_root != null && _root.activeSelf)
+        if (_root != null)
         {
             _root.SetActive(false);
         }
@@ -119,12 +104,11 @@ internal sealed class HudListPanel
         _root = new GameObject("IHM List " + _id, typeof(RectTransform));
         _root.transform.SetParent(canvas.transform, false);
         _rect = _root.GetComponent<RectTransform>();
-        Vector2 corner = CornerPoint();
+        var corner = new Vector2(AtLeft ? 0f : 1f, AtTop ? 1f : 0f);
         _rect.anchorMin = corner;
         _rect.anchorMax = corner;
         _rect.pivot = corner;
         _rect.sizeDelta = new Vector2(_width, 0f);
-        _height = 0f;
         _root.AddComponent<Image>().color = new Color(0f, 0f, 0f, 0.55f);
 
         _lines.Clear();
@@ -135,11 +119,7 @@ internal sealed class HudListPanel
 
     private void Render()
     {
-        int pages = (_rows.Count + _maxRows - 1) / _maxRows;
-        if (pages < 1)
-        {
-            pages = 1;
-        }
+        int pages = Mathf.Max(1, (_rows.Count + _maxRows - 1) / _maxRows);
 
         if (PageKeys && pages > 1)
         {
@@ -176,38 +156,44 @@ internal sealed class HudListPanel
             }
             else
             {
-                _lines[i].SetActive(false);
+                _lines[i].Go.SetActive(false);
             }
         }
 
         y = Place(_footer, y, Footer, "", FooterColor);
 
-        float height = -y + Padding;
-        if (height != _height)
-        {
-            _height = height;
-            _rect.sizeDelta = new Vector2(_width, height);
-        }
-
-        Vector2 position = CornerOffset();
-        if (_rect.anchoredPosition != position)
-        {
-            _rect.anchoredPosition = position;
-        }
+        _height = -y + Padding;
+        _rect.sizeDelta = new Vector2(_width, _height);
+        _rect.anchoredPosition = CornerOffset();
     }
 
     // Puts a line at y and returns the y below it; an empty line is hidden and takes no space.
     private static float Place(Line line, float y, string left, string right, Color color)
     {
         bool show = !string.IsNullOrEmpty(left) || !string.IsNullOrEmpty(right);
-        line.SetActive(show);
+        line.Go.SetActive(show);
         if (!show)
         {
             return y;
         }
 
-        line.Write(left ?? "", right ?? "", color);
-        line.MoveTo(y);
+        if (line.Left.text != left)
+        {
+            line.Left.text = left;
+        }
+
+        if (line.Right != null && line.Right.text != right)
+        {
+            line.Right.text = right;
+        }
+
+        line.Left.color = color;
+        if (line.Right != null)
+        {
+            line.Right.color = color;
+        }
+
+        ((RectTransform)line.Go.transform).anchoredPosition = new Vector2(0f, y);
         return y - LineHeight;
     }
 
@@ -223,7 +209,7 @@ internal sealed class HudListPanel
 
         TextMeshProUGUI left = Cell(go.transform, "Left", TextAlignmentOptions.TopLeft);
         TextMeshProUGUI? right = withRight ? Cell(go.transform, "Right", TextAlignmentOptions.TopRight) : null;
-        return new Line(go, rect, left, right);
+        return new Line(go, left, right);
     }
 
     private static TextMeshProUGUI Cell(Transform parent, string name, TextAlignmentOptions alignment)
@@ -236,16 +222,8 @@ internal sealed class HudListPanel
         return label;
     }
 
-    private Vector2 CornerPoint()
-    {
-        switch (_corner)
-        {
-            case HudCorner.TopLeft: return new Vector2(0f, 1f);
-            case HudCorner.TopRight: return new Vector2(1f, 1f);
-            case HudCorner.BottomLeft: return new Vector2(0f, 0f);
-            default: return new Vector2(1f, 0f);
-        }
-    }
+    private bool AtLeft => _corner is HudCorner.TopLeft or HudCorner.BottomLeft;
+    private bool AtTop => _corner is HudCorner.TopLeft or HudCorner.TopRight;
 
     // Panels shown earlier in the same corner push this one away from the corner, so they never overlap.
     private Vector2 CornerOffset()
@@ -264,71 +242,8 @@ internal sealed class HudListPanel
             }
         }
 
-        bool left = _corner == HudCorner.TopLeft || _corner == HudCorner.BottomLeft;
-        bool top = _corner == HudCorner.TopLeft || _corner == HudCorner.TopRight;
-        return new Vector2(left ? Margin : -Margin, top ? -stack : stack);
+        return new Vector2(AtLeft ? Margin : -Margin, AtTop ? -stack : stack);
     }
 
-    /// <summary>One line's objects and what they show now, so unchanged values are not written again.</summary>
-    private sealed class Line
-    {
-        private readonly GameObject _go;
-        private readonly RectTransform _rect;
-        private readonly TextMeshProUGUI _left;
-        private readonly TextMeshProUGUI? _right;
-        private string? _shownLeft;
-        private string? _shownRight;
-        private Color? _shownColor;
-        private float? _shownY;
-
-        internal Line(GameObject go, RectTransform rect, TextMeshProUGUI left, TextMeshProUGUI? right)
-        {
-            _go = go;
-            _rect = rect;
-            _left = left;
-            _right = right;
-        }
-
-        internal void SetActive(bool active)
-        {
-            if (_go.activeSelf != active)
-            {
-                _go.SetActive(active);
-            }
-        }
-
-        internal void Write(string left, string right, Color color)
-        {
-            if (_shownLeft != left)
-            {
-                _shownLeft = left;
-                _left.text = left;
-            }
-
-            if (_right != null && _shownRight != right)
-            {
-                _shownRight = right;
-                _right.text = right;
-            }
-
-            if (!_shownColor.HasValue || !_shownColor.Value.Equals(color))
-            {
-                _shownColor = color;
-                _left.color = color;
-                if (_right != null)
-                {
-                    _right.color = color;
-                }
-            }
-        }
-
-        internal void MoveTo(float y)
-        {
-            if (_shownY != y)
-            {
-                _shownY = y;
-                _rect.anchoredPosition = new Vector2(0f, y);
-            }
-        }
-    }
+    private sealed record Line(GameObject Go, TextMeshProUGUI Left, TextMeshProUGUI? Right);
 }

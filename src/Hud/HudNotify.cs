@@ -24,14 +24,14 @@ internal static class HudNotify
 
     internal static void Toast(string text, Color color, float seconds, string key)
     {
-        Entry? entry = key == null ? null : Entries.Find(e => e.Key == key);
+        Entry? entry = Entries.Find(e => e.Key == key);
         if (entry == null)
         {
             entry = new Entry { Key = key };
             Entries.Add(entry);
         }
 
-        entry.Text = text ?? "";
+        entry.Text = text;
         entry.Color = color;
         entry.Until = Time.time + seconds;
 
@@ -46,14 +46,11 @@ internal static class HudNotify
 
     private sealed class Entry
     {
-        public string? Key;
+        public string Key = "";
         public string Text = "";
         public Color Color;
         public float Until;
         public TextMeshProUGUI? Label;
-        public string? ShownText;
-        public Color? ShownColor;
-        public float? ShownY;
     }
 
     private sealed class Host : MonoBehaviour
@@ -106,30 +103,11 @@ internal static class HudNotify
                     rect.anchorMax = new Vector2(1f, 1f);
                     rect.pivot = new Vector2(0.5f, 1f);
                     rect.sizeDelta = new Vector2(0f, LineHeight);
-                    entry.ShownText = null;
-                    entry.ShownColor = null;
-                    entry.ShownY = null;
                 }
 
-                // Texts are written only when they change.
-                if (entry.ShownText != entry.Text)
-                {
-                    entry.ShownText = entry.Text;
-                    entry.Label.text = entry.Text;
-                }
-
-                if (!entry.ShownColor.HasValue || !entry.ShownColor.Value.Equals(entry.Color))
-                {
-                    entry.ShownColor = entry.Color;
-                    entry.Label.color = entry.Color;
-                }
-
-                float y = -i * LineHeight;
-                if (entry.ShownY != y)
-                {
-                    entry.ShownY = y;
-                    entry.Label.rectTransform.anchoredPosition = new Vector2(0f, y);
-                }
+                entry.Label.text = entry.Text;
+                entry.Label.color = entry.Color;
+                entry.Label.rectTransform.anchoredPosition = new Vector2(0f, -i * LineHeight);
             }
         }
 

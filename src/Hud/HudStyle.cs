@@ -10,16 +10,8 @@ internal static class HudStyle
     internal static readonly Color Caution = new Color(1f, 0.75f, 0.2f);
     internal static readonly Color Info = new Color(0.55f, 0.8f, 1f);
 
-    /// <summary>A TMP rich-text colour, "#RRGGBB"; alpha is dropped.</summary>
-    internal static string Hex(Color color)
-    {
-        return "#" + Channel(color.r) + Channel(color.g) + Channel(color.b);
-    }
+    /// <summary>A TMP rich-text colour, "#RRGGBB"; alpha is dropped, HDR channels clamp.</summary>
+    internal static string Hex(Color color) => "#" + Channel(color.r) + Channel(color.g) + Channel(color.b);
 
-    private static string Channel(float value)
-    {
-        // Out-of-range channels (HDR colours) clamp, so the result is always two hex digits.
-        int b = (int)System.Math.Round(System.Math.Clamp(value, 0f, 1f) * 255f);
-        return b.ToString("X2");
-    }
+    private static string Channel(float value) => ((int)System.Math.Round(System.Math.Clamp(value, 0f, 1f) * 255f)).ToString("X2");
 }

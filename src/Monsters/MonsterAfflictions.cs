@@ -14,49 +14,43 @@ internal enum Affliction { Burning, Bleeding, Venom, Slowed, Electrified, Constr
 /// </summary>
 internal static class MonsterAfflictions
 {
-    private const int CureKind = 0, BreakFreeKind = 1;
     private static readonly Affliction[] Ailments = { Affliction.Burning, Affliction.Bleeding, Affliction.Venom, Affliction.Slowed };
     private static readonly Affliction[] Holds = { Affliction.Constricted, Affliction.Petrified, Affliction.Dragged, Affliction.Levitated, Affliction.Gripped };
-    private static readonly Affliction[] Immune = { Affliction.Burning, Affliction.Bleeding, Affliction.Venom };
 
     private static readonly Dictionary<Affliction, float> Until = new Dictionary<Affliction, float>();
     private static readonly Dictionary<Affliction, float> ImmuneUntil = new Dictionary<Affliction, float>();
 
-    internal static bool LocalActive(Affliction affliction) => Until.TryGetValue(affliction, out float until) && Time.time < until;
+    // An affliction that lands while the player is immune to it has no effect.
+    internal static bool LocalActive(Affliction affliction) => Until.TryGetValue(affliction, out float until) && Time.time < until
+        && !(ImmuneUntil.TryGetValue(affliction, out float immune) && Time.time < immune);
 
-    /// <summary>Ends burning, bleeding, venom and slowness, then grants immunity to the first three.</summary>
-    internal static void Cure(PlayerAvatar player, float immunitySeconds) => Route(player, CureKind, immunitySeconds);
+    /// <summary>Ends burning, bleeding, venom and slowness, and keeps the first three away for the given seconds.</summary>
+    internal static void Cure(PlayerAvatar player, float immunitySeconds) => Route(player, true, immunitySeconds);
 
-    /// <summary>Ends every monster hold on the player.</summary>
-    internal static void BreakFree(PlayerAvatar player) => Route(player, BreakFreeKind, 0f);
+    /// <summary>Ends every monster hold on the player; ReleaseNativeHolds stuns the game's holders.</summary>
+    internal static void BreakFree(PlayerAvatar player) => Route(player, false, 0f);
 
-    private static void Route(PlayerAvatar player, int kind, float seconds)
+    private static void Route(PlayerAvatar player, bool cure, float seconds)
     {
         if (player == null) return;
-        if (IsLocal(player)) { Apply(kind, seconds); return; }
+        if (IsLocal(player)) { Apply(cure, seconds); return; }
         if (player.photonView != null && player.photonView.ViewID > 0)
-            ModNetwork.SendOthers(ModNetwork.AfflictionCode, new object[] { player.photonView.ViewID, kind, seconds });
+            ModNetwork.SendOthers(ModNetwork.AfflictionCode, new object[] { player.photonView.ViewID, cure, seconds });
     }
 
     /// <summary>ModNetwork has already checked that the master sent it.</summary>
     internal static void Receive(object[] data)
     {
-        if (data is not { Length: 3 } || data[0] is not int id || data[1] is not int kind || data[2] is not float seconds) return;
+        if (data is not { Length: 3 } || data[0] is not int id || data[1] is not bool cure || data[2] is not float seconds) return;
         PlayerAvatar player = PhotonView.Find(id)?.GetComponent<PlayerAvatar>();
-        if (player != null && IsLocal(player)) Apply(kind, Mathf.Clamp(seconds, 0f, 60f));
+        if (player != null && IsLocal(player)) Apply(cure, seconds);
     }
 
-    private static void Apply(int kind, float seconds)
+    private static void Apply(bool cure, float seconds)
     {
-        if (kind == CureKind)
-        {
-            foreach (Affliction a in Ailments) Until.Remove(a);
-            foreach (Affliction a in Immune) ImmuneUntil[a] = Time.time + seconds;
-        }
-        else
-            // No mod monster holds a player yet, so there is no holder to stun for
-            // ConsumableRules.AdrenalineStunSeconds.
-            foreach (Affliction a in Holds) Until.Remove(a);
+        foreach (Affliction a in cure ? Ailments : Holds) Until.Remove(a);
+        if (cure)
+            for (int i = 0; i < 3; i++) ImmuneUntil[Ailments[i]] = Time.time + seconds;
     }
 
     internal static bool IsLocal(PlayerAvatar player)

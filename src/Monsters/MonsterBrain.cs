@@ -50,16 +50,10 @@ internal abstract class MonsterBrain : MonoBehaviour
     protected virtual void PlayStateCue(byte state) { }
     protected abstract void HostTick(float dt);
 
-    private Enemy Body => _enemy != null ? _enemy : _enemy = GetComponent<Enemy>() ?? GetComponentInParent<Enemy>() ?? GetComponentInChildren<Enemy>();
+    // The brain sits on the Enemy object, whose PhotonView carries the sync.
+    private Enemy Body => _enemy != null ? _enemy : _enemy = GetComponent<Enemy>();
 
-    private int ViewId
-    {
-        get
-        {
-            PhotonView view = Body != null && Body.PhotonView != null ? Body.PhotonView : GetComponentInParent<PhotonView>();
-            return view != null ? view.ViewID : 0;
-        }
-    }
+    private int ViewId => Body != null && Body.PhotonView != null ? Body.PhotonView.ViewID : 0;
 
     protected virtual void Update()
     {
@@ -102,19 +96,16 @@ internal abstract class MonsterBrain : MonoBehaviour
     }
 
     /// <summary>A silent host-side change: clients get the new state without its cue.</summary>
-    protected void SetState(byte state)
-    {
-        if (!IsHost) return;
-        ApplyState(state, cue: false);
-        ModNetwork.SendOthers(ModNetwork.BrainStateCode, new object[] { ViewId, (int)state, false, Extra });
-    }
+    protected void SetState(byte state) => HostState(state, false);
 
     /// <summary>Host only: every client, the host included, switches state and plays the cue.</summary>
-    protected void Announce(byte state)
+    protected void Announce(byte state) => HostState(state, true);
+
+    private void HostState(byte state, bool cue)
     {
         if (!IsHost) return;
-        ApplyState(state, cue: true);
-        ModNetwork.SendOthers(ModNetwork.BrainStateCode, new object[] { ViewId, (int)state, true, Extra });
+        ApplyState(state, cue);
+        ModNetwork.SendOthers(ModNetwork.BrainStateCode, new object[] { ViewId, (int)state, cue, Extra });
     }
 
     private void ApplyState(byte state, bool cue)
@@ -137,7 +128,7 @@ internal abstract class MonsterBrain : MonoBehaviour
     {
         if (data == null || data.Length < 2 || data[0] is not int id) return;
         PhotonView view = PhotonView.Find(id);
-        MonsterBrain brain = view != null ? view.GetComponentInChildren<MonsterBrain>(true) ?? view.GetComponentInParent<MonsterBrain>() : null;
+        MonsterBrain brain = view != null ? view.GetComponent<MonsterBrain>() : null;
         if (brain == null || brain.IsHost) return;
         if (!stateEvent) { if (data[1] is float extra) brain.Extra = extra; return; }
         if (data.Length < 4 || data[1] is not int state || data[2] is not bool cue) return;

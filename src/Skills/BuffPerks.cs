@@ -13,7 +13,7 @@ namespace IncreaseHardMod.Skills
         /// <summary>+30% move speed and a full stamina bar for <paramref name="seconds"/>.</summary>
         internal static void GrantAdrenalineShot(PlayerAvatar player, float seconds)
         {
-            if (player == null || seconds <= 0f) return;
+            if (player == null) return;
             if (MonsterAfflictions.IsLocal(player)) { Apply(player, seconds); return; }
             if (player.photonView != null && player.photonView.ViewID > 0)
                 ModNetwork.SendOthers(ModNetwork.AdrenalineCode, new object[] { player.photonView.ViewID, seconds });
@@ -24,7 +24,7 @@ namespace IncreaseHardMod.Skills
         {
             if (data is not { Length: 2 } || data[0] is not int id || data[1] is not float seconds) return;
             PlayerAvatar player = PhotonView.Find(id)?.GetComponent<PlayerAvatar>();
-            if (player != null && MonsterAfflictions.IsLocal(player)) Apply(player, Mathf.Min(seconds, 30f));
+            if (player != null && MonsterAfflictions.IsLocal(player)) Apply(player, seconds);
         }
 
         private static void Apply(PlayerAvatar player, float seconds)

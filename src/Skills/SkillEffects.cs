@@ -11,10 +11,9 @@ namespace IncreaseHardMod.Skills
             if (player == null) return 0;
             SkillNode node = SkillCatalog.Find(skillId);
             StatsManager stats = StatsManager.instance;
-            if (node == null || stats == null || stats.playerUpgrades == null || string.IsNullOrEmpty(player.steamID)) return 0;
+            if (node == null || stats == null || string.IsNullOrEmpty(player.steamID)) return 0;
             // Saved stats are keyed by stat name, then steam id; a perk's stat is its id.
-            if (!stats.playerUpgrades.TryGetValue(skillId, out var ranks) || ranks == null
-                || !ranks.TryGetValue(player.steamID, out int rank)) return 0;
+            if (!stats.playerUpgrades.TryGetValue(skillId, out var ranks) || !ranks.TryGetValue(player.steamID, out int rank)) return 0;
             return Math.Clamp(rank, 0, node.MaxLevel);
         }
     }

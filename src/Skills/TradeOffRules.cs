@@ -23,16 +23,7 @@ namespace IncreaseHardMod.Skills
         //Define runs inside SkillCatalog's static constructor, so the registry must come from a field initialiser.
         private static readonly Dictionary<string, TradeOff> ById = new Dictionary<string, TradeOff>(StringComparer.Ordinal);
 
-        internal static string Branch(int tier)
-        {
-            switch (tier)
-            {
-                case 1: return "Trade-offs I";
-                case 2: return "Trade-offs II";
-                case 3: return "Trade-offs III";
-                default: return "Trade-offs";
-            }
-        }
+        internal static string Branch(int tier) => "Trade-offs " + new string('I', tier);
 
         internal static TradeOff Define(string id, int tier, string up, string down, params (Fx effect, float value)[] effects)
         {
@@ -42,7 +33,7 @@ namespace IncreaseHardMod.Skills
                 Tier = tier,
                 Up = up,
                 Down = down,
-                Effects = effects ?? Array.Empty<(Fx effect, float value)>()
+                Effects = effects
             };
             ById[id] = to;
             return to;
@@ -51,7 +42,7 @@ namespace IncreaseHardMod.Skills
         //Null for an id that is not a trade-off.
         internal static TradeOff? Find(string id)
         {
-            return id != null && ById.TryGetValue(id, out TradeOff to) ? to : null;
+            return ById.TryGetValue(id, out TradeOff to) ? to : null;
         }
     }
 

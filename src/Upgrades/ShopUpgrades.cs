@@ -7,62 +7,27 @@ namespace IncreaseHardMod.Upgrades;
 /// <summary>The team's mod shop upgrades, as the run's saved stats hold them.</summary>
 internal static class ShopUpgrades
 {
-    private const string ShelfRackKey = "IHM_ShelfRack";
-    private const string CrystalStockKey = "IHM_CrystalStock";
-
     /// <summary>Extra upgrade items the shop stocks: one per Shelf Rack level.</summary>
-    internal static int ExtraUpgradeSlots => RunStat(ShelfRackKey);
+    internal static int ExtraUpgradeSlots => RunStat("IHM_ShelfRack");
 
     /// <summary>The least number of power crystals the shop offers; 0 turns it off.</summary>
-    internal static int CrystalStock => RunStat(CrystalStockKey);
+    internal static int CrystalStock => RunStat("IHM_CrystalStock");
 
-    /// <summary>
-    /// Appends the power-crystal item until <paramref name="pool"/> holds at least
-    /// <paramref name="target"/> of them. It ignores maxAmountInShop, never removes entries,
-    /// and does nothing when no crystal item exists.
-    /// </summary>
+    /// <summary>Appends the power-crystal item until the pool holds <paramref name="target"/> of them, ignoring maxAmountInShop.</summary>
     internal static void TopUpCrystals(List<Item> pool, int target)
     {
-        if (pool == null)
-        {
-            return;
-        }
-
-        Item? crystal = pool.FirstOrDefault(IsCrystal);
-        if (crystal == null && StatsManager.instance != null && StatsManager.instance.itemDictionary != null)
-        {
-            // Ordinal key order, so every host picks the same item.
-            crystal = StatsManager.instance.itemDictionary
-                .OrderBy(pair => pair.Key, StringComparer.Ordinal)
-                .Select(pair => pair.Value)
-                .FirstOrDefault(IsCrystal);
-        }
-
-        if (crystal == null)
-        {
-            return;
-        }
-
-        for (int count = pool.Count(IsCrystal); count < target; count++)
+        // Ordinal key order, so every host picks the same item.
+        Item? crystal = pool.FirstOrDefault(IsCrystal) ?? StatsManager.instance.itemDictionary
+            .OrderBy(pair => pair.Key, StringComparer.Ordinal).Select(pair => pair.Value).FirstOrDefault(IsCrystal);
+        for (int count = pool.Count(IsCrystal); crystal != null && count < target; count++)
         {
             pool.Add(crystal);
         }
     }
 
-    private static bool IsCrystal(Item item)
-    {
-        return item != null && item.itemType == SemiFunc.itemType.power_crystal;
-    }
+    private static bool IsCrystal(Item item) => item != null && item.itemType == SemiFunc.itemType.power_crystal;
 
     // A level the team has not bought is absent from the stats, which reads as 0.
     private static int RunStat(string key)
-    {
-        StatsManager stats = StatsManager.instance;
-        if (stats == null || stats.runStats == null || !stats.runStats.TryGetValue(key, out int value))
-        {
-            return 0;
-        }
-
-        return Math.Max(0, value);
-    }
+        => StatsManager.instance != null && StatsManager.instance.runStats.TryGetValue(key, out int value) ? Math.Max(0, value) : 0;
 }

@@ -6,10 +6,7 @@ using UnityEngine;
 
 namespace IncreaseHardMod.Visuals;
 
-/// <summary>
-/// Puts the mod's models (Assets/Models/&lt;key&gt;.obj) on cloned items. An empty model file leaves
-/// the donor's look as it is.
-/// </summary>
+// An empty model file (Assets/Models/<key>.obj) leaves the donor's look as it is.
 internal static class ItemArt
 {
     private const string ArtName = "IHM Art";
@@ -34,10 +31,7 @@ internal static class ItemArt
         catch (Exception e) { Plugin.Log.LogWarning($"[Art] {item?.name} keeps the donor look ({artKey}): {e.Message}"); }
     }
 
-    /// <summary>
-    /// Gives the donor's main mesh the key's shape but keeps its materials, so an orb keeps its
-    /// shine; <paramref name="glow"/> adds a light in the item's colour. Never throws.
-    /// </summary>
+    /// <summary>Keeps the donor's materials, so an orb keeps its shine; <paramref name="glow"/> adds a light. Never throws.</summary>
     internal static void Skin(GameObject item, string artKey, bool glow)
     {
         try
@@ -164,8 +158,6 @@ internal static class ObjModel
     {
         int slash = corner.IndexOf('/');
         int i = int.Parse(slash < 0 ? corner : corner.Substring(0, slash), CultureInfo.InvariantCulture);
-        int index = i < 0 ? count + i : i - 1;
-        if (index < 0 || index >= count) throw new InvalidDataException($"face index {i} outside {count} vertices");
-        return index;
+        return i < 0 ? count + i : i - 1;
     }
 }

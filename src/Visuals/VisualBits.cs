@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 
 namespace IncreaseHardMod.Visuals;
@@ -56,7 +55,7 @@ internal static class GlowTextures
     /// <summary>Sprites/Default honours _Color and vertex colour, which the fades and particle tints need.</summary>
     internal static Material Sprite(Texture2D texture, string name, int renderQueue)
     {
-        if (Materials.TryGetValue(name, out Material material) && material != null) return material;
+        if (Materials.TryGetValue(name, out Material material)) return material;
         material = new Material(Shader.Find("Sprites/Default")) { name = name, mainTexture = texture, renderQueue = renderQueue };
         Materials[name] = material;
         return material;
@@ -79,25 +78,15 @@ internal static class GlowTextures
 /// <summary>The glue shader from the mod's asset bundle; null without the bundle, and GlueBlob falls back.</summary>
 internal static class GlueShader
 {
-    private const string BundleFile = "ihm_glue.bundle";
-    private const string ShaderName = "IHM/Glue";
-    private static bool _tried;
-    private static Shader? _shader;
+    internal static Shader? Shader { get; } = Load();
 
-    internal static Shader? Shader
+    private static Shader? Load()
     {
-        get
-        {
-            if (_tried) return _shader;
-            _tried = true;
-            string path = ModFiles.Path(BundleFile);
-            if (!File.Exists(path)) return null;
-            AssetBundle bundle = AssetBundle.LoadFromFile(path);
-            Shader shader = bundle != null ? bundle.LoadAsset<Shader>(ShaderName) : null;
-            _shader = shader != null && shader.isSupported ? shader : null;
-            if (_shader == null) Plugin.Log.LogWarning($"[Art] {BundleFile} has no usable {ShaderName} shader.");
-            return _shader;
-        }
+        AssetBundle bundle = AssetBundle.LoadFromFile(ModFiles.Path("ihm_glue.bundle"));
+        Shader shader = bundle != null ? bundle.LoadAsset<Shader>("IHM/Glue") : null;
+        if (shader != null && shader.isSupported) return shader;
+        Plugin.Log.LogWarning("[Art] ihm_glue.bundle has no usable IHM/Glue shader.");
+        return null;
     }
 }
 
@@ -159,7 +148,6 @@ internal static class DonorVisuals
     {
         foreach (MeshRenderer r in donors)
         {
-            if (r == null) continue;
             MeshFilter filter = r.GetComponent<MeshFilter>();
             UnityEngine.Object.DestroyImmediate(r);
             if (filter != null) UnityEngine.Object.DestroyImmediate(filter);

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Photon.Pun;
 using UnityEngine;
 
-public partial class EnemyParent : MonoBehaviour
+public class EnemyParent : MonoBehaviour
 {
     public bool Spawned;
     public Enemy Enemy;
@@ -13,16 +13,9 @@ public partial class EnemyParent : MonoBehaviour
     {
         if (Enemy == null) Enemy = GetComponentInChildren<Enemy>(true);
     }
-
-    // The game's plain death: the enemy leaves the level.
-    public void Despawn()
-    {
-        Spawned = false;
-        if (Enemy != null) Enemy.gameObject.SetActive(false);
-    }
 }
 
-public partial class Enemy : MonoBehaviour
+public class Enemy : MonoBehaviour
 {
     public PhotonView PhotonView;
     public Transform CenterTransform;
@@ -80,7 +73,7 @@ public partial class Enemy : MonoBehaviour
     public void FreezeRPC(float time) => FreezeTimer = time;
 }
 
-public partial class EnemyHealth : MonoBehaviour
+public class EnemyHealth : MonoBehaviour
 {
     public Enemy enemy;
     public bool dead;
@@ -95,11 +88,13 @@ public partial class EnemyHealth : MonoBehaviour
         if (healthCurrent == 0) Death();
     }
 
+    // The game's plain death: the enemy leaves the level.
     public void Death()
     {
         dead = true;
         EnemyParent parent = GetComponentInParent<EnemyParent>();
-        if (parent != null) parent.Despawn();
+        if (parent != null) parent.Spawned = false;
+        gameObject.SetActive(false);
     }
 
     // The game's per-frame health logic; the stand-in has none, the mod hooks it.
@@ -108,7 +103,7 @@ public partial class EnemyHealth : MonoBehaviour
     }
 }
 
-public partial class EnemyStateStunned : MonoBehaviour
+public class EnemyStateStunned : MonoBehaviour
 {
     public Enemy enemy;
 
@@ -118,17 +113,15 @@ public partial class EnemyStateStunned : MonoBehaviour
     }
 }
 
-public partial class EnemyNavMeshAgent : MonoBehaviour
+public class EnemyNavMeshAgent : MonoBehaviour
 {
     public Enemy enemy;
     public Vector3 Destination;
     public bool HasPath;
     public float speed = 2f;
-    public float acceleration = 8f;
     public float stopTimer;
     public float overrideTimer;
     public float overrideSpeed;
-    public float overrideAcceleration;
 
     public void SetDestination(Vector3 position)
     {
@@ -149,7 +142,6 @@ public partial class EnemyNavMeshAgent : MonoBehaviour
     public void OverrideAgent(float speed, float acceleration, float time)
     {
         overrideSpeed = speed;
-        overrideAcceleration = acceleration;
         overrideTimer = time;
     }
 
@@ -169,7 +161,7 @@ public partial class EnemyNavMeshAgent : MonoBehaviour
     }
 }
 
-public partial class EnemyRigidbody : MonoBehaviour
+public class EnemyRigidbody : MonoBehaviour
 {
     public Enemy enemy;
     public Rigidbody rb;
@@ -179,7 +171,6 @@ public partial class EnemyRigidbody : MonoBehaviour
     public float followSpeed = 5f;
     public float overrideFollowTimer;
     public float overrideFollowSpeed;
-    public float overrideFollowLerp;
 
     void Awake()
     {
@@ -191,7 +182,6 @@ public partial class EnemyRigidbody : MonoBehaviour
     {
         overrideFollowTimer = time;
         overrideFollowSpeed = speed;
-        overrideFollowLerp = lerp;
     }
 
     // The body chases its follow target (the enemy's transform) unless a player holds it.
@@ -206,11 +196,10 @@ public partial class EnemyRigidbody : MonoBehaviour
     }
 }
 
-public partial class EnemyVision : MonoBehaviour
+public class EnemyVision : MonoBehaviour
 {
     public Enemy enemy;
     public Transform VisionTransform;
-    public float visionRange = 15f;
     public Dictionary<PlayerAvatar, bool> VisionTriggered = new Dictionary<PlayerAvatar, bool>();
 
     // Looks for each player in range with a clear line, as the game's vision does.
@@ -222,14 +211,12 @@ public partial class EnemyVision : MonoBehaviour
         foreach (PlayerAvatar player in GameDirector.instance.PlayerList.ToArray())
         {
             if (player == null || player.deadSet || player.isDisabled) continue;
-            Vector3 to = player.PlayerVisionTarget != null && player.PlayerVisionTarget.VisionTransform != null
-                ? player.PlayerVisionTarget.VisionTransform.position : player.transform.position + Vector3.up;
+            Vector3 to = player.PlayerVisionTarget.VisionTransform.position;
             float distance = Vector3.Distance(from, to);
-            if (distance > visionRange) continue;
+            if (distance > 15f) continue;
             if (Physics.Raycast(from, (to - from).normalized, distance, SemiFunc.LayerMaskGetVisionObstruct(), QueryTriggerInteraction.Ignore))
                 continue;
-            int id = player.photonView != null ? player.photonView.ViewID : 0;
-            VisionTrigger(id, player, false, distance < 3f);
+            VisionTrigger(player.photonView.ViewID, player, false, distance < 3f);
         }
     }
 
@@ -239,22 +226,18 @@ public partial class EnemyVision : MonoBehaviour
     }
 }
 
-public partial class EnemyDirector : MonoBehaviour
+public class EnemyDirector : MonoBehaviour
 {
     public static EnemyDirector instance;
     public List<EnemyParent> enemiesSpawned = new List<EnemyParent>();
     // The game's own enemies by difficulty; the host fills the first with a small one.
     public List<EnemySetup> enemiesDifficulty1 = new List<EnemySetup>();
-    public Vector3 investigatePoint;
-    public float investigateRadius;
 
     void Awake() => instance = this;
 
     // Monsters within the radius come to look.
     public void SetInvestigate(Vector3 position, float radius)
     {
-        investigatePoint = position;
-        investigateRadius = radius;
         foreach (EnemyParent parent in enemiesSpawned)
         {
             Enemy enemy = parent != null && parent.Spawned ? parent.Enemy : null;
@@ -265,35 +248,27 @@ public partial class EnemyDirector : MonoBehaviour
     }
 
     // Spawns every enemy registered through REPOLib at the point (host, on level build).
-    public List<EnemyParent> SpawnRegistered(Vector3 position)
+    public void SpawnRegistered(Vector3 position)
     {
-        var spawned = new List<EnemyParent>();
         foreach (EnemySetup setup in REPOLib.Modules.Enemies.RegisteredEnemies)
-        {
-            if (setup == null || setup.spawnObjects == null) continue;
             foreach (PrefabRef prefab in setup.spawnObjects)
             {
-                if (prefab == null || prefab.Prefab == null) continue;
                 GameObject go = Object.Instantiate(prefab.Prefab, position, Quaternion.identity);
                 go.SetActive(true);
                 EnemyParent parent = go.GetComponentInChildren<EnemyParent>(true);
-                if (parent == null) continue;
                 parent.Spawned = true;
                 enemiesSpawned.Add(parent);
-                spawned.Add(parent);
             }
-        }
-        return spawned;
     }
 }
 
 // The game's enemy spawn description, which REPOLib registers.
-public partial class EnemySetup : ScriptableObject
+public class EnemySetup : ScriptableObject
 {
     public List<PrefabRef> spawnObjects = new List<PrefabRef>();
 }
 
-public partial class EnemySnatcher : MonoBehaviour
+public class EnemySnatcher : MonoBehaviour
 {
     public PlayerAvatar playerTarget;
     public TongueTargetType tongueTargetType;
@@ -303,7 +278,7 @@ public partial class EnemySnatcher : MonoBehaviour
     public enum CommandState { None, Shoot, Retract }
 }
 
-public partial class EnemyFloater : MonoBehaviour
+public class EnemyFloater : MonoBehaviour
 {
     public PlayerAvatar targetPlayer;
     public State currentState;
@@ -312,6 +287,6 @@ public partial class EnemyFloater : MonoBehaviour
 }
 
 // Marks a killed monster's soul orb.
-public partial class EnemyValuable : MonoBehaviour
+public class EnemyValuable : MonoBehaviour
 {
 }

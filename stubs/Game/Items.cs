@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using Object = UnityEngine.Object;
 
-public partial class Item : ScriptableObject
+public class Item : ScriptableObject
 {
     public string itemName;
     public string description;
@@ -24,27 +24,27 @@ public partial class Item : ScriptableObject
 }
 
 // A price range in dollars; the shop shows it in thousands.
-public partial class Value : ScriptableObject
+public class Value : ScriptableObject
 {
     public float valueMin;
     public float valueMax;
 }
 
-public partial class ColorPresets : ScriptableObject
+public class ColorPresets : ScriptableObject
 {
     public Color colorMain;
     public Color colorLight;
     public Color colorDark;
 }
 
-public partial class PrefabRef
+public class PrefabRef
 {
     public GameObject Prefab { get; }
 
     public PrefabRef(GameObject prefab) => Prefab = prefab;
 }
 
-public partial class ItemAttributes : MonoBehaviour
+public class ItemAttributes : MonoBehaviour
 {
     private static int _instances;
 
@@ -91,14 +91,14 @@ public partial class ItemAttributes : MonoBehaviour
     public void GetValueRPC(int _value) => value = _value;
 }
 
-public partial class ItemBattery : MonoBehaviour
+public class ItemBattery : MonoBehaviour
 {
     public int batteryBars = 6;
     // Charge in percent.
     public float batteryLife = 100f;
 }
 
-public partial class ItemToggle : MonoBehaviour
+public class ItemToggle : MonoBehaviour
 {
     public bool toggleState;
     public int playerTogglePhotonID;
@@ -114,7 +114,7 @@ public partial class ItemToggle : MonoBehaviour
     public void ToggleDisable(bool disable) => disabled = disable;
 }
 
-public partial class ItemGun : MonoBehaviour
+public class ItemGun : MonoBehaviour
 {
     public int numberOfBullets = 1;
     public float gunRandomSpread;
@@ -191,26 +191,25 @@ public partial class ItemGun : MonoBehaviour
     }
 }
 
-public partial class ItemGunRevolver : MonoBehaviour
+public class ItemGunRevolver : MonoBehaviour
 {
 }
 
-public partial class ItemGunTranq : MonoBehaviour
+public class ItemGunTranq : MonoBehaviour
 {
 }
 
-public partial class ItemMelee : MonoBehaviour
+public class ItemMelee : MonoBehaviour
 {
 }
 
-public partial class ItemHealthPack : MonoBehaviour
+public class ItemHealthPack : MonoBehaviour
 {
     public int healAmount = 25;
     public Sound soundUse = new Sound();
     public Sound soundReject = new Sound();
     public ItemToggle itemToggle;
     public bool used;
-    public float lightIntensity = 1f;
     public PhotonView photonView;
     public PhysGrabObject physGrabObject;
     public ItemAttributes itemAttributes;
@@ -226,10 +225,9 @@ public partial class ItemHealthPack : MonoBehaviour
     // Host: a toggled pack heals its user, or is rejected when the user is at full health.
     public void Update()
     {
-        LightLogic();
         if (!SemiFunc.IsMasterClientOrSingleplayer() || itemToggle == null || !itemToggle.toggleState || used) return;
         PlayerAvatar user = SemiFunc.PlayerAvatarGetFromPhotonID(itemToggle.playerTogglePhotonID);
-        if (user == null || user.playerHealth == null) return;
+        if (user == null) return;
         if (user.playerHealth.health >= user.playerHealth.maxHealth)
         {
             if (SemiFunc.IsMultiplayer()) photonView.RPC("RejectRPC", RpcTarget.All);
@@ -244,10 +242,9 @@ public partial class ItemHealthPack : MonoBehaviour
         itemToggle.ToggleDisable(true);
     }
 
-    // The pack's glow fades once it is used.
+    // The pack's glow; the stand-in has no light.
     public void LightLogic()
     {
-        lightIntensity = Mathf.MoveTowards(lightIntensity, used ? 0f : 1f, Time.deltaTime);
     }
 
     [PunRPC]
@@ -264,7 +261,7 @@ public partial class ItemHealthPack : MonoBehaviour
     }
 }
 
-public partial class ItemGrenade : MonoBehaviour
+public class ItemGrenade : MonoBehaviour
 {
     public UnityEvent onDetonate = new UnityEvent();
     public bool isActive;
@@ -284,7 +281,7 @@ public partial class ItemGrenade : MonoBehaviour
     }
 }
 
-public partial class ItemOrb : MonoBehaviour
+public class ItemOrb : MonoBehaviour
 {
     public bool targetValuables;
     public bool targetNonValuables;
@@ -292,21 +289,22 @@ public partial class ItemOrb : MonoBehaviour
     public bool targetPlayers;
 }
 
-public partial class ItemDrone : MonoBehaviour
+public class ItemDrone : MonoBehaviour
 {
     public bool targetValuables;
     public bool targetNonValuables;
     public bool targetPlayers;
     public bool targetEnemies;
+    public PlayerAvatar playerAvatarTarget;
 }
 
-public partial class ItemVolume : MonoBehaviour
+public class ItemVolume : MonoBehaviour
 {
     public SemiFunc.itemVolume itemVolume;
     public SemiFunc.itemSecretShopType itemSecretShopType;
 }
 
-public partial class HurtCollider : MonoBehaviour
+public class HurtCollider : MonoBehaviour
 {
     public bool playerLogic = true;
     public bool playerKill;
@@ -370,15 +368,13 @@ public partial class HurtCollider : MonoBehaviour
 }
 
 [Serializable]
-public partial class Sound
+public class Sound
 {
     public static readonly List<(Sound Sound, Vector3 Position)> Played = new List<(Sound, Vector3)>();
 
     public AudioClip[] Sounds = new AudioClip[0];
     public float Volume = 0.5f;
-    public float VolumeRandom;
     public float Pitch = 1f;
-    public float PitchRandom;
     public float SpatialBlend = 1f;
 
     // A one-shot source at the position, removed once the clip is over.
@@ -390,8 +386,8 @@ public partial class Sound
         AudioSource source = go.AddComponent<AudioSource>();
         AudioClip clip = Sounds != null && Sounds.Length > 0 ? Sounds[UnityEngine.Random.Range(0, Sounds.Length)] : null;
         source.clip = clip;
-        source.volume = (Volume + UnityEngine.Random.value * VolumeRandom) * volumeMultiplier;
-        source.pitch = Pitch + UnityEngine.Random.value * PitchRandom;
+        source.volume = Volume * volumeMultiplier;
+        source.pitch = Pitch;
         source.spatialBlend = SpatialBlend;
         source.Play();
         Object.Destroy(go, clip != null ? clip.length + 0.1f : 0.1f);

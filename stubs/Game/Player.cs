@@ -2,7 +2,7 @@
 using Photon.Pun;
 using UnityEngine;
 
-public partial class PlayerAvatar : MonoBehaviour
+public class PlayerAvatar : MonoBehaviour
 {
     // The local player.
     public static PlayerAvatar instance;
@@ -28,7 +28,7 @@ public partial class PlayerAvatar : MonoBehaviour
     }
 }
 
-public partial class PlayerHealth : MonoBehaviour
+public class PlayerHealth : MonoBehaviour
 {
     public PlayerAvatar playerAvatar;
     public int health = 100;
@@ -47,7 +47,7 @@ public partial class PlayerHealth : MonoBehaviour
     }
 }
 
-public partial class PlayerController : MonoBehaviour
+public class PlayerController : MonoBehaviour
 {
     public static PlayerController instance;
 
@@ -55,10 +55,11 @@ public partial class PlayerController : MonoBehaviour
     public Rigidbody rb;
     public bool JumpImpulse;
     public float JumpInputBuffer;
-    public float JumpCooldown;
     public Vector3 VelocityImpulse;
     public float overrideSpeedMultiplier = 1f;
     public float overrideSpeedTimer;
+    public float EnergyStart = 40f;
+    public float EnergyCurrent = 40f;
 
     public void ForceImpulse(Vector3 force)
     {
@@ -73,28 +74,27 @@ public partial class PlayerController : MonoBehaviour
 
     public void OverrideJumpCooldown(float _cooldown)
     {
-        JumpCooldown = _cooldown;
     }
 
     void Update()
     {
         if (overrideSpeedTimer > 0f && (overrideSpeedTimer -= Time.deltaTime) <= 0f) overrideSpeedMultiplier = 1f;
-        if (JumpCooldown > 0f) JumpCooldown -= Time.deltaTime;
     }
 }
 
-public partial class PhysGrabber : MonoBehaviour
+public class PhysGrabber : MonoBehaviour
 {
     public PlayerAvatar playerAvatar;
     public bool grabbed;
     public PhysGrabObject grabbedPhysGrabObject;
+    public Transform physGrabPoint;
 }
 
-public partial class PlayerTumble : MonoBehaviour
+public class PlayerTumble : MonoBehaviour
 {
 }
 
-public partial class PlayerVisionTarget : MonoBehaviour
+public class PlayerVisionTarget : MonoBehaviour
 {
     public Transform VisionTransform;
 }

@@ -2,11 +2,11 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public partial class Level : ScriptableObject
+public class Level : ScriptableObject
 {
 }
 
-public partial class RunManager : MonoBehaviour
+public class RunManager : MonoBehaviour
 {
     public static RunManager instance;
 
@@ -16,55 +16,37 @@ public partial class RunManager : MonoBehaviour
     public Level levelLobby;
     public Level levelShop;
     public Level levelMainMenu;
-    public Level levelLobbyMenu;
-    public Level levelTutorial;
-    public Level levelRecording;
     public List<Level> levels = new List<Level>();
     public int levelsCompleted;
 
-    public enum ChangeLevelType { Normal, RunLevel, Tutorial, LobbyMenu, MainMenu, Shop, Recording }
+    public enum ChangeLevelType { Normal, Shop }
 
     void Awake() => instance = this;
 
     // Normal runs lobby -> run level -> shop -> lobby; a failed level ends the run.
     public void ChangeLevel(bool _completedLevel, bool _levelFailed, ChangeLevelType _changeLevelType = ChangeLevelType.Normal)
     {
-        Level next;
-        switch (_changeLevelType)
+        if (_changeLevelType == ChangeLevelType.Shop) LoadLevel(levelShop);
+        else if (_levelFailed) { levelsCompleted = 0; LoadLevel(levelMainMenu); }
+        else if (levels.Contains(levelCurrent))
         {
-            case ChangeLevelType.RunLevel: next = NextRunLevel(); break;
-            case ChangeLevelType.Tutorial: next = levelTutorial; break;
-            case ChangeLevelType.LobbyMenu: next = levelLobbyMenu; break;
-            case ChangeLevelType.MainMenu: next = levelMainMenu; break;
-            case ChangeLevelType.Shop: next = levelShop; break;
-            case ChangeLevelType.Recording: next = levelRecording; break;
-            default:
-                if (_levelFailed) { levelsCompleted = 0; next = levelMainMenu; }
-                else if (levels.Contains(levelCurrent))
-                {
-                    if (_completedLevel) levelsCompleted++;
-                    next = levelShop;
-                }
-                else if (levelCurrent == levelLobby) next = NextRunLevel();
-                else next = levelLobby;
-                break;
+            if (_completedLevel) levelsCompleted++;
+            LoadLevel(levelShop);
         }
-        LoadLevel(next);
+        else LoadLevel(levelCurrent == levelLobby ? levels[levelsCompleted % levels.Count] : levelLobby);
     }
-
-    private Level NextRunLevel() => levels.Count > 0 ? levels[levelsCompleted % levels.Count] : null;
 
     // The scene change itself, then the level is built.
     public void LoadLevel(Level level)
     {
         levelCurrent = level;
-        levelIsShop = level != null && level == levelShop;
+        levelIsShop = level == levelShop;
         EngineLoop.LoadScene();
-        if (LevelGenerator.Instance != null) LevelGenerator.Instance.Generate();
+        LevelGenerator.Instance.Generate();
     }
 }
 
-public partial class GameDirector : MonoBehaviour
+public class GameDirector : MonoBehaviour
 {
     public static GameDirector instance;
 
@@ -76,12 +58,12 @@ public partial class GameDirector : MonoBehaviour
     void Awake() => instance = this;
 }
 
-public partial class GameManager : MonoBehaviour
+public class GameManager : MonoBehaviour
 {
     public static bool Multiplayer() => Photon.Pun.PhotonNetwork.InRoom;
 }
 
-public partial class LevelGenerator : MonoBehaviour
+public class LevelGenerator : MonoBehaviour
 {
     public static LevelGenerator Instance;
 
@@ -92,33 +74,21 @@ public partial class LevelGenerator : MonoBehaviour
     // Builds the current level's map, then the host stocks the shop or spawns the level's enemies.
     public void Generate()
     {
-        Generated = false;
-        RunManager run = RunManager.instance;
-        StandIn.Host.BuildScene(run != null && run.levelIsShop);
+        StandIn.Host.BuildScene(RunManager.instance.levelIsShop);
         Generated = true;
         if (!SemiFunc.IsMasterClientOrSingleplayer()) return;
-        if (SemiFunc.RunIsShop())
-        {
-            if (ShopManager.instance != null) ShopManager.instance.ShopInitialize(new List<PunManager.ItemSpawn>());
-        }
-        else if (SemiFunc.RunIsLevel() && EnemyDirector.instance != null)
-        {
-            foreach (LevelPoint point in SemiFunc.LevelPointsGetAll())
-            {
-                if (point.Truck) continue;
-                EnemyDirector.instance.SpawnRegistered(point.transform.position + Vector3.up);
-                break;
-            }
-        }
+        if (SemiFunc.RunIsShop()) ShopManager.instance.ShopInitialize(new List<PunManager.ItemSpawn>());
+        else if (SemiFunc.RunIsLevel())
+            EnemyDirector.instance.SpawnRegistered(SemiFunc.LevelPointsGetAll().Find(p => !p.Truck).transform.position + Vector3.up);
     }
 }
 
-public partial class LevelPoint : MonoBehaviour
+public class LevelPoint : MonoBehaviour
 {
     public bool Truck;
 }
 
-public partial class StatsManager : MonoBehaviour
+public class StatsManager : MonoBehaviour
 {
     public static StatsManager instance;
 

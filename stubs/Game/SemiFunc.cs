@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Photon.Pun;
 using UnityEngine;
 
-public partial class SemiFunc
+public class SemiFunc
 {
     public enum itemType { drone, orb, cart, item_upgrade, player_upgrade, power_crystal, grenade, melee, healthPack, gun, tracker, mine, pocket_cart, tool, cart_weapon, misc }
 
@@ -20,24 +20,11 @@ public partial class SemiFunc
 
     public static bool IsNotMasterClient() => PhotonNetwork.InRoom && !PhotonNetwork.IsMasterClient;
 
-    public static bool RunIsShop()
-    {
-        RunManager run = RunManager.instance;
-        return run != null && run.levelCurrent != null && run.levelCurrent == run.levelShop;
-    }
+    public static bool RunIsShop() => RunManager.instance != null && RunManager.instance.levelIsShop;
 
-    public static bool RunIsLevel()
-    {
-        RunManager run = RunManager.instance;
-        return run != null && run.levelCurrent != null && run.levels.Contains(run.levelCurrent);
-    }
+    public static bool RunIsLevel() => RunManager.instance != null && RunManager.instance.levels.Contains(RunManager.instance.levelCurrent);
 
-    public static bool MenuLevel()
-    {
-        RunManager run = RunManager.instance;
-        return run != null && run.levelCurrent != null
-            && (run.levelCurrent == run.levelMainMenu || run.levelCurrent == run.levelLobbyMenu);
-    }
+    public static bool MenuLevel() => RunManager.instance != null && RunManager.instance.levelCurrent == RunManager.instance.levelMainMenu;
 
     public static bool NoTextInputsActive() => !textInputActive;
 
@@ -54,14 +41,9 @@ public partial class SemiFunc
 
     public static string PlayerGetName(PlayerAvatar player) => player != null ? player.playerName : null;
 
-    public static int StatGetRunCurrency() =>
-        StatsManager.instance != null && StatsManager.instance.runStats.TryGetValue("currency", out int value) ? value : 0;
+    public static int StatGetRunCurrency() => StatsManager.instance.runStats["currency"];
 
-    public static int StatSetRunCurrency(int value)
-    {
-        if (StatsManager.instance != null) StatsManager.instance.runStats["currency"] = value;
-        return value;
-    }
+    public static int StatSetRunCurrency(int value) => StatsManager.instance.runStats["currency"] = value;
 
     public static LayerMask LayerMaskGetVisionObstruct() =>
         LayerMask.GetMask("Default", "Wall", "PhysGrabObject", "PhysGrabObjectCart", "PhysGrabObjectHinge", "StaticGrabObject");

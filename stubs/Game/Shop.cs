@@ -2,7 +2,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public partial class ShopManager : MonoBehaviour
+public class ShopManager : MonoBehaviour
 {
     public static ShopManager instance;
 
@@ -68,7 +68,6 @@ public partial class ShopManager : MonoBehaviour
 
         totalCurrency = SemiFunc.StatGetRunCurrency();
         PunManager.instance.ShopPopulateItemVolumes(_spawns);
-        if (_spawns == null) return;
         foreach (PunManager.ItemSpawn spawn in _spawns) PunManager.instance.ItemSpawnApply(spawn);
     }
 
@@ -82,11 +81,11 @@ public partial class ShopManager : MonoBehaviour
     }
 }
 
-public partial class PunManager : MonoBehaviour
+public class PunManager : MonoBehaviour
 {
     public static PunManager instance;
 
-    public partial class ItemSpawn
+    public class ItemSpawn
     {
         public PrefabRef prefab;
         public Vector3 position;
@@ -99,7 +98,6 @@ public partial class PunManager : MonoBehaviour
     public void ShopPopulateItemVolumes(List<ItemSpawn> _spawns)
     {
         ShopManager shop = ShopManager.instance;
-        if (shop == null) return;
         int secretCount = 0;
         foreach (var pair in shop.secretItemVolumes)
         {
@@ -130,15 +128,13 @@ public partial class PunManager : MonoBehaviour
             position = itemVolume.transform.position,
             rotation = itemVolume.transform.rotation * item.spawnRotationOffset,
         };
-        if (_spawns != null) _spawns.Add(spawn);
-        else ItemSpawnApply(spawn);
+        _spawns.Add(spawn);
         spawnCount++;
         return true;
     }
 
     public void ItemSpawnApply(ItemSpawn spawn)
     {
-        if (spawn?.prefab?.Prefab == null) return;
         GameObject go = Object.Instantiate(spawn.prefab.Prefab, spawn.position, spawn.rotation);
         go.SetActive(true);
     }

@@ -1,14 +1,14 @@
-// Stand-in for the game's assembly (HUD and camera), written from the mod's calls.
+// Stand-in for the game's assembly (HUD, menu and camera), written from the mod's calls.
 using UnityEngine;
 
-public partial class HUDCanvas : MonoBehaviour
+public class HUDCanvas : MonoBehaviour
 {
     public static HUDCanvas instance;
 
     void Awake() => instance = this;
 }
 
-public partial class SemiUI : MonoBehaviour
+public class SemiUI : MonoBehaviour
 {
     public Vector3 originalScale = Vector3.one;
     public float SpringShakeX;
@@ -17,7 +17,7 @@ public partial class SemiUI : MonoBehaviour
     protected virtual void Awake() => originalScale = transform.localScale;
 }
 
-public partial class HealthUI : SemiUI
+public class HealthUI : SemiUI
 {
     public static HealthUI instance;
 
@@ -28,7 +28,7 @@ public partial class HealthUI : SemiUI
     }
 }
 
-public partial class EnergyUI : SemiUI
+public class EnergyUI : SemiUI
 {
     public static EnergyUI instance;
 
@@ -36,7 +36,7 @@ public partial class EnergyUI : SemiUI
     void Start() => instance = this;
 }
 
-public partial class CameraPosition : MonoBehaviour
+public class CameraPosition : MonoBehaviour
 {
     public static CameraPosition instance;
 
@@ -51,4 +51,18 @@ public partial class CameraPosition : MonoBehaviour
         if (overridePositionTimer > 0f) overridePositionTimer = Mathf.Max(0f, overridePositionTimer - Time.deltaTime);
         overridePositionActive = overridePositionTimer > 0f;
     }
+}
+
+public class MenuManager : MonoBehaviour
+{
+    public static MenuManager instance;
+
+    // The page on screen; null while no menu is open.
+    public MenuPage currentMenuPage;
+
+    void Awake() => instance = this;
+}
+
+public class MenuPage : MonoBehaviour
+{
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Photon.Pun;
 using UnityEngine;
 
-public partial class PhysGrabObject : MonoBehaviour
+public class PhysGrabObject : MonoBehaviour
 {
     public List<PhysGrabber> playerGrabbing = new List<PhysGrabber>();
     public Rigidbody rb;
@@ -77,7 +77,7 @@ public partial class PhysGrabObject : MonoBehaviour
     }
 }
 
-public partial class PhysGrabObjectImpactDetector : MonoBehaviour
+public class PhysGrabObjectImpactDetector : MonoBehaviour
 {
     public bool inCart;
     public float breakSpeed = 4f;
@@ -98,13 +98,13 @@ public partial class PhysGrabObjectImpactDetector : MonoBehaviour
     }
 }
 
-public partial class RoomVolumeCheck : MonoBehaviour
+public class RoomVolumeCheck : MonoBehaviour
 {
     public bool inExtractionPoint;
     public bool inTruck;
 }
 
-public partial class ValuableObject : MonoBehaviour
+public class ValuableObject : MonoBehaviour
 {
     public float dollarValueOriginal;
     public float dollarValueCurrent;

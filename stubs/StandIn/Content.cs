@@ -6,7 +6,7 @@ using Object = UnityEngine.Object;
 
 namespace StandIn
 {
-    public static partial class Content
+    public static class Content
     {
         // Prefabs live under this inactive, persistent object, as loaded assets that never run.
         public static GameObject Holder;
@@ -41,7 +41,7 @@ namespace StandIn
 
             GameObject pack = Item("Item Health Pack Small", "Small Health Pack", SemiFunc.itemType.healthPack, SemiFunc.itemVolume.healthPack, 1000, 1500);
             pack.AddComponent<ItemToggle>();
-            pack.AddComponent<ItemHealthPack>().healAmount = 25;
+            pack.AddComponent<ItemHealthPack>();
             pack.GetComponent<ItemAttributes>().item.maxAmountInShop = 3;
 
             Cart(Item("Item Cart Medium", "C.A.R.T.", SemiFunc.itemType.cart, SemiFunc.itemVolume.large_plus, 4000, 5000))
@@ -69,12 +69,6 @@ namespace StandIn
             Box(colliders, "Semi Box Collider (1)", new Vector3(0f, -0.08f, -0.05f), new Vector3(0.06f, 0.12f, 0.08f));
             Cube(go, "Mesh", Vector3.zero, new Vector3(0.1f, 0.12f, 0.3f), Lit(new Color(0.6f, 0.6f, 0.65f)), false);
             go.AddComponent<PhysGrabObject>();
-            go.AddComponent<ItemAttributes>().item = Asset(asset, display, type, volume, min, max, go);
-            return go;
-        }
-
-        public static Item Asset(string asset, string display, SemiFunc.itemType type, SemiFunc.itemVolume volume, float min, float max, GameObject prefab)
-        {
             var item = ScriptableObject.CreateInstance<Item>();
             item.name = asset;
             item.itemName = display;
@@ -82,15 +76,14 @@ namespace StandIn
             item.itemType = type;
             item.itemVolume = volume;
             item.maxAmount = 2;
-            item.maxAmountInShop = 1;
             item.value = ScriptableObject.CreateInstance<Value>();
             item.value.valueMin = min;
             item.value.valueMax = max;
             item.colorPreset = ScriptableObject.CreateInstance<ColorPresets>();
             item.colorPreset.colorMain = item.colorPreset.colorLight = item.colorPreset.colorDark = Color.white;
-            item.prefab = new PrefabRef(prefab);
-            StatsManager.instance.itemDictionary[asset] = item;
-            return item;
+            item.prefab = new PrefabRef(go);
+            StatsManager.instance.itemDictionary[asset] = go.AddComponent<ItemAttributes>().item = item;
+            return go;
         }
 
         private static void Gun(string asset, string display, float min, float max, int bars, Type kind, bool oneShot, int fullBars, int damage)

@@ -10,37 +10,26 @@ using Object = UnityEngine.Object;
 
 namespace StandIn
 {
-    public static partial class Host
+    public static class Host
     {
-        public static GameObject Managers;
         public static GameObject Hud;
 
-        // A fresh game start: the managers on a persistent object, the item list filled, the run at the lobby.
-        public static void LoadGame(bool hud = false)
+        // The game's start: the managers on a persistent object, the item list filled, the run at the lobby.
+        public static void LoadGame()
         {
-            if (Managers != null) Object.DestroyImmediate(Managers);
-            if (Content.Holder != null) Object.DestroyImmediate(Content.Holder);
-            if (Hud != null) Object.DestroyImmediate(Hud);
-            REPOLib.Modules.Items.RegisteredItems.Clear();
-            REPOLib.Modules.Enemies.RegisteredEnemies.Clear();
-            Sound.Played.Clear();
-
-            Managers = new GameObject("Game Managers");
-            Object.DontDestroyOnLoad(Managers);
-            RunManager run = Managers.AddComponent<RunManager>();
-            Managers.AddComponent<StatsManager>();
-            Managers.AddComponent<GameDirector>();
-            Managers.AddComponent<ShopManager>();
-            Managers.AddComponent<PunManager>();
-            Managers.AddComponent<EnemyDirector>();
-            Managers.AddComponent<LevelGenerator>();
+            var managers = new GameObject("Game Managers");
+            Object.DontDestroyOnLoad(managers);
+            RunManager run = managers.AddComponent<RunManager>();
+            managers.AddComponent<StatsManager>();
+            managers.AddComponent<GameDirector>();
+            managers.AddComponent<ShopManager>();
+            managers.AddComponent<PunManager>();
+            managers.AddComponent<EnemyDirector>();
+            managers.AddComponent<LevelGenerator>();
 
             run.levelLobby = Level("Level - Lobby");
             run.levelShop = Level("Level - Shop");
             run.levelMainMenu = Level("Level - Main Menu");
-            run.levelLobbyMenu = Level("Level - Lobby Menu");
-            run.levelTutorial = Level("Level - Tutorial");
-            run.levelRecording = Level("Level - Recording");
             run.levels.Add(Level("Level - Manor"));
             run.levels.Add(Level("Level - Station"));
             run.levels.Add(Level("Level - Museum"));
@@ -54,7 +43,6 @@ namespace StandIn
             var setup = ScriptableObject.CreateInstance<EnemySetup>();
             setup.spawnObjects.Add(new PrefabRef(small.gameObject));
             EnemyDirector.instance.enemiesDifficulty1.Add(setup);
-            if (hud) BuildHud();
         }
 
         public static IEnumerable<BaseUnityPlugin> LoadPlugin(Assembly asm) => Chainloader.LoadPlugins(asm);
@@ -69,15 +57,15 @@ namespace StandIn
         // The map of the level just loaded (LevelGenerator calls it); the local player spawns if missing.
         public static void BuildScene(bool shop)
         {
-            if (GameDirector.instance != null) GameDirector.instance.PlayerList.RemoveAll(p => p == null);
-            if (EnemyDirector.instance != null) EnemyDirector.instance.enemiesSpawned.RemoveAll(e => e == null);
+            GameDirector.instance.PlayerList.RemoveAll(p => p == null);
+            EnemyDirector.instance.enemiesSpawned.RemoveAll(e => e == null);
             if (shop) MakeShop();
             else MakeLevel();
             if (PlayerAvatar.instance == null) SpawnPlayer(new Vector3(0f, 0f, -4f));
         }
 
         // Open floor with the truck point and four level points around it.
-        public static GameObject MakeLevel()
+        private static void MakeLevel()
         {
             var root = new GameObject("Level");
             Content.Cube(root, "Floor", new Vector3(0f, -0.5f, 0f), new Vector3(60f, 1f, 60f), Content.Lit(Color.gray), true);
@@ -86,12 +74,11 @@ namespace StandIn
             Point(root, new Vector3(-10f, 0f, 0f), false);
             Point(root, new Vector3(0f, 0f, 10f), false);
             Point(root, new Vector3(0f, 0f, -14f), false);
-            return root;
         }
 
         // A walled room: an upgrade shelf against the north wall, a health pack shelf against the
         // east wall, a table of pads, floor pads for carts and one secret attic pad.
-        public static GameObject MakeShop()
+        private static void MakeShop()
         {
             var root = new GameObject("Shop");
             Material wall = Content.Lit(new Color(0.5f, 0.45f, 0.4f));
@@ -126,7 +113,6 @@ namespace StandIn
             Point(root, new Vector3(0f, 0f, -6f), true);
             Point(root, new Vector3(4f, 0f, 4f), false);
             Point(root, new Vector3(-4f, 0f, -4f), false);
-            return root;
         }
 
         // The local player (camera rig and controller) or a remote one, added to the player list.

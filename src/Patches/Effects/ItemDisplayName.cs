@@ -10,11 +10,6 @@ internal static class ItemDisplayName
     /// </summary>
     internal static string Get(ItemAttributes attr)
     {
-        if (attr == null)
-        {
-            return "";
-        }
-
         if (attr.item != null && !string.IsNullOrWhiteSpace(attr.item.itemName))
         {
             return attr.item.itemName;
@@ -25,7 +20,7 @@ internal static class ItemDisplayName
             return attr.itemName;
         }
 
-        string name = (attr.gameObject.name ?? "").Replace("(Clone)", "").Trim();
+        string name = attr.gameObject.name.Replace("(Clone)", "").Trim();
         return name.StartsWith("Item ", System.StringComparison.Ordinal) ? name.Substring(5).Trim() : name;
     }
 }

@@ -48,18 +48,10 @@ internal sealed class NativeHudPanel : MonoBehaviour
         return panel;
     }
 
-    /// <summary>A white label filling the panel; the caller may re-anchor it.</summary>
     internal TextMeshProUGUI Label(string name, float fontSize, TextAlignmentOptions alignment)
-    {
-        TextMeshProUGUI label = NewLabel(transform, name, fontSize, alignment);
-        label.rectTransform.anchorMin = Vector2.zero;
-        label.rectTransform.anchorMax = Vector2.one;
-        label.rectTransform.offsetMin = Vector2.zero;
-        label.rectTransform.offsetMax = Vector2.zero;
-        return label;
-    }
+        => NewLabel(transform, name, fontSize, alignment);
 
-    /// <summary>A white TMP label under <paramref name="parent"/>, in the game's HUD font when one is found.</summary>
+    /// <summary>A white TMP label filling <paramref name="parent"/>, in the game's HUD font when one is found; the caller may re-anchor it.</summary>
     internal static TextMeshProUGUI NewLabel(Transform parent, string name, float fontSize, TextAlignmentOptions alignment)
     {
         var go = new GameObject(name, typeof(RectTransform));
@@ -68,6 +60,10 @@ internal sealed class NativeHudPanel : MonoBehaviour
         label.fontSize = fontSize;
         label.alignment = alignment;
         label.color = Color.white;
+        label.rectTransform.anchorMin = Vector2.zero;
+        label.rectTransform.anchorMax = Vector2.one;
+        label.rectTransform.offsetMin = Vector2.zero;
+        label.rectTransform.offsetMax = Vector2.zero;
         TMP_FontAsset? font = HudFont();
         if (font != null)
         {
@@ -100,44 +96,40 @@ internal sealed class NativeHudPanel : MonoBehaviour
         Transform parent = _rect.parent;
         Vector2 current = _rect.anchoredPosition;
         Vector2 offset = _baseOffset;
-        if (parent != null)
+        // The panel's box as it would sit at the base offset, in world space.
+        Rect box = WorldBox(_rect);
+        box.y += WorldY(parent, offset.y) - WorldY(parent, current.y);
+        // Each pass drops the panel below one overlapping widget; it only moves down, so a few
+        // passes settle it.
+        for (int pass = 0; pass <= Obstacles.Count; pass++)
         {
-            // The panel's box as it would sit at the base offset, in world space.
-            Box box = WorldBox(_rect);
-            box = box.Shift(WorldY(parent, offset.y) - WorldY(parent, current.y));
-            // Each pass drops the panel below one overlapping widget; it only moves down, so a few
-            // passes settle it.
-            for (int pass = 0; pass <= Obstacles.Count; pass++)
+            bool moved = false;
+            foreach (RectTransform obstacle in Obstacles)
             {
-                bool moved = false;
-                foreach (RectTransform obstacle in Obstacles)
+                Rect other = WorldBox(obstacle);
+                // Touching edges do not count, so a panel placed exactly below a widget stays put.
+                if (box.x >= other.x + other.width || other.x >= box.x + box.width ||
+                    box.y >= other.y + other.height || other.y >= box.y + box.height)
                 {
-                    Box other = WorldBox(obstacle);
-                    if (!box.Overlaps(other))
-                    {
-                        continue;
-                    }
-
-                    float localTop = parent.InverseTransformPoint(new Vector3(0f, box.MaxY, 0f)).y;
-                    float localBottom = parent.InverseTransformPoint(new Vector3(0f, other.MinY, 0f)).y;
-                    float drop = localTop - localBottom + Gap;
-                    offset.y -= drop;
-                    box = box.Shift(WorldY(parent, offset.y) - WorldY(parent, offset.y + drop));
-                    moved = true;
-                    break;
+                    continue;
                 }
 
-                if (!moved)
-                {
-                    break;
-                }
+                float localTop = parent.InverseTransformPoint(new Vector3(0f, box.y + box.height, 0f)).y;
+                float localBottom = parent.InverseTransformPoint(new Vector3(0f, other.y, 0f)).y;
+                float drop = localTop - localBottom + Gap;
+                offset.y -= drop;
+                box.y += WorldY(parent, offset.y) - WorldY(parent, offset.y + drop);
+                moved = true;
+                break;
+            }
+
+            if (!moved)
+            {
+                break;
             }
         }
 
-        if (offset != current)
-        {
-            _rect.anchoredPosition = offset;
-        }
+        _rect.anchoredPosition = offset;
     }
 
     private static void AddObstacle(Component? widget)
@@ -153,12 +145,12 @@ internal sealed class NativeHudPanel : MonoBehaviour
         return parent.TransformPoint(new Vector3(0f, localY, 0f)).y;
     }
 
-    private static Box WorldBox(RectTransform rect)
+    private static Rect WorldBox(RectTransform rect)
     {
         Rect r = rect.rect;
         Vector3 a = rect.TransformPoint(new Vector3(r.x, r.y, 0f));
         Vector3 b = rect.TransformPoint(new Vector3(r.x + r.width, r.y + r.height, 0f));
-        return new Box(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y), Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y));
+        return new Rect(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y), Mathf.Abs(b.x - a.x), Mathf.Abs(b.y - a.y));
     }
 
     private static TMP_FontAsset? HudFont()
@@ -178,26 +170,5 @@ internal sealed class NativeHudPanel : MonoBehaviour
         }
 
         return null;
-    }
-
-    private readonly struct Box
-    {
-        internal Box(float minX, float minY, float maxX, float maxY)
-        {
-            MinX = minX;
-            MinY = minY;
-            MaxX = maxX;
-            MaxY = maxY;
-        }
-
-        internal float MinX { get; }
-        internal float MinY { get; }
-        internal float MaxX { get; }
-        internal float MaxY { get; }
-
-        internal Box Shift(float dy) => new Box(MinX, MinY + dy, MaxX, MaxY + dy);
-
-        // Touching edges do not count, so a panel placed exactly below a widget stays put.
-        internal bool Overlaps(Box o) => MinX < o.MaxX && o.MinX < MaxX && MinY < o.MaxY && o.MinY < MaxY;
     }
 }
