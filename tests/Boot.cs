@@ -30,6 +30,9 @@ internal static class Boot
         }
         Photon.Pun.PhotonNetwork.Reset();
         Input.Reset();
+        // Each test starts a run of its own: no levels completed, the same random rolls.
+        RunManager.instance.levelsCompleted = 0;
+        Random.InitState(1);
     }
 
     /// <summary>A fresh run level (or the shop) with the local player in it.</summary>
