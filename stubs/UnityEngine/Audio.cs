@@ -43,10 +43,6 @@ namespace UnityEngine
         public float spatialBlend;
         public bool loop;
 
-        // What was started on this source, for tests.
-        public AudioClip lastPlayed;
-        public int playCount;
-
         bool m_Playing;
         float m_StartTime, m_Seconds;
 
@@ -62,8 +58,6 @@ namespace UnityEngine
         {
             if (c == null) return;
             float remaining = isPlaying ? m_Seconds - (Time.time - m_StartTime) : 0f;
-            lastPlayed = c;
-            playCount++;
             m_Playing = true;
             m_StartTime = Time.time;
             m_Seconds = Math.Max(remaining, c.length / Math.Max(0.01f, Math.Abs(pitch)));
