@@ -48,6 +48,8 @@ public class GearShopTests
     {
         PlayerAvatar player = Boot.Level();
         GameObject cart = Boot.Spawn(FlameCartItem.AssetName, player.transform.position + Vector3.forward * 2f, still: true);
+        EnemyHealth front = Host.SpawnEnemy(new Vector3(0f, 0f, -0.4f)).Enemy.Health, beside = Host.SpawnEnemy(new Vector3(2f, 0f, -2f)).Enemy.Health;
+        StatsManager.instance.playerUpgrades["IHM_ST_FlameCartDamage"] = new Dictionary<string, int> { [player.steamID] = 2 };
         Transform camera = CameraPosition.instance.transform;
         float rest = camera.localPosition.y;
         float Lift(float seconds) { EngineLoop.Run(seconds); return camera.localPosition.y - rest; }
@@ -65,6 +67,13 @@ public class GearShopTests
         grabber.grabbed = false;
         Assert.InRange(Lift(0.06f), 0.01f, 0.25f);
         Assert.Equal(0f, Lift(0.3f), 3);
+        ItemBattery battery = cart.GetComponent<ItemBattery>();
+        // Burnt while pushed by the handle: 6 ticks of 4 + rank 2, each taking 1% charge; none beside, none after.
+        Assert.Equal((64, 100, 94f), (front.healthCurrent, beside.healthCurrent, battery.batteryLife));
+        (battery.batteryLife, grabber.grabbed) = (0f, true);
+        EngineLoop.Run(0.3f);
+        Assert.Equal(64, front.healthCurrent); // no charge, no flame
+        StatsManager.instance.playerUpgrades.Remove("IHM_ST_FlameCartDamage");
     }
 
     [Fact]

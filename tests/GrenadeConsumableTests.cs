@@ -11,11 +11,12 @@ public class GrenadeConsumableTests
 {
     private static T Spawn<T>(string asset, Vector3 at) => Boot.Spawn(asset, at).GetComponent<T>();
 
-    private static void Throw(string asset, Vector3 at, PlayerAvatar thrower)
+    private static ItemGrenade Throw(string asset, Vector3 at, PlayerAvatar thrower)
     {
         ItemGrenade grenade = Spawn<ItemGrenade>(asset, at);
         (grenade.activatorPlayerAvatar, grenade.isActive) = (thrower, true);
         EngineLoop.Run(3.1f);
+        return grenade;
     }
 
     [Fact]
@@ -45,8 +46,9 @@ public class GrenadeConsumableTests
             // 5 m: within rank-3 cryo (5.2 m), not rank-0 glue (4.5 m).
             Enemy close = Host.SpawnEnemy(new Vector3(23f, 0f, 0f)).Enemy, wide = Host.SpawnEnemy(new Vector3(25f, 0f, 0f)).Enemy,
                 far = Host.SpawnEnemy(new Vector3(27f, 0f, 0f)).Enemy;
-            Throw("Item Grenade Cryo", new Vector3(20f, 0.1f, 0f), player);
+            ItemGrenade cryo = Throw("Item Grenade Cryo", new Vector3(20f, 0.1f, 0f), player);
             Assert.True(GearEffects.IsFrozen(close) && GearEffects.IsFrozen(wide) && !GearEffects.IsFrozen(far));
+            Assert.True(cryo == null && !StatsManager.instance.item.ContainsValue("Item Grenade Cryo")); // spent, removed
             Throw("Item Grenade Glue", new Vector3(20f, 0.1f, 0f), player);
             Assert.True(close.GetComponent<StickyRoot>().enabled);
             Assert.Single(Object.FindObjectsByType<GlueBlob>(FindObjectsSortMode.None));

@@ -72,6 +72,12 @@ public class GunTests
         Go(0.4f); // the glue clears the path while it holds
         Go(0.3f);
         Assert.True(m.transform.position.z > 4.1f);
+        if (gun != "Net Launcher") return;
+        Random.InitState(5); // a roll that tears the net free early, about 0.4 s in
+        Gun("Item Gun " + gun).Shoot();
+        float pinned = m.transform.position.z;
+        Go(1f);
+        Assert.True(m.transform.position.z > pinned + 0.3f);
     }
 
     [Fact]

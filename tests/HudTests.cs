@@ -115,6 +115,10 @@ public class HudTests
             _a = "6";
             EngineLoop.Step();
             Assert.Equal((-40f, -80f), Ys());
+            _a = "11"; // re-registered, the row replaces the one reading 6 on screen
+            HudVitals.Register(new VitalsRowSpec { Id = "test.a", Order = 1, Read = () => Read(_a) });
+            EngineLoop.Step();
+            Assert.Equal("11", Assert.Single(energy.Cast<Transform>(), t => t.name == "IHM Vitals test.a").GetComponent<TextMeshProUGUI>().text);
         }
         finally { (_a, _b, _throw) = (null, null, false); }
     }); }

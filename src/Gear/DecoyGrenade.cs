@@ -29,13 +29,19 @@ namespace IncreaseHardMod.Gear
                 if (EnemyDirector.instance != null) EnemyDirector.instance.SetInvestigate(transform.position, LureRadius);
                 yield return new WaitForSeconds(Interval);
             }
-            ItemAttributes attributes = GetComponent<ItemAttributes>();
-            // Taken out of the stats first, so the spent decoy does not come back in the saved inventory.
+            Remove(gameObject);
+        }
+
+        /// <summary>The host removes a spent grenade.</summary>
+        internal static void Remove(GameObject item)
+        {
+            ItemAttributes attributes = item.GetComponent<ItemAttributes>();
+            // Taken out of the stats first, so the spent grenade does not come back in the saved inventory.
             if (attributes != null && !string.IsNullOrEmpty(attributes.instanceName) && StatsManager.instance != null)
                 StatsManager.instance.ItemRemove(attributes.instanceName);
-            PhysGrabObject grab = GetComponent<PhysGrabObject>();
+            PhysGrabObject grab = item.GetComponent<PhysGrabObject>();
             if (grab != null) grab.DestroyPhysGrabObject();
-            else Destroy(gameObject);
+            else Destroy(item);
         }
     }
 }

@@ -134,6 +134,9 @@ namespace IncreaseHardMod.Gear
     // Only the net's position is held, so the monster can still turn and attack what is in reach.
     internal sealed class NetPin : MonoBehaviour
     {
+        // Now and then a monster tears free early: its hold is cut to a random part, never lengthened.
+        private const float TearChance = 0.2f;
+
         private Enemy _enemy;
         private float _until;
         private Vector3 _anchor;
@@ -145,7 +148,7 @@ namespace IncreaseHardMod.Gear
             pin._enemy = enemy;
             if (!pin.enabled || Time.time >= pin._until)
                 pin._anchor = enemy.HasRigidbody && enemy.Rigidbody != null && enemy.Rigidbody.rb != null ? enemy.Rigidbody.rb.position : enemy.transform.position;
-            pin._until = Time.time + seconds;
+            pin._until = Time.time + (Random.value < TearChance ? seconds * Random.value : seconds);
             pin.enabled = true;
         }
 

@@ -38,6 +38,8 @@ namespace IncreaseHardMod.Gear
                 _burst?.Play(transform.position);
                 // The rank is read from the activating player at detonation time.
                 ModGrenades.Burst(kind, transform.position, ModGrenades.Rank(kind, _grenade.activatorPlayerAvatar));
+                // Spent, it is the host's to remove.
+                if (SemiFunc.IsMasterClientOrSingleplayer()) DecoyGrenade.Remove(gameObject);
             });
         }
 

@@ -21,7 +21,10 @@ internal static class HudVitals
     {
         if (spec == null || string.IsNullOrEmpty(spec.Id) || spec.Read == null)
             throw new ArgumentException("A vitals row needs an Id and Read.");
-        // Re-registering an Id replaces its earlier row, so each Id appears at most once.
+        // Re-registering an Id replaces its earlier row and its clone on screen, so each Id appears at most once.
+        var earlier = Rows.Find(r => r.Spec.Id == spec.Id);
+        if (earlier?.Clone != null)
+            UnityEngine.Object.Destroy(earlier.Clone);
         Rows.RemoveAll(r => r.Spec.Id == spec.Id);
         Rows.Add(new Row { Spec = spec });
         // Rows sort by Order, with ties broken by ordinal Id, so the slot order is the same on
