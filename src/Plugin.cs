@@ -30,7 +30,7 @@ public sealed class Plugin : BaseUnityPlugin
         Log = Logger;
         ModConfig.Bind(Config);
         TestShortcuts.Bind(Config);
-        if (TestShortcuts.Any) Log.LogWarning("Testing shortcuts are on: they change the run.");
+        if (TestShortcuts.Any) Log.LogWarning("[Testing] Testing shortcuts are on: they change the run.");
         var harmony = new Harmony(Guid);
         harmony.PatchAll();
         // One object outlives level loads and carries the mod's networking and HUD components.
@@ -40,7 +40,7 @@ public sealed class Plugin : BaseUnityPlugin
         persistent.AddComponent<UpgradeShelfRack>();
         persistent.AddComponent<ServerInfoHud>();
         persistent.AddComponent<ShoppingListHud>();
-        Log.LogInfo($"{Name} {Version} loaded: config {Config.ConfigFilePath}, {harmony.GetPatchedMethods().Count()} methods patched.");
+        Log.LogInfo($"[Plugin] {Name} {Version} loaded: config {Config.ConfigFilePath}, {harmony.GetPatchedMethods().Count()} methods patched.");
     }
 
     private void Update()

@@ -119,17 +119,17 @@ public class GearShopTests
     }
 
     [Theory]
-    [InlineData("Item Orb Indestructible,Item Orb Zero Gravity", "Item Orb Defence", 0f, "No vanilla orb found")]
-    [InlineData("Item Drone Battery", "Item Drone Defence", 0f, "No vanilla drone found")]
-    [InlineData("Item Melee Sword", "Item Melee Katana", 0f, "Katana disabled")]
-    [InlineData("Item Gun Revolver", "Item Gun Wizard Staff", 4500f, "Wizard Staff uses a fallback price")]
-    public void AMissingDonorWarnsAndDropsOnlyItsItem(string removed, string asset, float price, string warning)
+    [InlineData("Item Orb Indestructible,Item Orb Zero Gravity", "Item Orb Defence,Item Orb Protection", "No vanilla orb found")]
+    [InlineData("Item Drone Battery", "Item Drone Defence", "No vanilla drone found")]
+    [InlineData("Item Melee Sword", "Item Melee Katana,Item Melee Boomerang Sickle", "Katana disabled")]
+    [InlineData("Item Gun Revolver", "", "Wizard Staff uses a fallback price")]
+    public void AMissingDonorWarnsAndDropsOnlyItsItems(string removed, string missing, string warning)
     {
+        var all = Rebuild("").Keys;
         var built = Rebuild(removed);
         Assert.Contains(ManualLogSource.History, l => l.Contains(warning));
-        if (price > 0f) Assert.Equal(price, built[asset].value.valueMin);
-        else Assert.False(built.ContainsKey(asset));
-        Assert.True(built.Count >= 17);
+        Assert.Equal(all.Except(missing.Split(',')).Order(), built.Keys.Order());
+        if (missing == "") Assert.Equal(4500f, built["Item Gun Wizard Staff"].value.valueMin);
     }
 
     [Fact]

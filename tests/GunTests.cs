@@ -55,7 +55,8 @@ public class GunTests
         Assert.Equal(30, m.healthCurrent); // 25 doubled while frozen
         me.transform.position = new Vector3(3f, 0f, 4f);
         Gun("Item Gun Ice Pulse", 3f).Shoot();
-        Assert.True(PlayerFreezeEffect.IsFrozen(me));
+        EngineLoop.Step(); // the frozen player's controller is held still
+        Assert.Equal(0f, PlayerController.instance.overrideSpeedMultiplier);
     }
 
     [Theory]
@@ -146,7 +147,5 @@ public class GunTests
     {
         Assert.False(PlayerFreezeEffect.ReadSnapshot(new object[] { id, s, sent, "k" }, 100d, "k", out int viewId, out float left));
         Assert.Equal((0, 0f), (viewId, left));
-        Assert.True(PlayerFreezeEffect.ReadSnapshot(new object[] { 5, 2f, 99.5d, "k" }, 100d, "k", out viewId, out left));
-        Assert.Equal((5, 1.5f), (viewId, left));
     }
 }

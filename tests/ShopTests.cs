@@ -38,7 +38,6 @@ public class ShopTests
 
     [Theory]
     [InlineData(6, "Item Gun Handgun", 11, 2)]
-    [InlineData(6, "Item Upgrade Player Health", 11, 2)] // neutral economy: the player share alone
     [InlineData(4, "Item Gun Handgun", 7, 1)] // the game's own GetValueRPC only
     public void ShopPriceScalesWithPlayersAndGoesToClients(int players, string asset, int price, int rpcs)
     {

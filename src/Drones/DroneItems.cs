@@ -89,7 +89,7 @@ namespace IncreaseHardMod.Drones
                 foreach (DefenceDrone d in Live)
                 {
                     if (!d.Active || d.Target != player) continue;
-                    int absorbed = Mathf.Min(damage, Mathf.CeilToInt(d._battery.batteryLife / 100f * Capacity));
+                    int absorbed = Mathf.Min(damage, Mathf.CeilToInt(d.Battery.batteryLife / 100f * Capacity));
                     d.Spend(absorbed / Capacity * 100f);
                     damage -= absorbed;
                 }

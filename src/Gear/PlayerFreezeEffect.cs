@@ -63,12 +63,6 @@ namespace IncreaseHardMod.Gear
             frozen.Scene = SceneManager.GetActiveScene();
             frozen.enabled = true;
         }
-
-        internal static bool IsFrozen(PlayerAvatar player)
-        {
-            PlayerFrozen frozen = player != null ? player.GetComponent<PlayerFrozen>() : null;
-            return frozen != null && frozen.enabled && Time.time < frozen.Until;
-        }
     }
 
     /// <summary>Holds a frozen player's controller still; only the owning client drives it.</summary>

@@ -12,22 +12,22 @@ namespace IncreaseHardMod.Gear
     {
         internal static readonly List<T> Live = new List<T>();
 
-        internal ItemBattery _battery;
+        internal ItemBattery Battery;
         ItemToggle _toggle;
 
         void Awake()
         {
-            _battery = GetComponent<ItemBattery>();
+            Battery = GetComponent<ItemBattery>();
             _toggle = GetComponent<ItemToggle>();
         }
 
         void OnEnable() => Live.Add((T)this);
         void OnDisable() => Live.Remove((T)this);
 
-        internal bool Active => isActiveAndEnabled && _battery != null && _battery.batteryLife > 0f
+        internal bool Active => isActiveAndEnabled && Battery != null && Battery.batteryLife > 0f
             && (_toggle == null || _toggle.toggleState);
 
-        internal void Spend(float percent) => _battery.batteryLife = Mathf.Max(0f, _battery.batteryLife - percent);
+        internal void Spend(float percent) => Battery.batteryLife = Mathf.Max(0f, Battery.batteryLife - percent);
     }
 
     // The Defence orb gives back value its loot loses; the Protection orb cuts players' direct damage.
@@ -65,7 +65,7 @@ namespace IncreaseHardMod.Gear
                 float previous = _settled.TryGetValue(v, out float p) ? p : float.NaN;
                 float before = float.IsNaN(previous) ? v.dollarValueCurrent : previous;
                 float capacity = UtilityGearRules.LootCapacity(ModConfig.DefenceItemAbsorb.Value);
-                float refund = Mathf.Min(Mathf.Max(0f, before - v.dollarValueCurrent), _battery.batteryLife / 100f * capacity);
+                float refund = Mathf.Min(Mathf.Max(0f, before - v.dollarValueCurrent), Battery.batteryLife / 100f * capacity);
                 if (refund > 0f)
                 {
                     v.dollarValueCurrent += refund;

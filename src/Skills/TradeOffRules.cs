@@ -38,12 +38,6 @@ namespace IncreaseHardMod.Skills
             ById[id] = to;
             return to;
         }
-
-        //Null for an id that is not a trade-off.
-        internal static TradeOff? Find(string id)
-        {
-            return ById.TryGetValue(id, out TradeOff to) ? to : null;
-        }
     }
 
     //The player stat a trade-off effect modifies. Each value is a multiplier (1 = no change) unless noted.

@@ -21,16 +21,13 @@ namespace BepInEx.Configuration
 
     public class ConfigDescription
     {
-        public static ConfigDescription Empty { get; } = new ConfigDescription("");
         public string Description { get; }
         public AcceptableValueBase AcceptableValues { get; }
-        public object[] Tags { get; }
 
         public ConfigDescription(string description, AcceptableValueBase acceptableValues = null, params object[] tags)
         {
             Description = description ?? "";
             AcceptableValues = acceptableValues;
-            Tags = tags ?? new object[0];
         }
     }
 
@@ -80,7 +77,7 @@ namespace BepInEx.Configuration
             ConfigFile = configFile;
             Definition = definition;
             SettingType = settingType;
-            Description = configDescription ?? ConfigDescription.Empty;
+            Description = configDescription ?? new ConfigDescription("");
             DefaultValue = defaultValue;
         }
 
@@ -107,20 +104,13 @@ namespace BepInEx.Configuration
             if (Description.AcceptableValues != null)
                 writer.WriteLine(Description.AcceptableValues.ToDescriptionString());
             else if (SettingType.IsEnum)
-            {
                 writer.WriteLine("# Acceptable values: " + string.Join(", ", Enum.GetNames(SettingType)));
-                if (SettingType.IsDefined(typeof(FlagsAttribute), true))
-                    writer.WriteLine("# Multiple values can be set at the same time by separating them with , (e.g. Debug, Warning)");
-            }
         }
-
-        protected void OnSettingChanged(object sender) => ConfigFile.OnSettingChanged(sender, this);
     }
 
     public sealed class ConfigEntry<T> : ConfigEntryBase
     {
         T m_Value;
-        public event EventHandler SettingChanged;
 
         public ConfigEntry(ConfigFile configFile, ConfigDefinition definition, T defaultValue, ConfigDescription configDescription)
             : base(configFile, definition, typeof(T), defaultValue, configDescription)
@@ -128,7 +118,7 @@ namespace BepInEx.Configuration
             m_Value = ClampValue(defaultValue);
         }
 
-        // Clamped to the acceptable range; a change fires SettingChanged and saves when the file says so.
+        // Clamped to the acceptable range; a change saves when the file says so.
         public T Value
         {
             get => m_Value;
@@ -137,18 +127,11 @@ namespace BepInEx.Configuration
                 value = ClampValue(value);
                 if (Equals(m_Value, value)) return;
                 m_Value = value;
-                SettingChanged?.Invoke(this, EventArgs.Empty);
-                OnSettingChanged(this);
+                if (ConfigFile.SaveOnConfigSet) ConfigFile.Save();
             }
         }
 
         public override object BoxedValue { get => Value; set => Value = (T)value; }
-    }
-
-    public class SettingChangedEventArgs : EventArgs
-    {
-        public ConfigEntryBase ChangedSetting { get; }
-        public SettingChangedEventArgs(ConfigEntryBase changedSetting) { ChangedSetting = changedSetting; }
     }
 
     public class ConfigFile
@@ -160,7 +143,6 @@ namespace BepInEx.Configuration
 
         public string ConfigFilePath { get; }
         public bool SaveOnConfigSet { get; set; } = true;
-        public event EventHandler<SettingChangedEventArgs> SettingChanged;
 
         public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
         {
@@ -250,22 +232,15 @@ namespace BepInEx.Configuration
             }
             File.WriteAllText(ConfigFilePath, sb.ToString(), new UTF8Encoding(false));
         }
-
-        public void OnSettingChanged(object sender, ConfigEntryBase changedEntryBase)
-        {
-            SettingChanged?.Invoke(sender, new SettingChangedEventArgs(changedEntryBase));
-            if (SaveOnConfigSet) Save();
-        }
     }
 
-    // The value text used in .cfg files (bool lower-case, numbers invariant, enums by name, strings escaped).
+    // The value text used in .cfg files (bool lower-case, numbers invariant, enums by name).
     public static class TomlTypeConverter
     {
         public static string ConvertToString(object value, Type valueType)
         {
             if (value == null) return "";
             if (valueType == typeof(bool)) return (bool)value ? "true" : "false";
-            if (valueType == typeof(string)) return Escape((string)value);
             if (valueType.IsEnum) return value.ToString();
             if (value is IFormattable f) return f.ToString(null, CultureInfo.InvariantCulture);
             return value.ToString();
@@ -274,26 +249,8 @@ namespace BepInEx.Configuration
         public static object ConvertToValue(string value, Type valueType)
         {
             if (valueType == typeof(bool)) return bool.Parse(value);
-            if (valueType == typeof(string)) return Unescape(value);
             if (valueType.IsEnum) return Enum.Parse(valueType, value, true);
             return Convert.ChangeType(value, valueType, CultureInfo.InvariantCulture);
-        }
-
-        static string Escape(string s) => s.Replace("\\", @"\\").Replace("\n", @"\n").Replace("\r", @"\r").Replace("\t", @"\t")
-            .Replace("\f", @"\f").Replace("\b", @"\b").Replace("\"", "\\\"").Replace("'", @"\'");
-
-        static string Unescape(string s)
-        {
-            if (!s.Contains('\\')) return s;
-            var sb = new StringBuilder(s.Length);
-            for (int i = 0; i < s.Length; i++)
-            {
-                char c = s[i];
-                if (c != '\\' || i + 1 >= s.Length) { sb.Append(c); continue; }
-                char n = s[++i];
-                sb.Append(n switch { 'n' => '\n', 'r' => '\r', 't' => '\t', 'f' => '\f', 'b' => '\b', _ => n });
-            }
-            return sb.ToString();
         }
     }
 }

@@ -389,7 +389,6 @@ public class Sound
         source.volume = Volume * volumeMultiplier;
         source.pitch = Pitch;
         source.spatialBlend = SpatialBlend;
-        source.Play();
         Object.Destroy(go, clip != null ? clip.length + 0.1f : 0.1f);
         return source;
     }

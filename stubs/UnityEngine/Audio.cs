@@ -35,32 +35,12 @@ namespace UnityEngine
         }
     }
 
+    // Plain data: the stand-in plays no sound.
     public partial class AudioSource : Behaviour
     {
         public AudioClip clip;
         public float volume = 1f;
         public float pitch = 1f;
         public float spatialBlend;
-        public bool loop;
-
-        bool m_Playing;
-        float m_StartTime, m_Seconds;
-
-        // Stays true until the clip would have ended (forever when looping).
-        public bool isPlaying => m_Playing && (loop || Time.time - m_StartTime < m_Seconds);
-
-        public void Play()
-        {
-            Begin(clip, 1f);
-        }
-
-        void Begin(AudioClip c, float volumeScale)
-        {
-            if (c == null) return;
-            float remaining = isPlaying ? m_Seconds - (Time.time - m_StartTime) : 0f;
-            m_Playing = true;
-            m_StartTime = Time.time;
-            m_Seconds = Math.Max(remaining, c.length / Math.Max(0.01f, Math.Abs(pitch)));
-        }
     }
 }

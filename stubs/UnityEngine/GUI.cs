@@ -51,16 +51,8 @@ namespace UnityEngine
             public override string ToString() => text;
         }
 
-        public struct DrawnTexture
-        {
-            public Rect rect;
-            public Texture image;
-            public Color color;
-        }
-
-        // What OnGUI drew this frame; EngineLoop clears both before OnGUI.
+        // The labels OnGUI drew this frame; EngineLoop clears them before OnGUI.
         public static readonly List<DrawnLabel> Drawn = new List<DrawnLabel>();
-        public static readonly List<DrawnTexture> DrawnTextures = new List<DrawnTexture>();
 
         public static GUISkin skin { get; set; } = new GUISkin();
         public static Color color { get; set; } = Color.white;
@@ -68,7 +60,6 @@ namespace UnityEngine
         public static void BeginFrame()
         {
             Drawn.Clear();
-            DrawnTextures.Clear();
             color = Color.white;
         }
 
@@ -76,7 +67,7 @@ namespace UnityEngine
         public static void Label(Rect position, string text, GUIStyle style) =>
             Drawn.Add(new DrawnLabel { rect = position, text = text, textColor = style.normal.textColor, style = style });
 
-        public static void DrawTexture(Rect position, Texture image) =>
-            DrawnTextures.Add(new DrawnTexture { rect = position, image = image, color = color });
+        // The card's backdrop; the stand-in draws nothing.
+        public static void DrawTexture(Rect position, Texture image) { }
     }
 }

@@ -135,7 +135,6 @@ namespace UnityEngine
     {
         static readonly HashSet<KeyCode> Held = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> Down = new HashSet<KeyCode>();
-        static readonly HashSet<KeyCode> Up = new HashSet<KeyCode>();
 
         public static bool GetKey(KeyCode key) => Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => Down.Contains(key);
@@ -146,17 +145,10 @@ namespace UnityEngine
             if (Held.Add(key)) Down.Add(key);
         }
 
-        // Host/test hook: the key comes up this frame.
-        public static void Release(KeyCode key)
-        {
-            if (Held.Remove(key)) Up.Add(key);
-        }
-
         // Called by EngineLoop at the end of each frame.
         public static void EndFrame()
         {
             Down.Clear();
-            Up.Clear();
         }
 
         // Test hook: forget every key.
@@ -164,7 +156,6 @@ namespace UnityEngine
         {
             Held.Clear();
             Down.Clear();
-            Up.Clear();
         }
     }
 }

@@ -19,11 +19,7 @@ namespace UnityEngine
 
     public partial class AssetBundle : Object
     {
-        // Test/host hook: bundles handed out for a path instead of reading the file.
-        public static readonly Dictionary<string, AssetBundle> Registered = new Dictionary<string, AssetBundle>();
         static readonly HashSet<string> Loaded = new HashSet<string>();
-
-        public readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
 
         // Null when the file is missing, isn't a bundle, or is already loaded (as Unity).
         public static AssetBundle LoadFromFile(string path)
@@ -35,18 +31,13 @@ namespace UnityEngine
                 Console.Error.WriteLine("[Unity] The AssetBundle '" + path + "' can't be loaded because another AssetBundle with the same files is already loaded.");
                 return null;
             }
-            if (!Registered.TryGetValue(path, out var bundle) && !Registered.TryGetValue(full, out bundle))
+            if (!File.Exists(full) || !HasBundleHeader(full))
             {
-                if (!File.Exists(full) || !HasBundleHeader(full))
-                {
-                    Console.Error.WriteLine("[Unity] Unable to open archive file: " + path);
-                    return null;
-                }
-                // A real bundle's contents cannot be read here: it loads empty.
-                bundle = new AssetBundle { name = Path.GetFileName(full) };
+                Console.Error.WriteLine("[Unity] Unable to open archive file: " + path);
+                return null;
             }
             Loaded.Add(full);
-            return bundle;
+            return new AssetBundle { name = Path.GetFileName(full) };
         }
 
         static bool HasBundleHeader(string path)
@@ -58,17 +49,7 @@ namespace UnityEngine
             return sig == "UnityFS" || sig.StartsWith("UnityRa", StringComparison.Ordinal) || sig.StartsWith("UnityWe", StringComparison.Ordinal);
         }
 
-        public T LoadAsset<T>(string name) where T : Object => LoadAsset(name, typeof(T)) as T;
-
-        public Object LoadAsset(string name, Type type)
-        {
-            if (name == null) return null;
-            foreach (var kv in assets)
-                if ((string.Equals(kv.Key, name, StringComparison.OrdinalIgnoreCase)
-                     || string.Equals(Path.GetFileNameWithoutExtension(kv.Key), name, StringComparison.OrdinalIgnoreCase))
-                    && type.IsInstanceOfType(kv.Value))
-                    return kv.Value;
-            return null;
-        }
+        // A real bundle's contents cannot be read here: it loads empty.
+        public T LoadAsset<T>(string name) where T : Object => null;
     }
 }

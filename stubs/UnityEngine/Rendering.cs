@@ -311,7 +311,6 @@ namespace UnityEngine
     {
         Color[] m_Pixels;
         int m_Width, m_Height;
-        public int applyCount;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
@@ -353,10 +352,8 @@ namespace UnityEngine
             Array.Copy(colors, m_Pixels, colors.Length);
         }
         public void Apply() => Apply(true, false);
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false)
-        {
-            applyCount++;
-        }
+        // Uploads to the GPU in Unity; the stand-in keeps the pixels where they are.
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
     }
 
     public static class ImageConversion
