@@ -21,9 +21,11 @@ public class FairyTests
         decoys[1].gameObject.AddComponent<EnemyValuable>();
         decoys[2].playerGrabbing.Add(player.physGrabber);
         decoys[3].roomVolumeCheck.inTruck = true;
-        decoys[4].impactDetector.inCart = true;
-        Boot.Spawn("Item Cart Armored", new Vector3(5f, 0f, 1f));
-        decoys[5].transform.position = new Vector3(5f, 0.5f, 1f);
+        foreach (var (cart, i) in new[] { ("Item Cart Medium", 4), ("Item Cart Armored", 5) })
+        {
+            Boot.Spawn(cart, new Vector3(2f * i - 5f, 0f, 1f));
+            decoys[i].transform.position = new Vector3(2f * i - 5f, 0.5f, 1f);
+        }
         float Until(Func<bool> done, float max)
         {
             float start = Time.time;
@@ -54,6 +56,7 @@ public class FairyTests
         EngineLoop.Step();
         Assert.Equal(MonsterPose.Flee, fairy.Pose);
         Assert.All(decoys, d => Assert.True(d.transform.position.y < 0.6f, d.name));
+        Assert.True(decoys[4].impactDetector.inCart);
     }
 
     [Theory]

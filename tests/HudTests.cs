@@ -11,59 +11,49 @@ namespace IncreaseHardMod.Tests;
 
 public class HudTests
 {
-    // The host's HUD canvas for one test; removed after, so other tests see the canvas-less game.
-    private static void WithHud(System.Action body)
-    {
-        Host.BuildHud();
-        try { EngineLoop.Step(); body(); }
-        finally { Object.DestroyImmediate(Host.Hud); Host.Hud = null; }
-    }
-
     // Shown texts, top line first.
     private static string Texts(string panel) => string.Join("|", Host.Hud.transform.Find(panel).GetComponentsInChildren<TextMeshProUGUI>()
         .OrderBy(t => -((RectTransform)t.transform.parent).anchoredPosition.y).Select(t => t.text));
 
     [Fact]
-    public void ShoppingListMergesByNameAndComparesTotalWithMoney() { Boot.Level(shop: true); WithHud(() =>
+    public void ShoppingListMergesByNameAndComparesTotalWithMoney()
     {
-        ShopManager shop = ShopManager.instance;
-        void Add(string asset, int value)
+        Boot.Level(shop: true);
+        ItemAttributes Bring(string asset, float x, int value)
         {
-            var a = new GameObject(asset).AddComponent<ItemAttributes>();
-            a.item = StatsManager.instance.itemDictionary[asset];
+            var a = Boot.Spawn(asset, new Vector3(x, 0.5f, -6f), still: true).GetComponent<ItemAttributes>(); // the extraction area
             EngineLoop.Step(); // the shop prices it on Start
             a.value = value;
-            shop.shoppingList.Add(a);
+            return a;
         }
-        Add("Item Gun Handgun", 10); Add("Item Health Pack Small", 3); Add("Item Gun Handgun", 12);
-        shop.totalCurrency = 20;
+        var items = new[] { Bring("Item Health Pack Small", -1f, 3), Bring("Item Gun Wizard Staff", 0f, 10), Bring("Item Health Pack Small", 1f, 4) };
+        ShopManager.instance.totalCurrency = 16;
         EngineLoop.Step();
         GameObject panel = Host.Hud.transform.Find("IHM List shopping").gameObject;
         TextMeshProUGUI footer = panel.transform.Find("Footer").GetComponentInChildren<TextMeshProUGUI>();
         Assert.Equal(Vector2.one, ((RectTransform)panel.transform).anchorMin);
-        Assert.Equal("SHOPPING LIST|2x Handgun|$22K|1x Small Health Pack|$3K|TOTAL  $25K / $20K", Texts(panel.name));
+        Assert.Equal("SHOPPING LIST|2x Small Health Pack|$7K|1x Wizard Staff|$10K|TOTAL  $17K / $16K", Texts(panel.name));
         Color low = footer.color;
-        shop.totalCurrency = 30;
+        Vector3 away = new Vector3(3f, 0.5f, -3f);
+        items[2].transform.position = away;
         EngineLoop.Step();
+        Assert.Equal("SHOPPING LIST|1x Small Health Pack|$3K|1x Wizard Staff|$10K|TOTAL  $13K / $16K", Texts(panel.name));
         Assert.Equal((HudStyle.Bad, HudStyle.Good), (low, footer.color));
 
         // Hidden with the menu open, with an empty list, and outside the shop.
-        var menu = new GameObject("Menu").AddComponent<MenuManager>();
-        menu.currentMenuPage = menu.gameObject.AddComponent<MenuPage>();
+        MenuManager.instance.currentMenuPage = new GameObject("Menu Page").AddComponent<MenuPage>();
         EngineLoop.Step();
         Assert.False(panel.activeSelf);
-        Object.DestroyImmediate(menu.gameObject);
+        MenuManager.instance.currentMenuPage = null;
         EngineLoop.Step();
         Assert.True(panel.activeSelf);
-        shop.shoppingList.RemoveAt(0);
+        foreach (ItemAttributes a in items) a.transform.position = away;
+        EngineLoop.Step();
+        Assert.False(panel.activeSelf);
         Host.StartLevel();
         EngineLoop.Step();
-        Assert.False(panel.activeSelf);
-        shop.shoppingList.Clear();
-        Host.StartLevel(shop: true);
-        EngineLoop.Step();
-        Assert.False(panel.activeSelf);
-    }); }
+        Assert.Null(Host.Hud.transform.Find(panel.name));
+    }
 
     [Fact]
     public void ServerInfoReadsTheConnectionOnTheCanvasOrTheGuiCard()
@@ -76,13 +66,12 @@ public class HudTests
         try
         {
             EngineLoop.Step();
+            Assert.DoesNotContain(GUI.Drawn, l => l.text == "SERVER");
+            Assert.Equal("SERVER: Joined | CLIENT\neu | 42 ms | 3/6 players\nROOM: Den", Texts("IHM_ServerInfo"));
+            RunManager.instance.LoadLevel(RunManager.instance.levelMainMenu); // no HUD canvas there
+            EngineLoop.Step();
             Assert.Contains("SERVER|State: Joined|Region: eu|Ping: 42 ms|Room: Den|Players: 3/6|You are: CLIENT",
                 string.Join("|", GUI.Drawn.Select(l => l.text).Distinct()));
-            WithHud(() =>
-            {
-                Assert.DoesNotContain(GUI.Drawn, l => l.text == "SERVER");
-                Assert.Equal("SERVER: Joined | CLIENT\neu | 42 ms | 3/6 players\nROOM: Den", Texts("IHM_ServerInfo"));
-            });
         }
         finally { PhotonNetwork.Reset(); }
     }
@@ -92,8 +81,9 @@ public class HudTests
     private static VitalsReading Read(string? v) => v == null ? VitalsReading.Hidden : new VitalsReading(v, "9");
 
     [Fact]
-    public void VitalsRowsCloneEnergyStackByOrderAndCloseGaps() { Boot.Level(); WithHud(() =>
+    public void VitalsRowsCloneEnergyStackByOrderAndCloseGaps()
     {
+        Boot.Level();
         HudVitals.Register(new VitalsRowSpec { Id = "test.b", Order = 2, Read = () => Read(_b) });
         HudVitals.Register(new VitalsRowSpec { Id = "test.a", Order = 1, Read = () => Read(_a) });
         HudVitals.Register(new VitalsRowSpec { Id = "test.bad", Read = () => _throw ? throw new System.Exception("boom") : default });
@@ -115,7 +105,11 @@ public class HudTests
             _a = "6";
             EngineLoop.Step();
             Assert.Equal((-40f, -80f), Ys());
+            Host.StartLevel(); // a new level, a new HUD: the rows move to its energy widget
+            EngineLoop.Step();
+            energy = EnergyUI.instance.transform;
+            Assert.Equal((-40f, -80f), Ys());
         }
         finally { (_a, _b, _throw) = (null, null, false); }
-    }); }
+    }
 }

@@ -78,7 +78,7 @@ public class MonsterTests
             EngineLoop.Step();
             return rb.velocity;
         }
-        string Toast() => string.Join("|", GUI.Drawn.Where(l => l.text.StartsWith("DODGE")));
+        string Toast() { EngineLoop.Step(); return string.Join("|", HUDCanvas.instance.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(l => l.text).Where(t => t.StartsWith("DODGE"))); }
         Assert.Equal(0f, Dodge().x, 3);
         var ranks = StatsManager.instance.playerUpgrades;
         ranks[Skills.SkillCatalog.DodgeRoll] = new() { [player.steamID] = 1 };

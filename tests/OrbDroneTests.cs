@@ -61,13 +61,15 @@ public class OrbDroneTests
     [Fact]
     public void DefenceDroneAbsorbsItsChargeThenDamagePassesAndIdlesNinetySeconds()
     {
-        PlayerAvatar me = Boot.Level();
-        GameObject go = Spawn("Item Drone Defence", new Vector3(0f, 1f, 0f), still: true);
-        go.GetComponent<ItemDrone>().playerAvatarTarget = me;
+        PlayerAvatar me = Boot.Level(), other = Host.SpawnPlayer(new Vector3(2f, 0f, 0f), false);
+        GameObject go = Boot.Spawn("Item Drone Defence", new Vector3(0f, 1f, 0f), still: true);
+        go.GetComponent<ItemToggle>().ToggleItem(true, me.photonView.ViewID); // it attaches to who switched it on
+        EngineLoop.Step();
         PlayerHealth health = me.playerHealth;
-        health.Hurt(400, false);
-        Assert.Equal(100, health.health);
-        health.Hurt(20, false, 0); // a monster's hit still lands for 1
+        health.Hurt(100, false, 0); // a monster's hit still lands for 1
+        other.playerHealth.Hurt(100, false, 0);
+        Assert.Equal((99, 0), (health.health, other.playerHealth.health));
+        health.Hurt(320, false);
         Assert.Equal(99, health.health);
         health.Hurt(40, false); // ~30 left in the charge
         Assert.Equal(89, health.health);

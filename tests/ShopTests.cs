@@ -59,21 +59,21 @@ public class ShopTests
     public void HostStocksTheShopAndAClientBuildsTheSameCopies()
     {
         Boot.Game();
-        var (stats, shop) = (StatsManager.instance.runStats, ShopManager.instance);
-        Item crystal = Items["Item Power Crystal"], secret = Items["Item Grenade Stun"], upgrade = Items["Item Upgrade Player Health"];
-        (stats["IHM_ShelfRack"], stats["IHM_CrystalStock"], upgrade.maxAmountInShop) = (2, 6, 3); // 3: one for the copy
-        shop.potentialSecretItems[SemiFunc.itemSecretShopType.shop_attic] = new List<Item> { secret };
-        Random.InitState(1); // the attic pad rolls its one in three
+        var (stats, crystal) = (StatsManager.instance.runStats, Items["Item Power Crystal"]);
+        (stats["IHM_ShelfRack"], stats["IHM_CrystalStock"]) = (2, 5);
+        Random.InitState(8); // the attic pad rolls its one in three
         string log;
         try { log = OpenShop(); }
-        finally { stats.Remove("IHM_ShelfRack"); stats.Remove("IHM_CrystalStock"); upgrade.maxAmountInShop = 2; shop.potentialSecretItems.Clear(); }
+        finally { stats.Remove("IHM_ShelfRack"); stats.Remove("IHM_CrystalStock"); }
         Assert.Contains("2/6 placed (2 stand", log);
-        Assert.Contains("10/10 items, 2/6 consumables, 5/5 upgrades, 2/2 health packs on 20 slot(s) (2 on a bigger", log);
-        // On the north wall, clear of its source.
+        Assert.Contains("10/10 items, 2/5 consumables, 5/5 upgrades, 2/2 health packs on 20 slot(s) (2 on a bigger", log);
+        // On the north wall, clear of its source, with an upgrade on its pads.
         Assert.True(Mathf.Abs(Racks[1].position.z - 7.9f) < 0.05f && Mathf.Abs(Racks[1].position.x) >= 2f);
         var spawned = All<ItemAttributes>();
-        Assert.Equal(6, spawned.Count(a => a.item == crystal) + shop.potentialItemConsumables.Count(i => i == crystal));
-        Assert.Contains(spawned, a => a.item == secret && a.transform.position.x < -6f);
+        Assert.Contains(spawned, a => a.item.itemType == SemiFunc.itemType.item_upgrade && Mathf.Abs(a.transform.position.x - Racks[1].position.x) < 1f);
+        // Both crystal pads filled, where the game's own pool holds one crystal.
+        Assert.Equal(crystal.maxAmountInShop + 1, spawned.Count(a => a.item == crystal));
+        Assert.Contains(spawned, a => a.item.itemType == SemiFunc.itemType.orb && a.transform.position.x < -6f); // the attic's secret
         Assert.Empty(All<ItemVolume>());
 
         object layout = PhotonNetwork.RaisedEvents.Last(e => e.Code == UpgradeShelfRack.EventCode).Content;

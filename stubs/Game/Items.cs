@@ -296,6 +296,15 @@ public class ItemDrone : MonoBehaviour
     public bool targetPlayers;
     public bool targetEnemies;
     public PlayerAvatar playerAvatarTarget;
+
+    // Switched on with charge, it holds on to the player who switched it on; off or empty, it lets go.
+    void Update()
+    {
+        ItemToggle toggle = GetComponent<ItemToggle>();
+        ItemBattery battery = GetComponent<ItemBattery>();
+        bool on = toggle != null && toggle.toggleState && (battery == null || battery.batteryLife > 0f);
+        playerAvatarTarget = on ? SemiFunc.PlayerAvatarGetFromPhotonID(toggle.playerTogglePhotonID) : null;
+    }
 }
 
 public class ItemVolume : MonoBehaviour

@@ -20,6 +20,8 @@ public class ShopManager : MonoBehaviour
     public Dictionary<SemiFunc.itemSecretShopType, List<ItemVolume>> secretItemVolumes = new Dictionary<SemiFunc.itemSecretShopType, List<ItemVolume>>();
     public Dictionary<SemiFunc.itemSecretShopType, List<Item>> potentialSecretItems = new Dictionary<SemiFunc.itemSecretShopType, List<Item>>();
     public Transform itemRotateHelper;
+    // The shop level's extraction area (the host builds it); gone outside the shop.
+    internal BoxCollider extractionArea;
 
     void Awake()
     {
@@ -28,6 +30,19 @@ public class ShopManager : MonoBehaviour
         {
             itemRotateHelper = new GameObject("Item Rotate Helper").transform;
             itemRotateHelper.SetParent(transform, false);
+        }
+    }
+
+    // The shop items players brought into the extraction area make the shopping list.
+    void Update()
+    {
+        shoppingList.Clear();
+        if (extractionArea == null) return;
+        Bounds area = extractionArea.bounds;
+        foreach (Collider c in Physics.OverlapBox(area.center, area.extents))
+        {
+            ItemAttributes item = c.GetComponentInParent<ItemAttributes>();
+            if (item != null && item.shopItem && !shoppingList.Contains(item)) shoppingList.Add(item);
         }
     }
 
@@ -48,6 +63,7 @@ public class ShopManager : MonoBehaviour
         potentialItemConsumables.Clear();
         potentialItemUpgrades.Clear();
         potentialItemHealthPacks.Clear();
+        potentialSecretItems.Clear();
         var names = new List<string>(StatsManager.instance.itemDictionary.Keys);
         names.Sort(System.StringComparer.Ordinal);
         foreach (string name in names)
@@ -59,16 +75,25 @@ public class ShopManager : MonoBehaviour
                 SemiFunc.itemType.item_upgrade or SemiFunc.itemType.player_upgrade => potentialItemUpgrades,
                 SemiFunc.itemType.healthPack => potentialItemHealthPacks,
                 SemiFunc.itemType.power_crystal => potentialItemConsumables,
+                // Orbs are the attic's: they sell on its secret pads only.
+                SemiFunc.itemType.orb => Secret(SemiFunc.itemSecretShopType.shop_attic),
                 _ => potentialItems,
             };
             for (int i = 0; i < Mathf.Max(1, item.maxAmountInShop); i++) pool.Add(item);
         }
         foreach (List<Item> pool in new[] { potentialItems, potentialItemConsumables, potentialItemUpgrades, potentialItemHealthPacks })
             Shuffle(pool);
+        foreach (List<Item> pool in potentialSecretItems.Values) Shuffle(pool);
 
         totalCurrency = SemiFunc.StatGetRunCurrency();
         PunManager.instance.ShopPopulateItemVolumes(_spawns);
         foreach (PunManager.ItemSpawn spawn in _spawns) PunManager.instance.ItemSpawnApply(spawn);
+    }
+
+    private List<Item> Secret(SemiFunc.itemSecretShopType type)
+    {
+        if (!potentialSecretItems.TryGetValue(type, out List<Item> list)) potentialSecretItems[type] = list = new List<Item>();
+        return list;
     }
 
     private static void Shuffle(List<Item> list)

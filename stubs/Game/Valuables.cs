@@ -82,6 +82,14 @@ public class PhysGrabObjectImpactDetector : MonoBehaviour
     public bool inCart;
     public float breakSpeed = 4f;
 
+    // Loot resting in a C.A.R.T.'s tub, or on loot that is, is in the cart.
+    void Update()
+    {
+        PhysGrabObject below = Physics.Raycast(transform.position, Vector3.down, out RaycastHit hit, 0.5f,
+            Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore) ? hit.collider.GetComponentInParent<PhysGrabObject>() : null;
+        inCart = below != null && (below.isCart || (below.impactDetector != null && below.impactDetector.inCart));
+    }
+
     // A hard knock breaks a valuable: it loses a share of its value.
     void OnCollisionEnter(Collision collision)
     {

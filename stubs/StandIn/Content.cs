@@ -48,12 +48,13 @@ namespace StandIn
                 .GetComponent<PhysGrabObject>().isCart = true;
             Cart(Item("Item Cart Cannon", "C.A.R.T. Cannon", SemiFunc.itemType.cart_weapon, SemiFunc.itemVolume.large_plus, 12000, 15000))
                 .AddComponent<ItemBattery>();
-            Item("Item Power Crystal", "Power Crystal", SemiFunc.itemType.power_crystal, SemiFunc.itemVolume.power_crystal, 1000, 1200)
-                .GetComponent<ItemAttributes>().item.maxAmountInShop = 3;
+            // One crystal for the two crystal pads, six upgrades for the four shelf pads: the shop's
+            // extra stock (crystal top-up, extra upgrade slots) has something to fill.
+            Item("Item Power Crystal", "Power Crystal", SemiFunc.itemType.power_crystal, SemiFunc.itemVolume.power_crystal, 1000, 1200);
             Item("Item Upgrade Player Health", "Health Upgrade", SemiFunc.itemType.item_upgrade, SemiFunc.itemVolume.upgrade, 2000, 3000)
-                .GetComponent<ItemAttributes>().item.maxAmountInShop = 2;
+                .GetComponent<ItemAttributes>().item.maxAmountInShop = 3;
             Item("Item Upgrade Player Energy", "Stamina Upgrade", SemiFunc.itemType.item_upgrade, SemiFunc.itemVolume.upgrade, 2000, 3000)
-                .GetComponent<ItemAttributes>().item.maxAmountInShop = 2;
+                .GetComponent<ItemAttributes>().item.maxAmountInShop = 3;
         }
 
         // A shop item prefab: body, grab colliders, a mesh, and its Item asset in the item list.

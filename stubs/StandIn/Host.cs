@@ -26,6 +26,7 @@ namespace StandIn
             managers.AddComponent<PunManager>();
             managers.AddComponent<EnemyDirector>();
             managers.AddComponent<LevelGenerator>();
+            managers.AddComponent<MenuManager>();
 
             run.levelLobby = Level("Level - Lobby");
             run.levelShop = Level("Level - Shop");
@@ -54,13 +55,15 @@ namespace StandIn
             run.LoadLevel(shop ? run.levelShop : run.levels[run.levelsCompleted % run.levels.Count]);
         }
 
-        // The map of the level just loaded (LevelGenerator calls it); the local player spawns if missing.
+        // The map of the level just loaded (LevelGenerator calls it), with the HUD canvas in run levels
+        // and the shop; the local player spawns if missing.
         public static void BuildScene(bool shop)
         {
             GameDirector.instance.PlayerList.RemoveAll(p => p == null);
             EnemyDirector.instance.enemiesSpawned.RemoveAll(e => e == null);
             if (shop) MakeShop();
             else MakeLevel();
+            if (shop || SemiFunc.RunIsLevel()) BuildHud();
             if (PlayerAvatar.instance == null) SpawnPlayer(new Vector3(0f, 0f, -4f));
         }
 
@@ -113,6 +116,13 @@ namespace StandIn
             Point(root, new Vector3(0f, 0f, -6f), true);
             Point(root, new Vector3(4f, 0f, 4f), false);
             Point(root, new Vector3(-4f, 0f, -4f), false);
+            // The extraction area at the truck point, where players bring what they mean to buy.
+            var area = new GameObject("Extraction Area") { layer = LayerMask.NameToLayer("Triggers") };
+            area.transform.SetParent(root.transform, false);
+            area.transform.localPosition = new Vector3(0f, 1f, -6f);
+            BoxCollider box = area.AddComponent<BoxCollider>();
+            (box.isTrigger, box.size) = (true, new Vector3(4f, 2f, 3f));
+            ShopManager.instance.extractionArea = box;
         }
 
         // The local player (camera rig and controller) or a remote one, added to the player list.
@@ -218,11 +228,11 @@ namespace StandIn
             return valuable;
         }
 
-        // The HUD canvas with the health and energy widgets (value text, max text child).
-        public static void BuildHud()
+        // The level's HUD canvas with the health and energy widgets (value text, max text child); it
+        // goes with the level.
+        private static void BuildHud()
         {
             Hud = new GameObject("HUD Canvas", typeof(RectTransform));
-            Object.DontDestroyOnLoad(Hud);
             Hud.AddComponent<HUDCanvas>();
             Widget<HealthUI>("Health", "HealthMax", -20f);
             Widget<EnergyUI>("Energy", "EnergyMax", -60f);
