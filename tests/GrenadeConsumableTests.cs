@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using IncreaseHardMod.Gear;
 using IncreaseHardMod.Monsters;
 using IncreaseHardMod.Visuals;
@@ -46,9 +47,11 @@ public class GrenadeConsumableTests
             // 5 m: within rank-3 cryo (5.2 m), not rank-0 glue (4.5 m).
             Enemy close = Host.SpawnEnemy(new Vector3(23f, 0f, 0f)).Enemy, wide = Host.SpawnEnemy(new Vector3(25f, 0f, 0f)).Enemy,
                 far = Host.SpawnEnemy(new Vector3(27f, 0f, 0f)).Enemy;
+            int Cryos() => StatsManager.instance.item.Values.Count(v => v == "Item Grenade Cryo");
+            int cryos = Cryos();
             ItemGrenade cryo = Throw("Item Grenade Cryo", new Vector3(20f, 0.1f, 0f), player);
             Assert.True(GearEffects.IsFrozen(close) && GearEffects.IsFrozen(wide) && !GearEffects.IsFrozen(far));
-            Assert.True(cryo == null && !StatsManager.instance.item.ContainsValue("Item Grenade Cryo")); // spent, removed
+            Assert.True(cryo == null && Cryos() == cryos); // spent, removed
             Throw("Item Grenade Glue", new Vector3(20f, 0.1f, 0f), player);
             Assert.True(close.GetComponent<StickyRoot>().enabled);
             Assert.Single(Object.FindObjectsByType<GlueBlob>(FindObjectsSortMode.None));
