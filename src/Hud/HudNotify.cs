@@ -7,8 +7,7 @@ namespace IncreaseHardMod.Hud;
 
 /// <summary>
 /// Short on-screen messages near the top centre of the screen. A toast with the same key replaces
-/// the earlier one instead of stacking. They draw as TMP labels on the game's HUD canvas, or through
-/// OnGUI while there is no canvas.
+/// the earlier one instead of stacking. They draw as TMP labels on the game's HUD canvas.
 /// </summary>
 internal static class HudNotify
 {
@@ -16,8 +15,6 @@ internal static class HudNotify
     private const float LineHeight = 30f;
     private const float Top = 120f;
     private const float Width = 600f;
-    private const float GuiLeft = 12f;
-    private const float GuiTop = 230f;
 
     private static readonly List<Entry> Entries = new List<Entry>();
     private static Host? _host;
@@ -56,7 +53,6 @@ internal static class HudNotify
     private sealed class Host : MonoBehaviour
     {
         private RectTransform? _root;
-        private GUIStyle? _style;
 
         private void Update()
         {
@@ -108,29 +104,6 @@ internal static class HudNotify
                 entry.Label.text = entry.Text;
                 entry.Label.color = entry.Color;
                 entry.Label.rectTransform.anchoredPosition = new Vector2(0f, -i * LineHeight);
-            }
-        }
-
-        private void OnGUI()
-        {
-            if (HUDCanvas.instance != null || Entries.Count == 0)
-            {
-                return;
-            }
-
-            // GUI.skin is only readable inside OnGUI, so the style is built here.
-            _style ??= new GUIStyle(GUI.skin.label)
-            {
-                fontSize = (int)FontSize,
-                fontStyle = FontStyle.Bold,
-                alignment = TextAnchor.UpperLeft,
-            };
-
-            // Top-left, below ServerInfoHud's fallback card, so the two never overlap.
-            for (int i = 0; i < Entries.Count; i++)
-            {
-                _style.normal.textColor = Entries[i].Color;
-                GUI.Label(new Rect(GuiLeft, GuiTop + i * LineHeight, Width, LineHeight), Entries[i].Text, _style);
             }
         }
     }
