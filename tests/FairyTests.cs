@@ -45,9 +45,8 @@ public class FairyTests
         light.playerGrabbing.Add(player.physGrabber);
         EngineLoop.Step();
         Assert.Equal(MonsterPose.Flee, fairy.Pose);
-        // The player sets it down (the stand-in floor has no friction to stop it).
+        // The player lets go; it slides to a stop.
         light.playerGrabbing.Clear();
-        light.rb.velocity = Vector3.zero;
         // Stunned mid-carry, it lets go and flees.
         Until(() => fairy.Pose == MonsterPose.Hold, 30f);
         fairy.GetComponent<Enemy>().StateStunned.Set(2f);

@@ -71,12 +71,13 @@ public class GearShopTests
     public void ArmouredCartKeepsItsLoadsValue()
     {
         Boot.Level();
-        Boot.Spawn(CustomCarts.ArmoredAssetName, new Vector3(5f, 0f, 5f));
-        ValuableObject inside = Host.SpawnValuable(new Vector3(5f, 0.35f, 5f), 1000f), outside = Host.SpawnValuable(new Vector3(8f, 0.2f, 5f), 1000f);
+        // Two carts, each with its own load.
+        ValuableObject Loaded(float x) { Boot.Spawn(CustomCarts.ArmoredAssetName, new Vector3(x, 0f, 5f)); return Host.SpawnValuable(new Vector3(x, 0.35f, 5f), 1000f); }
+        ValuableObject inside = Loaded(5f), other = Loaded(-5f), outside = Host.SpawnValuable(new Vector3(8f, 0.2f, 5f), 1000f);
         EngineLoop.Run(0.3f);
-        inside.dollarValueCurrent = outside.dollarValueCurrent = 600f;
+        inside.dollarValueCurrent = other.dollarValueCurrent = outside.dollarValueCurrent = 600f;
         EngineLoop.Step();
-        Assert.Equal((1000f, 600f), (inside.dollarValueCurrent, outside.dollarValueCurrent));
+        Assert.Equal((1000f, 1000f, 600f), (inside.dollarValueCurrent, other.dollarValueCurrent, outside.dollarValueCurrent));
         Assert.Equal((true, false, false), (CustomCarts.InArmoredCart(inside.GetComponent<PhysGrabObjectImpactDetector>()),
             CustomCarts.InArmoredCart(outside.GetComponent<PhysGrabObjectImpactDetector>()), CustomCarts.InArmoredCart(null)));
     }

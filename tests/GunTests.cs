@@ -95,11 +95,15 @@ public class GunTests
         Boot.Level();
         // Range 12, 3 targets: a chain 4 m apart, and one out of range.
         EnemyHealth[] ms = { Monster(0f, 4f), Monster(0f, 8f), Monster(0f, 12f), Monster(0f, 16f), Monster(-15f, 4f) };
-        Gun("Item Gun Wizard Staff").Shoot();
+        ItemGun staff = Gun("Item Gun Wizard Staff");
+        staff.Shoot();
         EngineLoop.Step();
         Assert.Equal(new[] { 60, 60, 60, 100, 100 }, ms.Select(m => m.healthCurrent));
         var at = Object.FindObjectsByType<LightningImpact>(FindObjectsSortMode.None).Select(i => i.transform.position);
         Assert.Equal(ms.Take(3).Select(m => m.enemy.CenterTransform.position), at.OrderBy(p => p.z));
+        staff.GetComponent<Rigidbody>().isKinematic = false; // dropped, it rests on the floor
+        EngineLoop.Run(1f);
+        Assert.InRange(staff.transform.position.y, 0f, 0.1f);
     }
 
     [Fact]

@@ -11,6 +11,8 @@ public class MeleeTests
     public void SickleThrowFliesTurnsBackHurtsOnceAndLands()
     {
         PlayerAvatar player = Boot.Level();
+        StatsManager.instance.playerUpgrades["IHM_ST_SickleThrow"] = new Dictionary<string, int> { [player.steamID] = 3 };
+        player = Boot.Level(); // the rank is held across a level change
         player.transform.position = new Vector3(0f, 0f, -4f);
         EnemyHealth enemy = Host.SpawnEnemy(new Vector3(0f, 0.35f, 0f), 500).Enemy.Health;
         PhysGrabObject sickle = Boot.Spawn(SickleRules.Asset, new Vector3(0f, 1.1f, -3f)).GetComponent<PhysGrabObject>();
@@ -23,7 +25,6 @@ public class MeleeTests
             sickle.rb.velocity = new Vector3(0f, 0f, speed);
             EngineLoop.Step();
         }
-        StatsManager.instance.playerUpgrades["IHM_ST_SickleThrow"] = new Dictionary<string, int> { [player.steamID] = 3 };
         try
         {
             Release(10f);
@@ -56,6 +57,7 @@ public class MeleeTests
     {
         Boot.Level();
         EnemyHealth enemy = Host.SpawnEnemy(new Vector3(10f, 0f, 10f), 1000).Enemy.Health;
+        EnemyHealth side = Host.SpawnEnemy(new Vector3(10.85f, 0f, 10f), 1000).Enemy.Health; // out of the narrow strike
         int Swing(GameObject item)
         {
             GameObject blade = item.transform.Find("Hurt Collider").gameObject;
@@ -71,9 +73,11 @@ public class MeleeTests
         Assert.Equal(850, Swing(katana)); // within the recovery
         EngineLoop.Run(0.9f);
         Assert.Equal(700, Swing(katana));
+        Assert.Equal(1000, side.healthCurrent);
 
-        GameObject sword = Boot.Spawn("Item Melee Sword", new Vector3(-10f, 0.75f, 0f), still: true);
+        GameObject sword = Boot.Spawn("Item Melee Sword", new Vector3(10f, 0.75f, 9.4f), still: true);
         Swing(sword);
+        Assert.Equal(960, side.healthCurrent);
         Assert.True(katana.GetComponent<ItemBattery>().batteryLife < sword.GetComponent<ItemBattery>().batteryLife);
     }
 

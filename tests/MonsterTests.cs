@@ -96,6 +96,7 @@ public class MonsterTests
             Assert.InRange(push.y, 1.2f, 1.5f);
             Assert.Equal("DODGE", Toast());
             EngineLoop.Run(5.7f);
+            Assert.Equal(0f, rb.velocity.x, 3); // the slide has stopped
             Assert.Equal(0f, Dodge().x, 3);
             Assert.Equal("DODGE: 1 S", Toast());
             EngineLoop.Run(0.3f);
@@ -134,5 +135,8 @@ public class MonsterTests
             Assert.False(BasiliskCrawl.TryMove(enemy, goal, 2f));
         }
         Assert.Same(original, enemy.Rigidbody.followTarget);
+        if (release != "wait") return;
+        EngineLoop.Run(0.5f); // settled on the floor after the release, it crawls again
+        Assert.True(BasiliskCrawl.TryMove(enemy, goal, 2f));
     }
 }

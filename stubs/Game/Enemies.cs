@@ -133,9 +133,10 @@ public class EnemyNavMeshAgent : MonoBehaviour
 
     public void ResetPath() => HasPath = false;
 
+    // The agent stays on the floor it walks (the stand-in's is flat): only x and z are taken.
     public void AgentMove(Vector3 position)
     {
-        transform.position = position;
+        transform.position = new Vector3(position.x, transform.position.y, position.z);
         HasPath = false;
     }
 

@@ -342,11 +342,15 @@ public class HurtCollider : MonoBehaviour
         Start();
     }
 
-    // One hit on everything in reach when it appears (bullets, swings).
+    // One hit on everything in reach when it appears (bullets, swings): its box if it has one, else the sphere.
     void Start()
     {
         _started = true;
-        foreach (Collider c in Physics.OverlapSphere(transform.position, hitRadius))
+        BoxCollider box = GetComponent<BoxCollider>();
+        Collider[] reached = box != null
+            ? Physics.OverlapBox(transform.TransformPoint(box.center), Vector3.Scale(box.size, transform.lossyScale) * 0.5f, transform.rotation)
+            : Physics.OverlapSphere(transform.position, hitRadius);
+        foreach (Collider c in reached)
         {
             EnemyRigidbody body = c.GetComponentInParent<EnemyRigidbody>();
             Enemy enemy = body != null ? body.enemy : null;

@@ -142,7 +142,10 @@ namespace StandIn
             var swing = new GameObject("Hurt Collider");
             swing.transform.SetParent(go.transform, false);
             swing.transform.localPosition = new Vector3(0f, 0f, 0.6f);
-            swing.AddComponent<BoxCollider>().isTrigger = true;
+            // A swing sweeps wider than the blade itself.
+            BoxCollider sweep = swing.AddComponent<BoxCollider>();
+            sweep.isTrigger = true;
+            sweep.size = new Vector3(1.2f, 0.4f, 1f);
             HurtCollider h = swing.AddComponent<HurtCollider>();
             h.enemyDamage = 40;
             h.playerDamage = 20;
@@ -171,12 +174,14 @@ namespace StandIn
             return material;
         }
 
+        // A unit box scaled to size, as the game's item boxes are (the mod rescales them).
         public static void Box(GameObject parent, string name, Vector3 position, Vector3 size)
         {
             var go = new GameObject(name) { layer = parent.layer };
             go.transform.SetParent(parent.transform, false);
             go.transform.localPosition = position;
-            go.AddComponent<BoxCollider>().size = size;
+            go.transform.localScale = size;
+            go.AddComponent<BoxCollider>();
         }
 
         // A box with a unit cube mesh scaled to size; with a matching collider when solid.

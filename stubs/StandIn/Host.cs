@@ -13,6 +13,7 @@ namespace StandIn
     public static class Host
     {
         public static GameObject Hud;
+        private static string _localSteamId;
 
         // The game's start: the managers on a persistent object, the item list filled, the run at the lobby.
         public static void LoadGame()
@@ -145,7 +146,9 @@ namespace StandIn
             avatar.PlayerVisionTarget = target;
             avatar.playerHealth = health;
             avatar.playerName = local ? "Player" : "Player " + view.ViewID;
-            avatar.steamID = "7656119800000" + view.ViewID;
+            // The local player's account id holds for the whole run; a remote one's comes with its view.
+            string id = "7656119800000" + view.ViewID;
+            avatar.steamID = local ? (_localSteamId ??= id) : id;
             health.playerAvatar = avatar;
             grabber.playerAvatar = avatar;
             if (local)

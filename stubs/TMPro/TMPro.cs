@@ -12,7 +12,7 @@ namespace TMPro
 
     public abstract partial class TMP_Text : UnityEngine.UI.MaskableGraphic
     {
-        string m_Text = "";
+        [SerializeField] string m_Text = "";
         public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
         public bool richText = true;
         public float fontSize = 36f;

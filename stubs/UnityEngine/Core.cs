@@ -155,6 +155,10 @@ namespace UnityEngine
         }
     }
 
+    // Marks a private script field Instantiate copies.
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class SerializeField : Attribute { }
+
     public class ScriptableObject : Object
     {
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));

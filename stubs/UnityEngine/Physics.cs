@@ -141,6 +141,8 @@ namespace UnityEngine
         // Pairs touching after the last step, so OnCollisionEnter fires once per contact.
         public static HashSet<(Collider, Collider)> Contacts = new HashSet<(Collider, Collider)>();
         private const float Skin = 1e-3f;
+        // Braking of a sliding body, in m/s²: a fast slide stops within a second.
+        private const float Friction = 5f;
 
         public static void SyncTransforms() { }
 
@@ -366,12 +368,12 @@ namespace UnityEngine
                         SendTo(mine, "OnCollisionEnter", new Collision { collider = other, rigidbody = otherBody, relativeVelocity = rel }, typeof(Collision));
                         SendTo(other, "OnCollisionEnter", new Collision { collider = mine, rigidbody = body, relativeVelocity = -rel }, typeof(Collision));
                     }
-                    Resolve(body, a, b);
+                    Resolve(body, a, b, other.attachedRigidbody);
                 }
         }
 
         // Pushes the body out along the axis of least penetration and stops it moving into the other.
-        private static void Resolve(Rigidbody body, Bounds a, Bounds b)
+        private static void Resolve(Rigidbody body, Bounds a, Bounds b, Rigidbody ground)
         {
             float px = Math.Min(a.max.x, b.max.x) - Math.Max(a.min.x, b.min.x);
             float py = Math.Min(a.max.y, b.max.y) - Math.Max(a.min.y, b.min.y);
@@ -390,6 +392,14 @@ namespace UnityEngine
                 float s = a.center.y >= b.center.y ? 1f : -1f;
                 push = new Vector3(0f, s * py, 0f);
                 if (v.y * s < 0f) v.y = 0f;
+                // Resting on it: friction brakes the slide over it (a cart carries its load along).
+                if (s > 0f)
+                {
+                    var under = ground != null && !ground.isKinematic ? ground._velocity : new Vector3(0f, 0f, 0f);
+                    float rx = v.x - under.x, rz = v.z - under.z, slide = (float)Math.Sqrt(rx * rx + rz * rz);
+                    float keep = Math.Max(0f, 1f - Friction * Time.fixedDeltaTime / Math.Max(slide, 1e-6f));
+                    v.x = under.x + rx * keep; v.z = under.z + rz * keep;
+                }
             }
             else
             {
