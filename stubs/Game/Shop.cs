@@ -63,7 +63,9 @@ public class ShopManager : MonoBehaviour
         potentialItemConsumables.Clear();
         potentialItemUpgrades.Clear();
         potentialItemHealthPacks.Clear();
+        var attic = new List<Item>();
         potentialSecretItems.Clear();
+        potentialSecretItems[SemiFunc.itemSecretShopType.shop_attic] = attic;
         var names = new List<string>(StatsManager.instance.itemDictionary.Keys);
         names.Sort(System.StringComparer.Ordinal);
         foreach (string name in names)
@@ -76,24 +78,17 @@ public class ShopManager : MonoBehaviour
                 SemiFunc.itemType.healthPack => potentialItemHealthPacks,
                 SemiFunc.itemType.power_crystal => potentialItemConsumables,
                 // Orbs are the attic's: they sell on its secret pads only.
-                SemiFunc.itemType.orb => Secret(SemiFunc.itemSecretShopType.shop_attic),
+                SemiFunc.itemType.orb => attic,
                 _ => potentialItems,
             };
             for (int i = 0; i < Mathf.Max(1, item.maxAmountInShop); i++) pool.Add(item);
         }
-        foreach (List<Item> pool in new[] { potentialItems, potentialItemConsumables, potentialItemUpgrades, potentialItemHealthPacks })
+        foreach (List<Item> pool in new[] { potentialItems, potentialItemConsumables, potentialItemUpgrades, potentialItemHealthPacks, attic })
             Shuffle(pool);
-        foreach (List<Item> pool in potentialSecretItems.Values) Shuffle(pool);
 
         totalCurrency = SemiFunc.StatGetRunCurrency();
         PunManager.instance.ShopPopulateItemVolumes(_spawns);
         foreach (PunManager.ItemSpawn spawn in _spawns) PunManager.instance.ItemSpawnApply(spawn);
-    }
-
-    private List<Item> Secret(SemiFunc.itemSecretShopType type)
-    {
-        if (!potentialSecretItems.TryGetValue(type, out List<Item> list)) potentialSecretItems[type] = list = new List<Item>();
-        return list;
     }
 
     private static void Shuffle(List<Item> list)
