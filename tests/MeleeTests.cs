@@ -1,4 +1,7 @@
+using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
 using IncreaseHardMod.Gear;
 using StandIn;
 using UnityEngine;
@@ -50,6 +53,20 @@ public class MeleeTests
         sickle.playerGrabbing.Add(player.physGrabber); // caught mid-flight
         EngineLoop.Step();
         Assert.True(sickle.rb.useGravity);
+
+        // Without its whoosh (a missing sound file) a new sickle still flies and lands.
+        string cue = ModFiles.Path("Audio", "sickle_throw.wav");
+        ((IDictionary)typeof(ItemAudio).GetField("Clips", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!).Remove("sickle_throw");
+        File.Move(cue, cue + ".away");
+        try
+        {
+            sickle = Boot.Spawn(SickleRules.Asset, new Vector3(25f, 1.1f, -3f)).GetComponent<PhysGrabObject>();
+            Release(10f);
+            Assert.False(sickle.rb.useGravity);
+            EngineLoop.Run(3f);
+            Assert.True(sickle.rb.useGravity);
+        }
+        finally { File.Move(cue + ".away", cue); }
     }
 
     [Fact]

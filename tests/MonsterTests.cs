@@ -137,6 +137,10 @@ public class MonsterTests
         Assert.Same(original, enemy.Rigidbody.followTarget);
         if (release != "wait") return;
         EngineLoop.Run(0.5f); // settled on the floor after the release, it crawls again
+        Transform chased = new GameObject("Chased").transform;
+        enemy.Rigidbody.followTarget = chased;
         Assert.True(BasiliskCrawl.TryMove(enemy, goal, 2f));
+        EngineLoop.Run(0.2f); // and hands back the target it had then
+        Assert.Same(chased, enemy.Rigidbody.followTarget);
     }
 }

@@ -48,7 +48,8 @@ internal sealed class BoomerangSickle : MonoBehaviour
         }
     }
 
-    void Awake() => _grab = GetComponent<PhysGrabObject>();
+    // The first speed is measured from where the sickle spawned, not from the origin.
+    void Awake() { _grab = GetComponent<PhysGrabObject>(); _lastPosition = transform.position; }
 
     private PhysGrabObject _grab;
     private PlayerAvatar _holder;
@@ -73,7 +74,8 @@ internal sealed class BoomerangSickle : MonoBehaviour
         // per second.
         if (_grab.playerGrabbing.Count > 0 || speed < 6f || Time.time < _nextWhoosh) return;
         try { _whoosh ??= ItemAudio.Cue("sickle_throw", .45f); }
-        catch { enabled = false; return; }
+        // Without its cue the sickle stays silent but keeps flying; no retry each frame.
+        catch { _nextWhoosh = float.PositiveInfinity; return; }
         _whoosh.Play(position);
         _nextWhoosh = Time.time + .32f;
     }

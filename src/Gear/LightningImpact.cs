@@ -20,6 +20,7 @@ namespace IncreaseHardMod.Gear
 
         readonly List<LineRenderer> _arcs = new List<LineRenderer>();
         Transform _flash;
+        Material _flashTint;
         Light _light;
         Bounds _body;
         float _age, _rejag;
@@ -60,7 +61,7 @@ namespace IncreaseHardMod.Gear
             }
 
             // Quad and materials are static and built once, then shared by every impact; they are
-            // never destroyed here.
+            // never destroyed here. Each flash fades its own copy, destroyed with the impact.
             if (_quad == null) _quad = ProcMesh.UnitQuad("IHM Lightning Flash Quad");
             if (_flashMaterial == null)
                 _flashMaterial = GlowTextures.Sprite(GlowTextures.Star, "IHM Lightning Flash", 3110);
@@ -68,7 +69,7 @@ namespace IncreaseHardMod.Gear
             _flash.SetParent(transform, false);
             _flash.gameObject.AddComponent<MeshFilter>().sharedMesh = _quad;
             var flashRenderer = _flash.gameObject.AddComponent<MeshRenderer>();
-            flashRenderer.sharedMaterial = _flashMaterial;
+            flashRenderer.sharedMaterial = _flashTint = new Material(_flashMaterial);
             flashRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
             flashRenderer.receiveShadows = false;
 
@@ -228,6 +229,8 @@ namespace IncreaseHardMod.Gear
             burst.Play();
         }
 
+        void OnDestroy() => Destroy(_flashTint);
+
         void LateUpdate()
         {
             _age += Time.deltaTime;
@@ -270,7 +273,7 @@ namespace IncreaseHardMod.Gear
                     - camera.transform.position, camera.transform.up) * Quaternion.Euler(0, 0, _age * 400f);
                 _flash.localScale = Vector3.one * Mathf.Lerp(0.5f, 1.3f, 1f - flashFade)
                     * Mathf.Clamp(_body.extents.magnitude, 0.5f, 1.5f);
-                _flashMaterial.color = new Color(Core.r, Core.g, Core.b, flashFade);
+                _flashTint.color = new Color(Core.r, Core.g, Core.b, flashFade);
             }
             // Intensity is random from 75% to 125% each frame to flicker; the flash term adds up
             // to 6 on top of the fading glow.

@@ -24,6 +24,7 @@ namespace IncreaseHardMod.Gear
         internal const float PlayerSeconds = 2f, MonsterSeconds = 3f;
         private PlayerAvatar _player; private Enemy _enemy; private float _until, _began; private Scene _scene; private Vector3 _anchor;
         private GlueBlob _blob;
+        private bool _noGlue;
 
         internal static void Send(PlayerAvatar player, Enemy enemy)
         {
@@ -114,9 +115,9 @@ namespace IncreaseHardMod.Gear
 
         private void LateUpdate()
         {
-            // The blob is built once per root; after a failed build the component disables itself
-            // rather than retrying every frame.
-            if (_blob != null) return;
+            // The blob is built once per root; after a failed build the root still holds, without
+            // glue, rather than retrying every frame.
+            if (_blob != null || _noGlue) return;
             try
             {
                 List<Renderer> visible = new List<Renderer>();
@@ -141,10 +142,10 @@ namespace IncreaseHardMod.Gear
             {
                 Plugin.Log.LogWarning("[Glue] Could not draw the glue: " + error.Message);
                 _blob = null;
-                enabled = false;
+                _noGlue = true;
             }
         }
-        private void OnDisable() { if (_blob != null) { _blob.Release(); _blob = null; } }
+        private void OnDisable() { _noGlue = false; if (_blob != null) { _blob.Release(); _blob = null; } }
         private void OnDestroy() => OnDisable();
     }
 }

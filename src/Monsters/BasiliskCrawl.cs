@@ -83,13 +83,12 @@ internal sealed class BasiliskCrawl : MonoBehaviour
 
         if (!overhead) { Release(); return false; }
 
-        // The original target is captured only when the waypoint is first made, so a later call
-        // never records the waypoint itself as the original.
+        // The original target is captured whenever the waypoint is not already followed, so a
+        // later call never records the waypoint itself and a new crawl keeps the current target.
         if (_waypoint == null)
-        {
-            _original = body.followTarget;
             _waypoint = new GameObject("Basilisk low passage target").transform;
-        }
+        if (body.followTarget != _waypoint)
+            _original = body.followTarget;
         // The waypoint sits at most 0.6 m ahead, which keeps each steer short and re-checked on
         // the next call.
         _waypoint.position = box.center + direction * Mathf.Min(distance, 0.6f);
