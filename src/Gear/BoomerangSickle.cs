@@ -118,13 +118,13 @@ internal sealed class BoomerangSickle : MonoBehaviour
             Land(rb);
             return;
         }
-        rb.angularVelocity = transform.up * 25f;
+        rb.angularVelocity = transform.up * SickleRules.Spin;
         if (SickleRules.Returning(_flight))
         {
-            var target = (center - rb.position).normalized * 9f;
+            var target = (center - rb.position).normalized * SickleRules.ReturnSpeed;
             // Blending toward a 9 speed at 4 per second bends the path smoothly instead of
             // snapping it; the clamp keeps the blend within range at large time steps.
-            rb.velocity = Vector3.Lerp(rb.velocity, target, Mathf.Clamp01(4f * Time.fixedDeltaTime));
+            rb.velocity = Vector3.Lerp(rb.velocity, target, Mathf.Clamp01(SickleRules.Steer * Time.fixedDeltaTime));
         }
     }
 
@@ -150,7 +150,7 @@ internal sealed class BoomerangSickle : MonoBehaviour
         // At near-zero speed the velocity has no usable direction, so the sickle's facing is used
         // instead.
         var direction = _grab.rb.velocity.sqrMagnitude > .01f ? _grab.rb.velocity.normalized : transform.forward;
-        enemy.Health.Hurt(SickleRules.Damage(SkillEffects.Level(_holder, "IHM_ST_SickleThrow")), direction);
+        enemy.Health.Hurt(SickleRules.Damage(SkillEffects.Level(_holder, SkillCatalog.SickleThrow)), direction);
     }
 }
 
@@ -265,12 +265,12 @@ internal static class Consumables
         switch (kind)
         {
             case ConsumableKind.Antidote:
-                MonsterAfflictions.Cure(user, 20f);
+                MonsterAfflictions.Cure(user, ConsumableRules.AntidoteImmunitySeconds);
                 return true;
             case ConsumableKind.Adrenaline:
                 MonsterAfflictions.BreakFree(user);
                 ReleaseNativeHolds(user);
-                BuffPerks.GrantAdrenalineShot(user, 8f);
+                BuffPerks.GrantAdrenalineShot(user, ConsumableRules.AdrenalineSeconds);
                 return true;
             // Every kind other than Antidote or Adrenaline falls through to Repair.
             default: return Repair(user);
@@ -299,7 +299,7 @@ internal static class Consumables
                 floater.currentState is EnemyFloater.State.Grab or EnemyFloater.State.SwallowBite or EnemyFloater.State.SwallowFinish;
             if (tghost || swallow)
             {
-                enemy.StateStunned.Set(1.5f);
+                enemy.StateStunned.Set(ConsumableRules.AdrenalineStunSeconds);
                 Plugin.Log!.LogInfo($"[Gear] Adrenaline Shot: {spawned.enemyName} let go of {SemiFunc.PlayerGetName(user)}.");
             }
         }
@@ -310,7 +310,7 @@ internal static class Consumables
     {
         ValuableObject best = null;
         var largestLoss = 0f;
-        foreach (var hit in Physics.OverlapSphere(user.transform.position + Vector3.up * .5f, 3f))
+        foreach (var hit in Physics.OverlapSphere(user.transform.position + Vector3.up * .5f, ConsumableRules.RepairRange))
         {
             var valuable = hit.GetComponentInParent<ValuableObject>();
             if (valuable == null || BiggerSoulDropsEffect.IsEnemyValuable(valuable)) continue;
@@ -329,7 +329,7 @@ internal static class Consumables
         // Other peers apply the repaired value through the network broadcast.
         ModNetwork.Instance?.BroadcastRepair(best, repaired);
         // The logged amount assumes a repair of half the loss.
-        Plugin.Log!.LogInfo($"[Gear] Repair Kit: {best.name} restored by ${largestLoss * .5f:0} for {SemiFunc.PlayerGetName(user)}.");
+        Plugin.Log!.LogInfo($"[Gear] Repair Kit: {best.name} restored by ${largestLoss * ConsumableRules.RepairShare:0} for {SemiFunc.PlayerGetName(user)}.");
         return true;
     }
 
@@ -353,7 +353,7 @@ internal static class Consumables
         /// successful one removes the item, sends the used RPC and disables the toggle.
         /// </summary>
         [HarmonyPrefix]
-        [HarmonyPriority(800)]
+        [HarmonyPriority(Priority.First)]
         private static bool Prefix(ItemHealthPack __instance)
         {
             var item = __instance.GetComponent<ModConsumable>();

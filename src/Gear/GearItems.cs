@@ -92,16 +92,16 @@ namespace IncreaseHardMod.Gear
                     bool ru = GameLanguage.Russian;
                     MakeGrenade(grenadeBase, "Item Grenade Smoke", ru ? "Дымовая граната" : "Smoke Grenade", GrenadeKind.Smoke, 1500, 1900,
                         new Color(0.55f, 0.56f, 0.6f),
-                        ru ? $"Облако дыма радиусом {4.5f:0.#} м на {12f:0} с. Монстры не видят игроков в дыму и сквозь него, если не стоят вплотную."
-                           : $"A {4.5f:0.#} m smoke cloud for {12f:0} s. Monsters cannot see players inside or through it unless they are right next to them.");
+                        ru ? $"Облако дыма радиусом {GrenadeRules.SmokeRadius:0.#} м на {GrenadeRules.SmokeSeconds:0} с. Монстры не видят игроков в дыму и сквозь него, если не стоят вплотную."
+                           : $"A {GrenadeRules.SmokeRadius:0.#} m smoke cloud for {GrenadeRules.SmokeSeconds:0} s. Monsters cannot see players inside or through it unless they are right next to them.");
                     MakeGrenade(grenadeBase, "Item Grenade Cryo", ru ? "Крио-граната" : "Cryo Grenade", GrenadeKind.Cryo, 2400, 3000,
                         new Color(0.55f, 0.85f, 1f),
-                        ru ? $"Замораживает всех монстров в радиусе {4f:0.#} м на {3:0} с, как ледяной пистолет. Игроков не задевает."
-                           : $"Freezes every monster within {4f:0.#} m for {3:0} s, like the Ice Pistol. Players are unaffected.");
+                        ru ? $"Замораживает всех монстров в радиусе {GrenadeRules.CryoRadius:0.#} м на {GrenadeRules.CryoSeconds:0} с, как ледяной пистолет. Игроков не задевает."
+                           : $"Freezes every monster within {GrenadeRules.CryoRadius:0.#} m for {GrenadeRules.CryoSeconds:0} s, like the Ice Pistol. Players are unaffected.");
                     MakeGrenade(grenadeBase, "Item Grenade Glue", ru ? "Клеевая граната" : "Glue Grenade", GrenadeKind.Glue, 1600, 2000,
                         new Color(1f, 0.5f, 0.9f),
-                        ru ? $"Приклеивает к полу всех монстров в радиусе {4.5f:0.#} м на {3:0} с. Игроков не задевает."
-                           : $"Glues every monster within {4.5f:0.#} m to the floor for {3:0} s. Players are unaffected.");
+                        ru ? $"Приклеивает к полу всех монстров в радиусе {GrenadeRules.GlueRadius:0.#} м на {StickyRoot.MonsterSeconds:0} с. Игроков не задевает."
+                           : $"Glues every monster within {GrenadeRules.GlueRadius:0.#} m to the floor for {StickyRoot.MonsterSeconds:0} s. Players are unaffected.");
                 }
 
                 if (ModConfig.ConsumablesEnabled.Value)
@@ -118,8 +118,8 @@ namespace IncreaseHardMod.Gear
                     // price is 1.35 times the sword's.
                     var s = Clone(swordBase, "Item Melee Katana", GameLanguage.Russian ? "Катана" : "Katana", swordBase.value.valueMin * 2.7f,
                         swordBase.value.valueMax * 2.7f, new Color(0.62f, 0.45f, 0.24f),
-                        GameLanguage.Russian ? $"Точный удар на {150} урона по монстрам. Узкая зона удара, пауза между взмахами и быстрый износ."
-                        : $"A precise {150}-damage cut against monsters. Narrow strikes, recovery between swings and fast wear.", _ => false, false);
+                        GameLanguage.Russian ? $"Точный удар на {Katana.Damage} урона по монстрам. Узкая зона удара, пауза между взмахами и быстрый износ."
+                        : $"A precise {Katana.Damage}-damage cut against monsters. Narrow strikes, recovery between swings and fast wear.", _ => false, false);
                     Katana.Configure(s.Item2);
                     Register(s.Item3, "Item Melee Katana");
                 }
@@ -134,8 +134,8 @@ namespace IncreaseHardMod.Gear
                     // 1.1 times the sword.
                     var s = Clone(sickleBase, "Item Melee Boomerang Sickle", GameLanguage.Russian ? "Серп-бумеранг" : "Boomerang Sickle", sickleBase.value.valueMin * 2.2f,
                         sickleBase.value.valueMax * 2.2f, new Color(0.75f, 0.8f, 0.55f),
-                        GameLanguage.Russian ? $"Бьёт как меч. Брошенный серп вращается, наносит {60} урона каждому монстру на пути и возвращается к вам."
-                        : $"Swings like a sword. Thrown, it spins, cuts every monster in its path for {60} damage and flies back to you.", _ => false, true);
+                        GameLanguage.Russian ? $"Бьёт как меч. Брошенный серп вращается, наносит {SickleRules.ThrowDamage} урона каждому монстру на пути и возвращается к вам."
+                        : $"Swings like a sword. Thrown, it spins, cuts every monster in its path for {SickleRules.ThrowDamage} damage and flies back to you.", _ => false, true);
                     s.Item2.AddComponent<BoomerangSickle>();
                     BoomerangSickle.BuildModel(s.Item2);
                     Register(s.Item3, "Item Melee Boomerang Sickle");
@@ -451,14 +451,14 @@ namespace IncreaseHardMod.Gear
             bool ru = GameLanguage.Russian;
             MakeConsumable(pack, "Item Health Pack Antidote", ru ? "Антидот" : "Antidote", ConsumableKind.Antidote, 1.0f,
                 new Color(0.45f, 1f, 0.4f),
-                ru ? $"Снимает горение, кровотечение, яд и замедление и защищает от горения, кровотечения и яда на {20f:0} с."
-                   : $"Ends burning, bleeding, venom and slowness, and keeps burning, bleeding and venom away for {20f:0} s.");
+                ru ? $"Снимает горение, кровотечение, яд и замедление и защищает от горения, кровотечения и яда на {ConsumableRules.AntidoteImmunitySeconds:0} с."
+                   : $"Ends burning, bleeding, venom and slowness, and keeps burning, bleeding and venom away for {ConsumableRules.AntidoteImmunitySeconds:0} s.");
             MakeConsumable(pack, "Item Health Pack Adrenaline", ru ? "Шприц адреналина" : "Adrenaline Shot", ConsumableKind.Adrenaline, 1.3f, new Color(1f, 0.35f, 0.3f),
-                ru ? $"Вырывает из любого захвата монстра (левитация, удушение, окаменение, хватка, язык Похитителя, левитация Менталиста; держащего монстра ненадолго оглушает), затем {8f:0} с +30% скорости и полная выносливость."
-                   : $"Breaks any monster hold (levitation, constriction, petrification, a grip, the Snatcher's tongue, the Mentalist's levitation; the holder is briefly stunned), then +30% speed and a full stamina bar for {8f:0} s.");
+                ru ? $"Вырывает из любого захвата монстра (левитация, удушение, окаменение, хватка, язык Похитителя, левитация Менталиста; держащего монстра ненадолго оглушает), затем {ConsumableRules.AdrenalineSeconds:0} с +30% скорости и полная выносливость."
+                   : $"Breaks any monster hold (levitation, constriction, petrification, a grip, the Snatcher's tongue, the Mentalist's levitation; the holder is briefly stunned), then +30% speed and a full stamina bar for {ConsumableRules.AdrenalineSeconds:0} s.");
             MakeConsumable(pack, "Item Health Pack Repair Kit", ru ? "Ремкомплект" : "Repair Kit", ConsumableKind.RepairKit, 1.5f, new Color(1f, 0.75f, 0.3f),
-                ru ? $"Возвращает половину потерянной ценности самому повреждённому луту в радиусе {3f:0} м. Без повреждённого лута рядом не срабатывает."
-                   : $"Gives the most damaged valuable within {3f:0} m back half of the value it lost. Refused when nothing nearby is damaged.");
+                ru ? $"Возвращает половину потерянной ценности самому повреждённому луту в радиусе {ConsumableRules.RepairRange:0} м. Без повреждённого лута рядом не срабатывает."
+                   : $"Gives the most damaged valuable within {ConsumableRules.RepairRange:0} m back half of the value it lost. Refused when nothing nearby is damaged.");
         }
 
         private static void MakeConsumable(Item pack, string asset, string display, ConsumableKind kind, float priceFactor, Color color, string desc)

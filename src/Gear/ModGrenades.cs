@@ -60,10 +60,9 @@ namespace IncreaseHardMod.Gear
         /// <summary>Upgrade rank of the throwing player.</summary>
         internal static int Rank(GrenadeKind kind, PlayerAvatar thrower)
         {
-            var player = thrower;
-            string id = kind == GrenadeKind.Smoke ? "IHM_ST_SmokeGrenade"
-                : kind == GrenadeKind.Cryo ? "IHM_ST_CryoGrenade" : "IHM_ST_GlueGrenade";
-            return Skills.SkillEffects.Level(player, id);
+            string id = kind == GrenadeKind.Smoke ? Skills.SkillCatalog.SmokeGrenade
+                : kind == GrenadeKind.Cryo ? Skills.SkillCatalog.CryoGrenade : Skills.SkillCatalog.GlueGrenade;
+            return Skills.SkillEffects.Level(thrower, id);
         }
 
         internal static void Burst(GrenadeKind kind, Vector3 at, int rank)

@@ -26,7 +26,7 @@ internal static class DodgeRoll
             player.isTumbling || !SemiFunc.NoTextInputsActive()) return;
         // This returns before the rank lookup, so the skill is only checked on the key-down frame.
         if (!Input.GetKeyDown(ModConfig.DodgeKey.Value)) return;
-        int rank = SkillEffects.Level(player, "IHM_ST_DodgeRoll");
+        int rank = SkillEffects.Level(player, SkillCatalog.DodgeRoll);
         if (rank <= 0) return;
         bool ru = GameLanguage.Russian;
         if (MonsterAfflictions.LocalActive(Affliction.Electrified) ||

@@ -10,8 +10,7 @@ namespace IncreaseHardMod.Monsters;
 internal sealed class FairyBrain : MonsterBrain
 {
     /// <summary>
-    /// The state bytes are sent as Announce arguments, so their values must stay in step with the
-    /// numbers passed there.
+    /// The state bytes are what the host sends to the other clients.
     /// </summary>
     private const byte Flit = 0;     // roaming, looking for a valuable
     private const byte Approach = 1; // gliding towards it
@@ -65,7 +64,7 @@ internal sealed class FairyBrain : MonsterBrain
 
     protected override void OnStunned()
     {
-        if (_item != null) { Release(gently: false); Announce(5); }
+        if (_item != null) { Release(gently: false); Announce(Flee); }
     }
 
     protected override void OnHurt() => Startle();
@@ -76,7 +75,7 @@ internal sealed class FairyBrain : MonsterBrain
     {
         Release(gently: false);
         _nextTheft = Time.time + 7f;
-        Announce(5);
+        Announce(Flee);
     }
 
     protected override void PlayStateCue(byte state)
@@ -127,7 +126,7 @@ internal sealed class FairyBrain : MonsterBrain
                 {
                     _scan = Time.time + 1f;
                     _item = FindLoot();
-                    if (_item != null) Announce(1);
+                    if (_item != null) Announce(Approach);
                 }
                 break;
 
@@ -137,7 +136,7 @@ internal sealed class FairyBrain : MonsterBrain
                 if (!IsLoot(_item) || StateTime > 8f) { _item = null; SetState(Flit); return; }
                 Move(_item.midPoint, 3.4f, 12f);
                 if (Vector3.Distance(Flat(_item.midPoint), Flat(BodyPosition)) <= 1.1f)
-                    Announce(2);
+                    Announce(Lift);
                 break;
 
             case Lift:
@@ -153,7 +152,7 @@ internal sealed class FairyBrain : MonsterBrain
                     _dropAt = PickDropPoint();
                     _carried = 0f;
                     _itemAwayFor = 0f;
-                    Announce(3);
+                    Announce(Carry);
                 }
                 break;
 
@@ -174,7 +173,7 @@ internal sealed class FairyBrain : MonsterBrain
                     // the player's grab is not disturbed.
                     Release(gently: !grabbed);
                     _nextTheft = Time.time + 14f;
-                    Announce(caught ? (byte)5 : (byte)4);
+                    Announce(caught ? Flee : Giggle);
                     return;
                 }
                 Move(_dropAt, 3.2f, 12f);

@@ -119,7 +119,7 @@ internal sealed class GlueBlob : MonoBehaviour
                     body.center.x + (direction.x * body.extents.x * 0.7f),
                     body.min.y + (body.size.y * Range(0.12f, 0.32f)),
                     body.center.z + (direction.z * body.extents.z * 0.7f))
-                : host.position + (direction * 0.14f) + (Vector3.up * Range(0.2f, MeltSeconds));
+                : host.position + (direction * 0.14f) + (Vector3.up * Range(0.2f, 0.55f));
 
             var mesh = GlueMesh.NewStrand();
             var strand = new GameObject("IHM Glue strand")
@@ -132,7 +132,7 @@ internal sealed class GlueBlob : MonoBehaviour
             _owned.Add(strand);
             // The buffer holds one vertex per side per ring: 6 × 11 = 66. The tip is kept in host
             // space so it follows the host as it moves.
-            _strands.Add((mesh, new Vector3[GlueMesh.StrandSides * (GlueMesh.StrandSegments + 1)], ground, host.InverseTransformPoint(tip), (monster ? 0.03f : 0.02f) * Range(0.7f, 1.2f), Range(0.1f, GrowSeconds)));
+            _strands.Add((mesh, new Vector3[GlueMesh.StrandSides * (GlueMesh.StrandSegments + 1)], ground, host.InverseTransformPoint(tip), (monster ? 0.03f : 0.02f) * Range(0.7f, 1.2f), Range(0.1f, 0.22f)));
         }
 
         // Only a monster is coated.
