@@ -9,7 +9,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
 using UnityEngine;
-        using IncreaseHardMod.Upgrades;
+using IncreaseHardMod.Upgrades;
 using IncreaseHardMod.Visuals;
 namespace IncreaseHardMod.Gear;
 
@@ -205,7 +205,7 @@ internal static class CartDrivingView
         // Crouching scales the climb down.
         if (player.isCrouching) wanted *= FlameLift;
         // No lift wanted and no stored state means there is nothing to ease down.
-        if (wanted <= 0f && !Views.TryGetValue(__instance, out var settled)) return;
+        if (wanted <= 0f && !Views.TryGetValue(__instance, out _)) return;
         var state = Views.GetValue(__instance, _ => new ViewState());
         // The lift eases at 2 per second, so a full 0.6 lift takes 0.3 s.
         var lift = Mathf.MoveTowards(state.Lift, wanted, LiftSpeed * Time.deltaTime);

@@ -21,8 +21,8 @@ namespace IncreaseHardMod.Gear
         /// gives 84.
         /// </summary>
         internal static int Damage(int rank) =>
-            (int)Math.Round((double)(ThrowDamage
-                * (1f + ThrowDamageMaxBonus * Math.Max(0, Math.Min(3, rank)) / 3f)));
+            (int)Math.Round(ThrowDamage
+                * (1f + ThrowDamageMaxBonus * Math.Max(0, Math.Min(3, rank)) / 3f));
 
         /// <summary>
         /// A throw is a release from the hand while moving faster than 5 units per second; a slow

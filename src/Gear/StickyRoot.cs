@@ -64,7 +64,7 @@ namespace IncreaseHardMod.Gear
             sticky._anchor = enemy != null && enemy.HasRigidbody ? enemy.Rigidbody.rb.position : target.transform.position;
             // Pulls the monster anchor down to at most 0.7 above the ground found within 8 units,
             // so an airborne hit does not pin it mid-air.
-            if (enemy != null && Physics.Raycast(sticky._anchor + Vector3.up * 0.1f, Vector3.down, out RaycastHit ground, 8f, (int)SemiFunc.LayerMaskGetVisionObstruct(), QueryTriggerInteraction.Ignore))
+            if (enemy != null && Physics.Raycast(sticky._anchor + Vector3.up * 0.1f, Vector3.down, out RaycastHit ground, 8f, SemiFunc.LayerMaskGetVisionObstruct(), QueryTriggerInteraction.Ignore))
                 sticky._anchor.y = Mathf.Min(sticky._anchor.y, ground.point.y + 0.7f);
             // _began restarts on every contact, while _until below is reset rather than extended,
             // so a second 2 s hit gives 2 s from now.

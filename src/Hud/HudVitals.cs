@@ -90,7 +90,7 @@ internal static class HudVitals
             UnityEngine.Object.Destroy(row.Clone);
         row.Clone = null;
 
-        var source = ((Component)energy).gameObject;
+        var source = energy.gameObject;
         var go = UnityEngine.Object.Instantiate(source, source.transform);
         go.name = RowPrefix + row.Spec.Id;
         // DestroyImmediate strips the SemiUI behaviours at once, so they never run an Update on
@@ -101,7 +101,7 @@ internal static class HudVitals
         // them along; those nested copies are removed.
         foreach (Transform child in go.transform)
             if (child.name.StartsWith(RowPrefix, StringComparison.Ordinal))
-                UnityEngine.Object.Destroy(((Component)child).gameObject);
+                UnityEngine.Object.Destroy(child.gameObject);
         go.transform.localRotation = Quaternion.identity;
         go.transform.localScale = Vector3.one;
 
@@ -109,7 +109,7 @@ internal static class HudVitals
         // cannot show anything.
         row.Value = go.GetComponent<TextMeshProUGUI>();
         var maxTransform = go.transform.Find("EnergyMax");
-        row.Max = maxTransform != null ? ((Component)maxTransform).GetComponent<TextMeshProUGUI>() : null;
+        row.Max = maxTransform != null ? maxTransform.GetComponent<TextMeshProUGUI>() : null;
         if (row.Value == null)
         {
             UnityEngine.Object.Destroy(go);
@@ -186,7 +186,7 @@ internal static class HudVitals
         // A step under 1 means HealthUI is missing, under another parent or at the same height.
         if (step < 1f)
         {
-            var rect = ((Component)transform).GetComponent<RectTransform>();
+            var rect = transform.GetComponent<RectTransform>();
             step = rect != null && rect.rect.height > 1f ? rect.rect.height : 50f;
         }
         // With a 40 step, slot 1 sits at y -40 and slot 2 at y -80.

@@ -1,4 +1,3 @@
-using HarmonyLib;
 using IncreaseHardMod.Hud;
 using IncreaseHardMod.Localization;
 using IncreaseHardMod.Skills;

@@ -190,7 +190,7 @@ internal abstract class MonsterBrain : MonoBehaviour
             float distance = to.magnitude;
             if (distance > bestDistance) continue;
             if (distance > 0.01f && Physics.Raycast(BodyPosition, to / distance, out RaycastHit hit, distance,
-                    (int)SemiFunc.LayerMaskGetVisionObstruct(), QueryTriggerInteraction.Ignore)
+                    SemiFunc.LayerMaskGetVisionObstruct(), QueryTriggerInteraction.Ignore)
                 && hit.collider != null && hit.collider.GetComponentInParent<PlayerAvatar>() != player
                 && !OwnBody(hit.collider)) continue;
             best = player;

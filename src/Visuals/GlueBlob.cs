@@ -154,7 +154,7 @@ internal sealed class GlueBlob : MonoBehaviour
         var origin = new Vector3(centre.x, Mathf.Max(centre.y, bottom + 0.3f), centre.z);
 
         // With no hit within 6 units, it falls back to the bounds bottom under the centre.
-        return !Physics.Raycast(origin, Vector3.down, out var hit, 6f, (int)SemiFunc.LayerMaskGetVisionObstruct(), QueryTriggerInteraction.Ignore)
+        return !Physics.Raycast(origin, Vector3.down, out var hit, 6f, SemiFunc.LayerMaskGetVisionObstruct(), QueryTriggerInteraction.Ignore)
             ? new Vector3(centre.x, bottom, centre.z)
             : hit.point;
     }

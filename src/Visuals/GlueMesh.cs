@@ -28,17 +28,8 @@ internal static class GlueMesh
         var random = new System.Random(seed);
         float Range(float a, float b) => a + ((float)random.NextDouble() * (b - a));
 
-        const float frequency1 = 2f;
-        const float frequency2 = 3f;
-        const float frequency3 = 5f;
-        const float frequency4 = 7f;
-        float[] frequencies = [frequency1, frequency2, frequency3, frequency4];
-
-        const float amplitude1 = 0.13f;
-        const float amplitude2 = 0.09f;
-        const float amplitude3 = 0.05f;
-        const float amplitude4 = 0.03f;
-        float[] amplitudes = [amplitude1, amplitude2, amplitude3, amplitude4];
+        float[] frequencies = [2f, 3f, 5f, 7f];
+        float[] amplitudes = [0.13f, 0.09f, 0.05f, 0.03f];
 
         var phases = new[] { Range(0f, 6.3f), Range(0f, 6.3f), Range(0f, 6.3f), Range(0f, 6.3f) };
         var thickness = radius * 0.11f;

@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine's ParticleSystem (modules as structs writing through to the system) and gradients, written from the mod's calls.
-using System;
 
 namespace UnityEngine
 {

@@ -1,5 +1,4 @@
 using HarmonyLib;
-using Hud = IncreaseHardMod.Hud;
 using Photon.Pun;
 using UnityEngine;
 

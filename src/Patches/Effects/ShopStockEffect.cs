@@ -1,8 +1,7 @@
+using System.Collections.Generic;
 using HarmonyLib;
-using Hud = IncreaseHardMod.Hud;
 using Photon.Pun;
 using UnityEngine;
-using Upgrades = IncreaseHardMod.Upgrades;
 
 namespace IncreaseHardMod.Patches.Effects;
 
@@ -12,7 +11,7 @@ namespace IncreaseHardMod.Patches.Effects;
 /// that places leftover items on any remaining volume they fit.
 /// </summary>
 [HarmonyPatch(typeof(PunManager), "ShopPopulateItemVolumes",
-    new System.Type[] { typeof(System.Collections.Generic.List<PunManager.ItemSpawn>) })]
+    new System.Type[] { typeof(List<PunManager.ItemSpawn>) })]
 internal static class ShopStockEffect
 {
     private static int _baseItems = -1;
@@ -22,7 +21,7 @@ internal static class ShopStockEffect
     [HarmonyPrefix]
     private static bool Prefix(
         PunManager __instance,
-        System.Collections.Generic.List<PunManager.ItemSpawn> _spawns)
+        List<PunManager.ItemSpawn> _spawns)
     {
         ShopManager shop = ShopManager.instance;
         // Clients and shop-less scenes run the native population, which the host drives.
@@ -57,11 +56,11 @@ internal static class ShopStockEffect
 
             // Consumables are pulled out of the pools before either pass so they are only placed
             // by the stand logic below.
-            System.Collections.Generic.List<Item> consumables = TakeConsumables(shop);
-            System.Collections.Generic.List<ItemVolume> standSlots = consumables.Count > 0
+            List<Item> consumables = TakeConsumables(shop);
+            List<ItemVolume> standSlots = consumables.Count > 0
                 ? Upgrades.UpgradeShelfRack.HostBuildConsumableStand(
                     shop, consumables.Count)
-                : new System.Collections.Generic.List<ItemVolume>();
+                : new List<ItemVolume>();
 
             int crystalStock = Upgrades.ShopUpgrades.CrystalStock;
             if (crystalStock > 0)
@@ -101,7 +100,7 @@ internal static class ShopStockEffect
 
             // Pool and target arrays share an index: 0 items, 1 consumables, 2 upgrades, 3 health
             // packs. Targets are read after the amounts above were raised.
-            var pools = new System.Collections.Generic.List<Item>[]
+            var pools = new List<Item>[]
             {
                 shop.potentialItems,
                 shop.potentialItemConsumables,
@@ -121,7 +120,7 @@ internal static class ShopStockEffect
 
             // Pass 1 — each volume takes an item from the first pool, in
             // order, that is still below its target and spawns on it.
-            var remaining = new System.Collections.Generic.List<ItemVolume>();
+            var remaining = new List<ItemVolume>();
 
             foreach (ItemVolume volume in shop.itemVolumes)
             {
@@ -261,11 +260,11 @@ internal static class ShopStockEffect
     /// Pulls the consumables (anything whose prefab has a ModConsumable
     /// component) out of the four shop pools and shuffles them.
     /// </summary>
-    private static System.Collections.Generic.List<Item> TakeConsumables(ShopManager shop)
+    private static List<Item> TakeConsumables(ShopManager shop)
     {
-        var result = new System.Collections.Generic.List<Item>();
+        var result = new List<Item>();
 
-        var pools = new System.Collections.Generic.List<Item>[]
+        var pools = new List<Item>[]
         {
             shop.potentialItems,
             shop.potentialItemConsumables,
@@ -275,7 +274,7 @@ internal static class ShopStockEffect
 
         for (int i = 0; i < pools.Length; i++)
         {
-            System.Collections.Generic.List<Item> pool = pools[i];
+            List<Item> pool = pools[i];
             // Backward iteration so RemoveAt does not skip entries while extracting consumables.
             for (int p = pool.Count - 1; p >= 0; p--)
             {
@@ -310,7 +309,7 @@ internal static class ShopStockEffect
         PunManager pun,
         ItemVolume volume,
         Item item,
-        System.Collections.Generic.List<PunManager.ItemSpawn> spawns)
+        List<PunManager.ItemSpawn> spawns)
     {
         // Parent the rotate helper to the volume, apply the item's offset
         // and read back the world rotation.

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Hud = IncreaseHardMod.Hud;
 using UnityEngine;
 
 namespace IncreaseHardMod.Patches.Effects;
