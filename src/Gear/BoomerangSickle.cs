@@ -29,13 +29,13 @@ internal sealed class BoomerangSickle : MonoBehaviour
             if (healthy == null || broken == null) throw new InvalidDataException("Unknown melee mesh hierarchy");
             var material = ItemArt.FresnelMaterialDonor(healthy);
             if (material == null) throw new InvalidDataException("No albedo-capable melee material");
-            foreach (var state in new[] { (healthy, "sickle"), (broken, "sickle_broken") })
+            foreach (var (mesh, model) in new[] { (healthy, "sickle"), (broken, "sickle_broken") })
             {
                 // The donor renderers are gathered before the new model is attached, so
                 // RemoveGeometry strips only the sword meshes.
-                var donors = state.Item1.GetComponentsInChildren<MeshRenderer>(true);
-                ItemArt.AttachStatic(go, state.Item2, material, state.Item1.gameObject.layer)
-                    .SetParent(state.Item1, true);
+                var donors = mesh.GetComponentsInChildren<MeshRenderer>(true);
+                ItemArt.AttachStatic(go, model, material, mesh.gameObject.layer)
+                    .SetParent(mesh, true);
                 DonorVisuals.RemoveGeometry(donors);
             }
             ItemArt.RetargetItemLights(go, go.transform);
@@ -291,13 +291,13 @@ internal static class Consumables
             if (enemy == null || !enemy.HasStateStunned || enemy.StateStunned == null) continue;
             // Only an enemy whose own script targets THIS player is released.
             var snatcher = spawned.GetComponentInChildren<EnemySnatcher>();
-            var tghost = snatcher != null && snatcher.playerTarget == user &&
+            var tongueHold = snatcher != null && snatcher.playerTarget == user &&
                 snatcher.tongueTargetType == EnemySnatcher.TongueTargetType.Player &&
                 snatcher.tongueCommandState != EnemySnatcher.CommandState.None;
             var floater = spawned.GetComponentInChildren<EnemyFloater>();
             var swallow = floater != null && floater.targetPlayer == user &&
                 floater.currentState is EnemyFloater.State.Grab or EnemyFloater.State.SwallowBite or EnemyFloater.State.SwallowFinish;
-            if (tghost || swallow)
+            if (tongueHold || swallow)
             {
                 enemy.StateStunned.Set(ConsumableRules.AdrenalineStunSeconds);
                 Plugin.Log!.LogInfo($"[Gear] Adrenaline Shot: {spawned.enemyName} let go of {SemiFunc.PlayerGetName(user)}.");
@@ -345,7 +345,7 @@ internal static class Consumables
     }
 
     [HarmonyPatch(typeof(ItemHealthPack), nameof(ItemHealthPack.Update))]
-    private static class Use_
+    private static class UseEffect
     {
         /// <summary>
         /// Replaces <see cref="ItemHealthPack.Update"/> for tagged packs: light logic first, then on the

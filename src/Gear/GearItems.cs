@@ -116,12 +116,12 @@ namespace IncreaseHardMod.Gear
                 {
                     // The sword price is multiplied by 2.7. Clone then halves it, so the final
                     // price is 1.35 times the sword's.
-                    var s = Clone(swordBase, "Item Melee Katana", GameLanguage.Russian ? "Катана" : "Katana", swordBase.value.valueMin * 2.7f,
+                    var katana = Clone(swordBase, "Item Melee Katana", GameLanguage.Russian ? "Катана" : "Katana", swordBase.value.valueMin * 2.7f,
                         swordBase.value.valueMax * 2.7f, new Color(0.62f, 0.45f, 0.24f),
                         GameLanguage.Russian ? $"Точный удар на {Katana.Damage} урона по монстрам. Узкая зона удара, пауза между взмахами и быстрый износ."
                         : $"A precise {Katana.Damage}-damage cut against monsters. Narrow strikes, recovery between swings and fast wear.", _ => false, false);
-                    Katana.Configure(s.Item2);
-                    Register(s.Item3, "Item Melee Katana");
+                    Katana.Configure(katana.source);
+                    Register(katana.attr, "Item Melee Katana");
                 }
                 else
                 {
@@ -132,13 +132,13 @@ namespace IncreaseHardMod.Gear
                 {
                     // The sword price is multiplied by 2.2 and then halved, so the Sickle costs
                     // 1.1 times the sword.
-                    var s = Clone(sickleBase, "Item Melee Boomerang Sickle", GameLanguage.Russian ? "Серп-бумеранг" : "Boomerang Sickle", sickleBase.value.valueMin * 2.2f,
+                    var sickle = Clone(sickleBase, "Item Melee Boomerang Sickle", GameLanguage.Russian ? "Серп-бумеранг" : "Boomerang Sickle", sickleBase.value.valueMin * 2.2f,
                         sickleBase.value.valueMax * 2.2f, new Color(0.75f, 0.8f, 0.55f),
                         GameLanguage.Russian ? $"Бьёт как меч. Брошенный серп вращается, наносит {SickleRules.ThrowDamage} урона каждому монстру на пути и возвращается к вам."
                         : $"Swings like a sword. Thrown, it spins, cuts every monster in its path for {SickleRules.ThrowDamage} damage and flies back to you.", _ => false, true);
-                    s.Item2.AddComponent<BoomerangSickle>();
-                    BoomerangSickle.BuildModel(s.Item2);
-                    Register(s.Item3, "Item Melee Boomerang Sickle");
+                    sickle.source.AddComponent<BoomerangSickle>();
+                    BoomerangSickle.BuildModel(sickle.source);
+                    Register(sickle.attr, "Item Melee Boomerang Sickle");
                 }
             }
             catch (Exception ex)
@@ -257,15 +257,15 @@ namespace IncreaseHardMod.Gear
             // fetched and reconfigured just below.
             var clone = Clone(baseItem, name, display, priceMin, priceMax, color, desc, mb =>
                 mb.GetType().Name.StartsWith("ItemOrb") && mb.GetType().Name != "ItemOrb", false);
-            clone.Item2.AddComponent<ItemHover>();
-            ItemOrb orb = clone.Item2.GetComponent<ItemOrb>();
+            clone.source.AddComponent<ItemHover>();
+            ItemOrb orb = clone.source.GetComponent<ItemOrb>();
             // The orb targets players only. ShieldItem decides what the field actually does.
             orb.targetValuables = orb.targetNonValuables = orb.targetEnemies = false;
             orb.targetPlayers = true;
-            clone.Item2.AddComponent<ShieldItem>().mode = mode;
-            ItemArt.Skin(clone.Item2, mode == ShieldMode.DefenceOrb ? "defence" : "protection", true);
-            ItemAudio.Attach(clone.Item2, mode == ShieldMode.DefenceOrb ? "defence" : "protection");
-            Register(clone.Item3, name);
+            clone.source.AddComponent<ShieldItem>().mode = mode;
+            ItemArt.Skin(clone.source, mode == ShieldMode.DefenceOrb ? "defence" : "protection", true);
+            ItemAudio.Attach(clone.source, mode == ShieldMode.DefenceOrb ? "defence" : "protection");
+            Register(clone.attr, name);
         }
 
         private static void MakeGun(Item baseItem, string name, string display, GearKind kind,
@@ -273,10 +273,10 @@ namespace IncreaseHardMod.Gear
         {
             var clone = Clone(baseItem, name, display, priceMin, priceMax, color, desc,
                 mb => mb.GetType().Name == "ItemGunTranq", true);
-            ItemGun gun = clone.Item2.GetComponent<ItemGun>();
+            ItemGun gun = clone.source.GetComponent<ItemGun>();
             gun.numberOfBullets = 1;
             gun.gunRandomSpread = 0f;
-            OneBarPerShot(gun, clone.Item2.GetComponent<ItemBattery>(), name,
+            OneBarPerShot(gun, clone.source.GetComponent<ItemBattery>(), name,
                 kind == GearKind.Poison ? -2 : kind == GearKind.Net ? Mathf.Max(1, ModConfig.NetShots.Value) : -1);
             if (kind == GearKind.Net) gun.gunRecoilForce *= 0.6f;
             if (kind == GearKind.Sticky)
@@ -330,10 +330,10 @@ namespace IncreaseHardMod.Gear
                 }
                 gun.bulletPrefab = bullet;
             }
-            clone.Item2.AddComponent<GearGun>().kind = kind;
-            ItemArt.Weapon(clone.Item2, kind.ToString().ToLowerInvariant());
-            ItemAudio.Attach(clone.Item2, kind.ToString().ToLowerInvariant());
-            Register(clone.Item3, name);
+            clone.source.AddComponent<GearGun>().kind = kind;
+            ItemArt.Weapon(clone.source, kind.ToString().ToLowerInvariant());
+            ItemAudio.Attach(clone.source, kind.ToString().ToLowerInvariant());
+            Register(clone.attr, name);
         }
 
         private static void OneBarPerShot(ItemGun gun, ItemBattery battery, string name, int shots)
@@ -359,8 +359,8 @@ namespace IncreaseHardMod.Gear
                 $"{ModConfig.StaffRange.Value:0.#} m, jumping to up to {Mathf.Max(1, ModConfig.StaffMaxTargets.Value)} monsters in total. " +
                 $"{ModConfig.StaffCharges.Value} bolts per charge.",
                 mb => mb.GetType().Name is "ItemGunTranq" or "ItemGunRevolver", false);
-            Item item = clone.Item1;
-            GameObject go = clone.Item2;
+            Item item = clone.item;
+            GameObject go = clone.source;
             // The revolver's value is instantiated and not halved, so the staff costs what a
             // revolver costs.
             if (priceItem != null && priceItem.value != null) item.value = UnityEngine.Object.Instantiate(priceItem.value);
@@ -415,7 +415,7 @@ namespace IncreaseHardMod.Gear
             go.AddComponent<WizardStaff>();
             ItemArt.Weapon(go, "staff");
             ItemAudio.Attach(go, "lightning");
-            Register(clone.Item3, "Item Gun Wizard Staff");
+            Register(clone.attr, "Item Gun Wizard Staff");
         }
 
         private static void NoKnockback(HurtCollider h)
@@ -434,9 +434,9 @@ namespace IncreaseHardMod.Gear
         {
             var clone = Clone(baseItem, asset, display, priceMin, priceMax, color, desc,
                 mb => mb.GetType().Name.StartsWith("ItemGrenade") && mb.GetType().Name != "ItemGrenade", true);
-            clone.Item2.AddComponent<ModGrenade>().kind = kind;
-            ItemArt.Weapon(clone.Item2, kind.ToString().ToLowerInvariant());
-            Register(clone.Item3, asset);
+            clone.source.AddComponent<ModGrenade>().kind = kind;
+            ItemArt.Weapon(clone.source, kind.ToString().ToLowerInvariant());
+            Register(clone.attr, asset);
         }
 
         private static void MakeConsumables()
@@ -469,20 +469,20 @@ namespace IncreaseHardMod.Gear
             float priceMin = pack.value.valueMin * priceFactor / 0.5f;
             float priceMax = pack.value.valueMax * priceFactor / 0.5f;
             var clone = Clone(pack, asset, display, priceMin, priceMax, color, desc, _ => false, true);
-            Item item = clone.Item1;
+            Item item = clone.item;
             // This overrides Clone's shop limit of 1 so two consumables can be stocked.
             item.maxAmountInShop = 2;
-            ItemHealthPack pickup = clone.Item2.GetComponent<ItemHealthPack>();
+            ItemHealthPack pickup = clone.source.GetComponent<ItemHealthPack>();
             // Healing is zeroed so using the item applies only the ModConsumable effect.
             pickup.healAmount = 0;
-            clone.Item2.AddComponent<ModConsumable>().kind = kind;
+            clone.source.AddComponent<ModConsumable>().kind = kind;
             string cue = kind == ConsumableKind.Antidote ? "antidote" : kind == ConsumableKind.Adrenaline ? "adrenaline" : "repairkit";
-            ItemArt.Weapon(clone.Item2, cue);
+            ItemArt.Weapon(clone.source, cue);
             // If the cue fails to load, the donor health pack's use sound is kept rather than
             // aborting the item.
             try { pickup.soundUse = ItemAudio.Cue(kind == ConsumableKind.RepairKit ? "repair_use" : cue + "_use", 0.5f); }
             catch (Exception ex) { Plugin.Log.LogWarning($"[Audio] Keeping the health pack sound for {asset}: {ex.Message}"); }
-            Register(clone.Item3, asset);
+            Register(clone.attr, asset);
         }
 
         private static void MakeDecoy(Item baseItem)
@@ -490,10 +490,10 @@ namespace IncreaseHardMod.Gear
             var clone = Clone(baseItem, "Item Grenade Decoy", "Decoy Grenade", 1000, 1300, new Color(1f, 0.6f, 0.2f),
                 "Once armed it lures nearby monsters to itself for a few seconds, then disappears.", mb =>
                     mb.GetType().Name.StartsWith("ItemGrenade") && mb.GetType().Name != "ItemGrenade", true);
-            clone.Item2.AddComponent<DecoyGrenade>();
-            ItemArt.Weapon(clone.Item2, "decoy");
-            ItemAudio.Attach(clone.Item2, "decoy");
-            Register(clone.Item3, "Item Grenade Decoy");
+            clone.source.AddComponent<DecoyGrenade>();
+            ItemArt.Weapon(clone.source, "decoy");
+            ItemAudio.Attach(clone.source, "decoy");
+            Register(clone.attr, "Item Grenade Decoy");
         }
     }
 }

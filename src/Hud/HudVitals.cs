@@ -122,7 +122,7 @@ internal static class HudVitals
             row.MaxBase = row.Max.transform.localPosition;
         }
 
-        var semantic = row.Spec.Icon?.Invoke();
+        var rowIcon = row.Spec.Icon?.Invoke();
         // Keep the smallest visible sprite as the row's icon and hide every other image.
         var candidates = go.GetComponentsInChildren<Image>(true);
         Image icon = null;
@@ -144,11 +144,11 @@ internal static class HudVitals
                 image.enabled = false;
         foreach (var raw in go.GetComponentsInChildren<RawImage>(true))
             raw.enabled = false;
-        if (icon != null && semantic != null)
+        if (icon != null && rowIcon != null)
         {
             var tint = row.Spec.ValueColor;
             tint.a = icon.color.a;
-            icon.sprite = semantic;
+            icon.sprite = rowIcon;
             icon.color = tint;
             icon.preserveAspect = true;
         }

@@ -336,7 +336,7 @@ namespace IncreaseHardMod.Skills
             Add(Survival, "Mobility", Evasion, "Evasion", "Изворотливость", 1, 3, Survivor);
             Add(Survival, "Mobility", DodgeRoll, "Dodge Roll", "Рывок уклонения", 2, 3, Evasion);
 
-            //Gear reader.
+            //Gear page.
             const SkillPage GearPage = SkillPage.Gear;
             // Gear nodes are all roots with no prerequisite, except Head Recharge and Head Leap,
             // which hang under Death Head Battery.
@@ -374,22 +374,22 @@ namespace IncreaseHardMod.Skills
             //Trade-off perks. Their effect numbers live in TradeOffRules.
             AddTradeOffs();
 
-            const SkillPage Cou = SkillPage.Couriers;
-            Add(Cou, "Logistics", CourierAlly, "Ally Delivery", "Доставка союзнику", 2, 1, root: true);
-            Add(Cou, "Logistics", CourierCart, "Cart Delivery", "Доставка тележки", 2, 1, root: true);
-            Add(Cou, "Logistics", CourierHeadTrail, "Head Search", "Поиск головы", 2, 1, root: true);
-            Add(Cou, "Logistics", CourierHeadFetch, "Head Rescue", "Доставка головы", 5, 1, CourierHeadTrail);
-            Add(Cou, "Logistics", CourierLoad, "Carry Weight", "Грузоподъёмность", 1, 3, root: true);
-            Add(Cou, "Logistics", CourierPack, "Bigger Backpack", "Большой рюкзак", 2, 2, root: true);
-            Add(Cou, "Logistics", CourierSouls, "Soul Collector", "Сборщик душ", 2, 1, root: true);
-            Add(Cou, "Mobility", CourierSpeed, "Courier Speed", "Скорость курьера", 1, 3, root: true);
-            Add(Cou, "Mobility", CourierDash, "Dash", "Рывок", 2, 1, CourierSpeed);
-            Add(Cou, "Mobility", CourierFlight, "Flight", "Полёт", 3, 1, CourierDash);
-            Add(Cou, "Support", CourierHealth, "Courier Health", "Здоровье курьера", 1, 5, root: true);
-            Add(Cou, "Support", CourierArmor, "Tough Courier", "Крепкий курьер", 1, 4, root: true);
-            Add(Cou, "Support", CourierStealth, "Low Profile", "Незаметность", 1, 3, root: true);
-            Add(Cou, "Support", CourierRecovery, "Quick Recovery", "Быстрое восстановление", 1, 3, CourierArmor);
-            Add(Cou, "Support", CourierLuck, "Lucky Finds", "Удачные находки", 2, 3, root: true);
+            const SkillPage Couriers = SkillPage.Couriers;
+            Add(Couriers, "Logistics", CourierAlly, "Ally Delivery", "Доставка союзнику", 2, 1, root: true);
+            Add(Couriers, "Logistics", CourierCart, "Cart Delivery", "Доставка тележки", 2, 1, root: true);
+            Add(Couriers, "Logistics", CourierHeadTrail, "Head Search", "Поиск головы", 2, 1, root: true);
+            Add(Couriers, "Logistics", CourierHeadFetch, "Head Rescue", "Доставка головы", 5, 1, CourierHeadTrail);
+            Add(Couriers, "Logistics", CourierLoad, "Carry Weight", "Грузоподъёмность", 1, 3, root: true);
+            Add(Couriers, "Logistics", CourierPack, "Bigger Backpack", "Большой рюкзак", 2, 2, root: true);
+            Add(Couriers, "Logistics", CourierSouls, "Soul Collector", "Сборщик душ", 2, 1, root: true);
+            Add(Couriers, "Mobility", CourierSpeed, "Courier Speed", "Скорость курьера", 1, 3, root: true);
+            Add(Couriers, "Mobility", CourierDash, "Dash", "Рывок", 2, 1, CourierSpeed);
+            Add(Couriers, "Mobility", CourierFlight, "Flight", "Полёт", 3, 1, CourierDash);
+            Add(Couriers, "Support", CourierHealth, "Courier Health", "Здоровье курьера", 1, 5, root: true);
+            Add(Couriers, "Support", CourierArmor, "Tough Courier", "Крепкий курьер", 1, 4, root: true);
+            Add(Couriers, "Support", CourierStealth, "Low Profile", "Незаметность", 1, 3, root: true);
+            Add(Couriers, "Support", CourierRecovery, "Quick Recovery", "Быстрое восстановление", 1, 3, CourierArmor);
+            Add(Couriers, "Support", CourierLuck, "Lucky Finds", "Удачные находки", 2, 3, root: true);
 
             // Contract perks cost 0 and are marked QuestOnly. Their order here fixes the indices
             // QuestPerk hands out: Cart Handling is index 0 and Mending Surge is index 9.
@@ -547,7 +547,7 @@ namespace IncreaseHardMod.Skills
                 "Crouching and crawling no longer hide you from monsters' eyes",
                 "Карта показывает монстров, а метки — их здоровье, уровень угрозы и расстояние", "Монстры видят вас, даже когда вы крадётесь или ползёте").Special = true;
 
-            //Utility reader for everything else.
+            //Utility page for everything else.
             const SkillPage Utility = SkillPage.Utility;
             // ToolBattery 1.25 is the reciprocal of 0.8. It stands for the "20% shorter" drone
             // battery in the text, as Sharpshooter does with its 1/0.85.
@@ -596,10 +596,10 @@ namespace IncreaseHardMod.Skills
             // The effects are registered under the same id as the node, so the registry and
             // TradeOffRules stay keyed alike. The Russian texts are attached afterwards, to the
             // returned record.
-            TradeOff to = TradeOffRules.Define(id, tier, up, down, effects);
-            to.UpRu = upRu;
-            to.DownRu = downRu;
-            return to;
+            TradeOff tradeOff = TradeOffRules.Define(id, tier, up, down, effects);
+            tradeOff.UpRu = upRu;
+            tradeOff.DownRu = downRu;
+            return tradeOff;
         }
 
         //Status durations share one 8 s cap (StatusCapSeconds); perks that stretch a duration move it towards the cap.

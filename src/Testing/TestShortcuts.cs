@@ -122,7 +122,7 @@ internal static class TestShortcuts
     private static class ForceFlame
     {
         [HarmonyPrefix, HarmonyPriority(Priority.First)]
-        private static void Prefix(PunManager __instance, List<PunManager.ItemSpawn> __0)
+        private static void Prefix(PunManager __instance, List<PunManager.ItemSpawn> _spawns)
         {
             if (!ForceFlameCart.Value || !SemiFunc.IsMasterClientOrSingleplayer()
                 || ShopManager.instance == null || StatsManager.instance == null
@@ -131,25 +131,25 @@ internal static class TestShortcuts
                 return;
 
             // Make sure it is among the shop's potential items, once.
-            var ip = ShopManager.instance.potentialItems;
+            var potential = ShopManager.instance.potentialItems;
             // Removing and then adding leaves exactly one entry.
-            ip.RemoveAll(i => i == flame);
-            ip.Add(flame);
+            potential.RemoveAll(i => i == flame);
+            potential.Add(flame);
 
             var volumes = ShopManager.instance.itemVolumes;
             int slot = volumes.FindIndex(v => v != null && v.itemVolume == flame.itemVolume);
             if (slot >= 0)
             {
-                var iv = volumes[slot];
+                var pad = volumes[slot];
                 // The matching pad moves to the front of the list; no pad is added or removed.
                 volumes.RemoveAt(slot);
-                volumes.Insert(0, iv);
+                volumes.Insert(0, pad);
                 Plugin.Log.LogWarning("[Testing] ForceFlameCartInShop: Flamethrower C.A.R.T. placed on a shop pad.");
                 return;
             }
 
             // No vanilla pad of this item volume in the map: borrow any pad.
-            ip.Remove(flame);
+            potential.Remove(flame);
             var anywhere = volumes.Find(v => v != null);
             if (anywhere == null) return;
             var spawn = new PunManager.ItemSpawn
@@ -160,7 +160,7 @@ internal static class TestShortcuts
             };
             // With a list, the spawn joins the list handed to the original method; without one, it
             // is applied at once.
-            if (__0 != null) __0.Add(spawn);
+            if (_spawns != null) _spawns.Add(spawn);
             else __instance.ItemSpawnApply(spawn);
             Plugin.Log.LogWarning($"[Testing] ForceFlameCartInShop: no '{flame.itemVolume}' pad; spawned on another pad.");
         }

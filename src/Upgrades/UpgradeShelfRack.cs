@@ -148,20 +148,20 @@ internal sealed class UpgradeShelfRack : MonoBehaviour, IOnEventCallback
     {
         best = null;
         poses = new List<Pose>();
-        var poses2 = new Dictionary<Transform, List<Pose>>();
+        var posesByShelf = new Dictionary<Transform, List<Pose>>();
         foreach (var iv in shop.itemVolumes)
         {
             if (iv == null || iv.itemVolume != kind) continue;
             // When no ancestor qualifies, the piece the pad rests on is used instead.
             var above = FurnitureAbove(iv.transform) ?? FurnitureUnder(iv.transform.position);
             if (above == null) continue;
-            if (!poses2.TryGetValue(above, out var list)) poses2[above] = list = new List<Pose>();
+            if (!posesByShelf.TryGetValue(above, out var list)) posesByShelf[above] = list = new List<Pose>();
             // Pad pose in the shelf's frame, unscaled, so it can be replayed on a copy that has
             // only a yaw.
             list.Add(new Pose(Flat(above, iv.transform.position),
                 Quaternion.Inverse(above.rotation) * iv.transform.rotation));
         }
-        foreach (var kv in poses2)
+        foreach (var kv in posesByShelf)
         {
             // Strict greater-than keeps the first shelf found when there is a tie.
             if (kv.Value.Count > poses.Count) { best = kv.Key; poses = kv.Value; }
@@ -400,14 +400,14 @@ internal sealed class UpgradeShelfRack : MonoBehaviour, IOnEventCallback
 
     private static Transform FindSource(string name, Vector3 at)
     {
-        Transform best = null; float bd = 0.5f;
+        Transform best = null; float bestDistance = 0.5f;
         foreach (var t in Object.FindObjectsByType<Transform>(FindObjectsSortMode.None))
         {
             // Copies keep their source's child names, so anything under a copy is skipped. Only a
             // match within 0.5 m of the recorded position counts, and the nearest wins.
             if (t.name != name || t.root.name.StartsWith("IHM Shop Rack", StringComparison.Ordinal)) continue;
             float d = Vector3.Distance(t.position, at);
-            if (d < bd) { bd = d; best = t; }
+            if (d < bestDistance) { bestDistance = d; best = t; }
         }
         return best;
     }

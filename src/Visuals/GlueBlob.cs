@@ -346,14 +346,14 @@ internal sealed class GlueBlob : MonoBehaviour
             return;
         }
 
-        foreach (var (mesh, buffer, from, toLocal, radius, strandAge) in _strands)
+        foreach (var (mesh, buffer, from, toLocal, radius, sag) in _strands)
         {
             var tip = _host.TransformPoint(toLocal);
             var end = Vector3.Lerp(from, tip, grow);
 
             // The strands thin out in the first part of the melt.
             var thickness = radius * grow * (1f - Mathf.Clamp01(melt * 2.2f));
-            GlueMesh.Strand(mesh, buffer, from, end, Mathf.Max(thickness, 0.0005f), strandAge * grow);
+            GlueMesh.Strand(mesh, buffer, from, end, Mathf.Max(thickness, 0.0005f), sag * grow);
         }
     }
 
