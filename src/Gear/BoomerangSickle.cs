@@ -203,7 +203,7 @@ internal static class CartDrivingView
         }
         var wanted = HandleLift(player.physGrabber);
         // Crouching scales the climb down.
-        if (player.isCrouching) wanted *= FlameLift;
+        if (player.isCrouching) wanted *= .6f;
         // No lift wanted and no stored state means there is nothing to ease down.
         if (wanted <= 0f && !Views.TryGetValue(__instance, out _)) return;
         var state = Views.GetValue(__instance, _ => new ViewState());
